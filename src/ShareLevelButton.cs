@@ -1,0 +1,53 @@
+using Doozy.Engine.UI;
+using UnityEngine;
+
+/// <summary>
+/// Shares the slot's code on a tap, but not when the pointer was dragged, such as while scrolling
+/// the list.
+/// </summary>
+public class ShareLevelButton : MonoBehaviour
+{
+    public TrackSlotScript parentSlot;
+    bool pointerDown;
+    Vector2 dragStart;
+    float dragAmount;
+
+    private void Awake()
+    {
+        dragStart = Vector2.zero;
+        dragAmount = 0;
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        if (pointerDown)
+        {
+            Vector2 newDragStart = Input.mousePosition/GameState.screenScale;
+
+            // Only vertical motion is summed, in screen-scale-adjusted units, because the list
+            // scrolls vertically.
+            dragAmount += Mathf.Abs((dragStart-newDragStart).y);
+            dragStart = newDragStart;
+        }
+    }
+
+    public void PointerDown()
+    {
+        pointerDown = true;
+        dragAmount = 0;
+        dragStart = Input.mousePosition/GameState.screenScale;
+    }
+
+    public void PointerClick()
+    {
+        // A press that travelled 5 or more units counts as a drag and does nothing.
+        if (pointerDown && dragAmount<5)
+        {
+            parentSlot.ShareCode();
+        }
+
+        pointerDown = false;
+        dragAmount = 0;
+    }
+}
