@@ -613,11 +613,11 @@ public class Ball : MonoBehaviour
         GameState.Instance.gameUI.dottedCircle.GetComponent<RectTransform>().anchoredPosition = amendedWorldPoint;
         GameState.Instance.gameUI.dottedCircle.GetComponent<RectTransform>().localPosition = new Vector3(GameState.Instance.gameUI.dottedCircle.GetComponent<RectTransform>().localPosition.x, GameState.Instance.gameUI.dottedCircle.GetComponent<RectTransform>().localPosition.y, 0);
 
-        Vector2 diff = new Vector2((Input.mousePosition - mouseStart).x, (Input.mousePosition - mouseStart).y);
-        Vector3 currentMouseAimingAngle = new Vector3(diff.x, 0, diff.y).normalized;
+        Vector2 aimDiff = new Vector2((Input.mousePosition - mouseStart).x, (Input.mousePosition - mouseStart).y);
+        Vector3 aimAngle = new Vector3(aimDiff.x, 0, aimDiff.y).normalized;
         GameState.Instance.gameUI.UIGame.GetComponent<UIGame>().arrow.GetComponent<RectTransform>().anchoredPosition = GameState.Instance.gameUI.dottedCircle.GetComponent<RectTransform>().anchoredPosition;
         // The arrow points along the current drag from the aim origin, turned by 180°.
-        GameState.Instance.gameUI.UIGame.GetComponent<UIGame>().arrow.GetComponent<RectTransform>().localRotation = Quaternion.Euler(0, 0, -GameState.SignedAngleBetween(new Vector3(0, 0, 1f), currentMouseAimingAngle, new Vector3(0, 1f, 0)) + 180f);
+        GameState.Instance.gameUI.UIGame.GetComponent<UIGame>().arrow.GetComponent<RectTransform>().localRotation = Quaternion.Euler(0, 0, -GameState.SignedAngleBetween(new Vector3(0, 0, 1f), aimAngle, new Vector3(0, 1f, 0)) + 180f);
     }
 
     void FixedUpdate()

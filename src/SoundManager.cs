@@ -26,7 +26,7 @@ public class SoundManager : MonoBehaviour {
         priorityEnabled = new bool[System.Enum.GetValues(typeof(sfxCategory)).Length];
         // Only Music applies priority; Ui and Obs sounds always play and may overlap.
         priorityEnabled[(int)sfxCategory.Music] = true;
-        priorityEnabled[(int)sfxCategory.Ui] = false;
+        priorityEnabled[(int)sfxCategory.UI] = false;
         priorityEnabled[(int)sfxCategory.Obs] = false;
 
         // InitSfx needs the arrays above, so it has to run after them.
