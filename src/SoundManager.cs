@@ -232,6 +232,10 @@ public class SoundManager : MonoBehaviour {
         }
     }
 
+    public EventInstance PlayClipAtPointAttached(string _sfx, Transform _transform,Rigidbody _rb, sfxCategory _category, sfxPriority _priority) {
+        return PlayClipAtPointAttached(_sfx,_transform,_rb,_category, _priority,null,0);
+    }
+
     public EventInstance PlayClipAtPointAttached(string _sfx, Transform _transform,Rigidbody _rb, sfxCategory _category, sfxPriority _priority, string _param, float _value) {
         return PlayClipAtPointAttached(_sfx,_transform,_rb,_category, _priority,new string[]{_param}, new float[]{_value});
     }

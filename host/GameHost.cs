@@ -1,0 +1,207 @@
+// The start's player: runs the frames and turns typed lines into the player's input (see README).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public partial class GameHost
+{
+    // Frames that run after each action, as a player's pace between two inputs.
+    public const int SettleFrames = 30;
+
+    public List<GameObject> roots = new List<GameObject>();
+
+    public static GameHost Start()
+    {
+        GameHost host = new GameHost();
+        host.BuildScene();
+        EngineLoop.Frames(SettleFrames);
+        return host;
+    }
+
+    public string Execute(string _line)
+    {
+        string[] words = _line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0)
+        {
+            return "";
+        }
+        switch (words[0])
+        {
+            case "tap":
+                Drag(Float(words[1]), Float(words[2]), Float(words[1]), Float(words[2]), 1);
+                break;
+            case "drag":
+                Drag(Float(words[1]), Float(words[2]), Float(words[3]), Float(words[4]), words.Length > 5 ? int.Parse(words[5]) : 10);
+                break;
+            case "press":
+                Press(words[1], words.Length > 2 ? words[2] : "onClick", words.Length > 3 ? string.Join(" ", words.Skip(3)) : null);
+                break;
+            case "type":
+                Find(words[1]).GetComponent<TMP_InputField>().text = string.Join(" ", words.Skip(2));
+                break;
+            case "wait":
+                EngineLoop.Frames(int.Parse(words[1]));
+                return "";
+            case "screen":
+                return Screen();
+            default:
+                return "unknown command: " + words[0];
+        }
+        EngineLoop.Frames(SettleFrames);
+        return "";
+    }
+
+    static float Float(string _s)
+    {
+        return float.Parse(_s, CultureInfo.InvariantCulture);
+    }
+
+    // A finger down at the first point, moved to the second over the frames, and lifted there.
+    public void Drag(float _x1, float _y1, float _x2, float _y2, int _frames)
+    {
+        Input.SetMousePosition(new Vector3(_x1, _y1, 0));
+        Input.SetMouseButton(0, true);
+        EngineLoop.Frame();
+        for (int i = 1; i <= _frames; i++)
+        {
+            float t = (float)i / _frames;
+            Input.SetMousePosition(new Vector3(Mathf.Lerp(_x1, _x2, t), Mathf.Lerp(_y1, _y2, t), 0));
+            EngineLoop.Frame();
+        }
+        Input.SetMouseButton(0, false);
+        EngineLoop.Frame();
+    }
+
+    // What a wired scene button does: METHOD on the component of PATH that has it ("onClick": the Button's listeners).
+    public void Press(string _path, string _method, string _arg)
+    {
+        GameObject go = Find(_path);
+        if (_method == "onClick")
+        {
+            go.GetComponent<Button>().onClick.Invoke();
+            return;
+        }
+        foreach (MonoBehaviour behaviour in go.GetComponents<MonoBehaviour>())
+        {
+            MethodInfo method = behaviour.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+                .FirstOrDefault(m => m.Name == _method && m.GetParameters().Length == (_arg == null ? 0 : 1));
+            if (method == null)
+            {
+                continue;
+            }
+            object[] args = _arg == null ? new object[0] : new object[] { Convert(_arg, method.GetParameters()[0].ParameterType) };
+            object result = method.Invoke(behaviour, args);
+            if (result is System.Collections.IEnumerator routine)
+            {
+                behaviour.StartCoroutine(routine);
+            }
+            return;
+        }
+        throw new ArgumentException("no " + _method + " on " + _path);
+    }
+
+    static object Convert(string _arg, Type _type)
+    {
+        if (_type.IsEnum)
+        {
+            return Enum.Parse(_type, _arg);
+        }
+        return System.Convert.ChangeType(_arg, _type, CultureInfo.InvariantCulture);
+    }
+
+    // A GameObject by its path of names from a scene root, inactive ones too.
+    public GameObject Find(string _path)
+    {
+        string[] names = _path.Split('/');
+        GameObject root = roots.FirstOrDefault(r => r != null && r.name == names[0]);
+        Transform current = root == null ? null : root.transform;
+        for (int i = 1; i < names.Length && current != null; i++)
+        {
+            Transform next = null;
+            foreach (Transform child in current)
+            {
+                if (child.name == names[i])
+                {
+                    next = child;
+                    break;
+                }
+            }
+            current = next;
+        }
+        if (current == null)
+        {
+            throw new ArgumentException("no object at " + _path);
+        }
+        return current.gameObject;
+    }
+
+    // The active screens with the texts they show, and where the 3D buttons are on the screen.
+    public string Screen()
+    {
+        StringBuilder sb = new StringBuilder();
+        Camera cam = GameState.Instance.mainCamera;
+        sb.AppendLine("state: " + GameState.currentGameState);
+        foreach (Transform screen in canvas.transform)
+        {
+            if (!screen.gameObject.activeSelf || !screenNames.Contains(screen.name))
+            {
+                continue;
+            }
+            sb.AppendLine("[" + screen.name + "]");
+            foreach (TMP_Text text in screen.GetComponentsInChildren<TMP_Text>(false))
+            {
+                if (!string.IsNullOrEmpty(text.text))
+                {
+                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text);
+                }
+            }
+            foreach (Text text in screen.GetComponentsInChildren<Text>(false))
+            {
+                if (!string.IsNullOrEmpty(text.text))
+                {
+                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text);
+                }
+            }
+            foreach (TMP_InputField field in screen.GetComponentsInChildren<TMP_InputField>(false))
+            {
+                sb.AppendLine("  " + PathOf(field.transform) + " (input): " + field.text);
+            }
+        }
+        foreach (CubeButton cube in EngineLoop.Active<CubeButton>())
+        {
+            sb.AppendLine("cube " + cube.targetState + " at " + ScreenPos(cam, cube.transform.position));
+        }
+        foreach (MapLevel slot in EngineLoop.Active<MapLevel>())
+        {
+            sb.AppendLine("map slot " + slot.name + " at " + ScreenPos(cam, slot.transform.position));
+        }
+        return sb.ToString().TrimEnd();
+    }
+
+    static string ScreenPos(Camera _cam, Vector3 _world)
+    {
+        Vector3 p = _cam.WorldToScreenPoint(_world);
+        return Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y);
+    }
+
+    public static string PathOf(Transform _t)
+    {
+        string path = _t.name;
+        for (Transform p = _t.parent; p != null; p = p.parent)
+        {
+            path = p.name + "/" + path;
+        }
+        return path;
+    }
+
+    public void Quit()
+    {
+        EngineLoop.Frame();
+    }
+}

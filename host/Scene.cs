@@ -1,0 +1,135 @@
+// The start's scene: the objects the Unity scene would hold, with the inspector references the scripts read.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public partial class GameHost
+{
+    public static readonly string[] screenNames = { "UIMainMenu", "UIMap", "UIGame", "UIPause", "UIGameOver", "UIEditorMenu", "UIEditor", "UIEditorPause", "UIPublish", "UIShop", "UICostumes", "UISettings", "UIChangeName", "UIOpenChest", "UIChestInfo", "UIInfo", "UITournament", "UIDialogue", "UIDebugAd" };
+
+    public GameObject gameState;
+    public GameObject canvas;
+    public GameObject mainCamera;
+    public Dictionary<string, GameObject> named = new Dictionary<string, GameObject>();
+
+    public void BuildScene()
+    {
+        EngineLoop.Reset();
+        RegisterPrefabs();
+
+        gameState = Add(Root("GameState"));
+        gameState.AddComponent<GameState>();
+        gameState.AddComponent<TrackManager>();
+        gameState.AddComponent<SoundManager>();
+
+        mainCamera = Add(Root("Main Camera", "MainCamera"));
+        mainCamera.AddComponent<Camera>();
+        mainCamera.AddComponent<MainCamera>();
+        mainCamera.AddComponent<OnPrePostRender>();
+        mainCamera.transform.position = new Vector3(0, 4, -4);
+        mainCamera.transform.rotation = Quaternion.Euler(45, 0, 0);
+        named["mainCamera"] = mainCamera;
+
+        GameObject uiCamera = Add(Root("UICamera"));
+        uiCamera.AddComponent<Camera>();
+        named["UICamera"] = uiCamera;
+
+        GameObject ball = Add(BallPrefab());
+        ball.name = "Ball";
+        named["ball"] = ball;
+
+        GameObject floor = Add(Root("Floor"));
+        floor.AddComponent<FloorAO>().floorSample = new GameObject("FloorSample");
+        floor.GetComponent<FloorAO>().floorSample.transform.SetParent(floor.transform, false);
+        named["floor"] = floor;
+
+        GameObject stage = Add(Root("MainMenuScene"));
+        stage.transform.position = new Vector3(0, 0, 100);
+        named["mainMenuScene"] = stage;
+        int cubes = 0;
+        foreach (string state in Enum.GetNames(typeof(gameState)).Where(s => s == "Map" || s == "EditorMenu" || s == "Costumes" || s == "Outfits"))
+        {
+            GameObject cube = Part(stage, state + "Cube", new Vector3(-1.2f + 1.2f * cubes++, 0.3f, 0), Vector3.one * 0.6f, "TransparentFX");
+            cube.AddComponent<CubeButton>().targetState = (gameState)Enum.Parse(typeof(gameState), state);
+        }
+
+        canvas = Add(Root("Canvas"));
+        canvas.AddComponent<RectTransform>().sizeDelta = new Vector2(UnityEngine.Screen.width, UnityEngine.Screen.height);
+        canvas.AddComponent<Canvas>();
+        canvas.AddComponent<GameUI>();
+        named["gameUI"] = canvas;
+        foreach (string screenName in screenNames)
+        {
+            GameObject screen = Child(canvas, screenName, Type.GetType(screenName + ", Game"));
+            named[screenName] = screen;
+            if (screenName == "UIDialogue" || screenName == "UIDebugAd")
+            {
+                screen.AddComponent<DisableOnStart>();
+            }
+        }
+        GameObject menuCamera = new GameObject("MenuCamera");
+        menuCamera.transform.position = stage.transform.position + new Vector3(0, 2.5f, -5f);
+        menuCamera.transform.rotation = Quaternion.Euler(20, 0, 0);
+        named["UIMainMenu"].GetComponent<UIMainMenu>().camera = menuCamera;
+        named["UIMainMenu"].GetComponent<UIMainMenu>().buttonsLayerMask = 1 << LayerMask.NameToLayer("TransparentFX");
+        named["UIMap"].GetComponent<UIMap>().levelsLayerMask = 1 << LayerMask.NameToLayer("TransparentFX");
+        foreach (FieldInfo field in typeof(SoundManager).GetFields().Where(f => f.FieldType == typeof(string)))
+        {
+            field.SetValue(gameState.GetComponent<SoundManager>(), "event:/" + field.Name);
+        }
+        mainCamera.GetComponent<OnPrePostRender>()._MSAA = MSAA.X1;
+        gameState.GetComponent<TrackManager>().floorLayer = 1 << LayerMask.NameToLayer("Floor");
+        UIShop shop = named["UIShop"].GetComponent<UIShop>();
+        shop.gemIapIds = new[] { "gems.small", "gems.medium", "gems.large" };
+        shop.gemValues = new[] { 50, 150, 500 };
+
+        foreach (GameObject root in roots)
+        {
+            foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                Wire(behaviour);
+            }
+        }
+        foreach (GameObject root in roots)
+        {
+            Placeholders.Fill(root);
+        }
+
+        // The order Unity's script execution order gives: GameState first, the screens last.
+        foreach (GameObject root in roots.Where(r => r != canvas))
+        {
+            root.SetActive(true);
+        }
+        canvas.SetActive(true);
+    }
+
+    GameObject Add(GameObject _root)
+    {
+        roots.Add(_root);
+        return _root;
+    }
+
+    // Sets each null inspector field named after a scene object to that object, or to its component of the field's type.
+    void Wire(MonoBehaviour _behaviour)
+    {
+        foreach (FieldInfo field in _behaviour.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            if (!named.TryGetValue(field.Name, out GameObject go) || (field.GetValue(_behaviour) as UnityEngine.Object) != null)
+            {
+                continue;
+            }
+            if (field.FieldType == typeof(GameObject))
+            {
+                field.SetValue(_behaviour, go);
+            }
+            else if (typeof(Component).IsAssignableFrom(field.FieldType))
+            {
+                field.SetValue(_behaviour, go.GetComponent(field.FieldType));
+            }
+        }
+    }
+}
