@@ -179,7 +179,7 @@ public partial class GameHost
         }
         foreach (MapLevel slot in EngineLoop.Active<MapLevel>())
         {
-            sb.AppendLine("map slot " + slot.name + " at " + ScreenPos(cam, slot.transform.position));
+            sb.AppendLine("map " + (slot.isChest ? "chest" : "course " + slot.numberText.text) + (slot.unlocked ? "" : " (locked)") + " at " + ScreenPos(cam, slot.transform.position));
         }
         return sb.ToString().TrimEnd();
     }

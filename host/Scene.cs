@@ -34,8 +34,12 @@ public partial class GameHost
         mainCamera.transform.rotation = Quaternion.Euler(45, 0, 0);
         named["mainCamera"] = mainCamera;
 
+        // The UI camera looks at the canvas so that UI world units are screen pixels.
         GameObject uiCamera = Add(Root("UICamera"));
-        uiCamera.AddComponent<Camera>();
+        Camera uiCam = uiCamera.AddComponent<Camera>();
+        uiCam.orthographic = true;
+        uiCam.orthographicSize = UnityEngine.Screen.height / 2f;
+        uiCamera.transform.position = new Vector3(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f, -100f);
         named["UICamera"] = uiCamera;
 
         GameObject ball = Add(BallPrefab());
@@ -57,8 +61,15 @@ public partial class GameHost
             cube.AddComponent<CubeButton>().targetState = (gameState)Enum.Parse(typeof(gameState), state);
         }
 
+        // The career map is a 3D path of slots at the world's origin, on two repeating floor strips.
+        GameObject map = Add(Root("Map"));
+        named["map"] = map;
+        GameObject mapFloor0 = Part(map, "MapFloor0", Vector3.zero, new Vector3(20, 0.1f, 20), _collider: false);
+        GameObject mapFloor1 = Part(map, "MapFloor1", Vector3.zero, new Vector3(20, 0.1f, 20), _collider: false);
+
         canvas = Add(Root("Canvas"));
         canvas.AddComponent<RectTransform>().sizeDelta = new Vector2(UnityEngine.Screen.width, UnityEngine.Screen.height);
+        canvas.transform.position = new Vector3(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f, 0);
         canvas.AddComponent<Canvas>();
         canvas.AddComponent<GameUI>();
         named["gameUI"] = canvas;
@@ -66,9 +77,14 @@ public partial class GameHost
         {
             GameObject screen = Child(canvas, screenName, Type.GetType(screenName + ", Game"));
             named[screenName] = screen;
+            // The screens wake when first shown; the dialogue and the ad wake at load and switch off.
             if (screenName == "UIDialogue" || screenName == "UIDebugAd")
             {
                 screen.AddComponent<DisableOnStart>();
+            }
+            else
+            {
+                screen.SetActive(false);
             }
         }
         GameObject menuCamera = new GameObject("MenuCamera");
@@ -76,6 +92,7 @@ public partial class GameHost
         menuCamera.transform.rotation = Quaternion.Euler(20, 0, 0);
         named["UIMainMenu"].GetComponent<UIMainMenu>().camera = menuCamera;
         named["UIMainMenu"].GetComponent<UIMainMenu>().buttonsLayerMask = 1 << LayerMask.NameToLayer("TransparentFX");
+        named["UIMap"].GetComponent<UIMap>().mapFloor = new[] { mapFloor0, mapFloor1 };
         named["UIMap"].GetComponent<UIMap>().levelsLayerMask = 1 << LayerMask.NameToLayer("TransparentFX");
         foreach (FieldInfo field in typeof(SoundManager).GetFields().Where(f => f.FieldType == typeof(string)))
         {

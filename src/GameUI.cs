@@ -125,6 +125,7 @@ public class GameUI : MonoBehaviour
 		if (info)
 		{
 			UIInfo.SetActive(true);
+			UIInfo.GetComponent<UIInfo>().Refresh();
 		}
 		// UIMap.OnEnable may open the name overlay from inside this call.
 		main.SetActive(true);

@@ -78,6 +78,7 @@ public class UIChestInfo : MonoBehaviour
 			return;
 		}
 		GameState.gemsCount -= price;
+		GameState.Instance.gameUI.UIInfo.GetComponent<UIInfo>().Refresh();
 		if (chestMode == 0)
 		{
 			GameState.Instance.timeOfMainChest = DateTime.UtcNow;
