@@ -46,7 +46,12 @@ public partial class GameHost
                 Find(words[1]).GetComponent<TMP_InputField>().text = string.Join(" ", words.Skip(2));
                 break;
             case "wait":
-                EngineLoop.Frames(int.Parse(words[1]));
+                // At a player's pace: the frames leave real time for the server's replies.
+                for (int i = int.Parse(words[1]); i > 0; i--)
+                {
+                    EngineLoop.Frame();
+                    System.Threading.Thread.Sleep(5);
+                }
                 return "";
             case "screen":
                 return Screen();

@@ -69,7 +69,7 @@ public class UITournament : MonoBehaviour
 			if (span.TotalSeconds > 0)
 			{
 				// Time remaining
-				timerText.text = "Ends in " + string.Format("{0:D2}h {1:D2}m {2:D2}s", span.Hours, span.Minutes, span.Seconds);
+				timerText.text = "Ends in " + string.Format("{0:D2}h {1:D2}m {2:D2}s", (int)span.TotalHours, span.Minutes, span.Seconds);
 
 				positionLabelText.text = "Current position";
 			}
@@ -107,7 +107,7 @@ public class UITournament : MonoBehaviour
 		if (span.TotalSeconds > 0)
 		{
 			// Time remaining
-			timerText.text = "Ends in " + string.Format("{0:D2}h {1:D2}m {2:D2}s", span.Hours, span.Minutes, span.Seconds);
+			timerText.text = "Ends in " + string.Format("{0:D2}h {1:D2}m {2:D2}s", (int)span.TotalHours, span.Minutes, span.Seconds);
 		}
 		else
 		{
@@ -303,7 +303,9 @@ public class UITournament : MonoBehaviour
 			else
 			{
 				infoText.text = string.Empty;
-				LoadLeaderboards();
+				// The leader's replay is the ghost PlayButton loads.
+				if (LoadLeaderboards())
+					TrackManager.Instance.DownloadTournamentReplay(GameState.currentTournamentId, playerIds[0]);
 			}
 		});
 	}
