@@ -337,7 +337,7 @@ public class UITournament : MonoBehaviour
 			string name = string.Empty;
 			for (int i = 4; i < splitInputs.Length; ++i)
 			{
-				name += splitInputs[i] + " ";
+				name += (i > 4 ? " " : string.Empty) + splitInputs[i];
 			}
 
 			// Rows are stacked 40 units apart downward from y=1970, e.g. the third row sits at
