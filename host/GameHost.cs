@@ -115,7 +115,7 @@ public partial class GameHost
         return System.Convert.ChangeType(_arg, _type, CultureInfo.InvariantCulture);
     }
 
-    // A GameObject by its path of names from a scene root, inactive ones too.
+    // A GameObject by its path of names from a scene root, inactive ones too; "Name#2" is the third sibling of that name.
     public GameObject Find(string _path)
     {
         string[] names = _path.Split('/');
@@ -123,10 +123,12 @@ public partial class GameHost
         Transform current = root == null ? null : root.transform;
         for (int i = 1; i < names.Length && current != null; i++)
         {
+            string[] nameIndex = names[i].Split('#');
+            int skip = nameIndex.Length > 1 ? int.Parse(nameIndex[1]) : 0;
             Transform next = null;
             foreach (Transform child in current)
             {
-                if (child.name == names[i])
+                if (child.name == nameIndex[0] && skip-- == 0)
                 {
                     next = child;
                     break;
@@ -156,7 +158,8 @@ public partial class GameHost
             sb.AppendLine("[" + screen.name + "]");
             foreach (TMP_Text text in screen.GetComponentsInChildren<TMP_Text>(false))
             {
-                if (!string.IsNullOrEmpty(text.text))
+                // The editor's sidebar counts are listed with their buttons below.
+                if (!string.IsNullOrEmpty(text.text) && text.transform.parent.GetComponent<TrackPieceButton>() == null)
                 {
                     sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text);
                 }
@@ -181,6 +184,19 @@ public partial class GameHost
         {
             sb.AppendLine("map " + (slot.isChest ? "chest" : "course " + slot.numberText.text) + (slot.unlocked ? "" : " (locked)") + " at " + ScreenPos(cam, slot.transform.position));
         }
+        // The editor: the sidebar's piece buttons of the open tab and the placed pieces (world x y z).
+        foreach (BuildingPieces.BuildingPiece piece in GameState.buildingPieces.pieces.Where(p => p.button != null && p.button.gameObject.activeInHierarchy))
+        {
+            sb.AppendLine("sidebar " + piece.name + (piece.button.countText.enabled ? " " + piece.button.countText.text : "") + " at " + ScreenPos(GameState.Instance.gameUI.UICamera, piece.button.transform.position));
+        }
+        if (named["UIEditor"].activeSelf)
+        {
+            foreach (TrackManager.TrackPiece piece in TrackManager.Instance.currentTrackData.trackPieces.Values.Where(p => p.instance != null))
+            {
+                Vector3 w = piece.instance.transform.position;
+                sb.AppendLine("piece " + piece.id + " " + piece.name + " (" + w.x.ToString("0.##", CultureInfo.InvariantCulture) + " " + w.y.ToString("0.##", CultureInfo.InvariantCulture) + " " + w.z.ToString("0.##", CultureInfo.InvariantCulture) + ") at " + ScreenPos(cam, w));
+            }
+        }
         return sb.ToString().TrimEnd();
     }
 
@@ -192,12 +208,23 @@ public partial class GameHost
 
     public static string PathOf(Transform _t)
     {
-        string path = _t.name;
+        string path = NameOf(_t);
         for (Transform p = _t.parent; p != null; p = p.parent)
         {
-            path = p.name + "/" + path;
+            path = NameOf(p) + "/" + path;
         }
         return path;
+    }
+
+    // The name as Find reads it: "#N" after it for the N-th later sibling of the same name.
+    static string NameOf(Transform _t)
+    {
+        int index = 0;
+        for (int i = 0; _t.parent != null && _t.parent.GetChild(i) != _t; i++)
+        {
+            index += _t.parent.GetChild(i).name == _t.name ? 1 : 0;
+        }
+        return index > 0 ? _t.name + "#" + index : _t.name;
     }
 
     public void Quit()

@@ -59,12 +59,16 @@ public partial class GameHost
     static GameObject Obstacle(string _name, string _tag, Type _script, bool _trigger = true, float _size = 0.3f)
     {
         GameObject root = Root(_name, _tag);
-        root.AddComponent<MeshFilter>().sharedMesh = Mesh.CreateCube();
-        root.AddComponent<MeshRenderer>();
         BoxCollider box = root.AddComponent<BoxCollider>();
         box.isTrigger = _trigger;
         box.center = new Vector3(0, _size / 2f, 0);
         box.size = new Vector3(_size, _size, _size);
+        // The mesh fills the box, so the editor sets the piece down with its bottom on the surface.
+        Mesh mesh = Mesh.CreateCube();
+        mesh.vertices = Array.ConvertAll(mesh.vertices, v => v * _size + box.center);
+        mesh.RecalculateBounds();
+        root.AddComponent<MeshFilter>().sharedMesh = mesh;
+        root.AddComponent<MeshRenderer>();
         if (_script != null)
         {
             root.AddComponent(_script);

@@ -77,6 +77,10 @@ public partial class GameHost
         {
             GameObject screen = Child(canvas, screenName, Type.GetType(screenName + ", Game"));
             named[screenName] = screen;
+            // Each screen fills the canvas, so anchored panels (the editor's sidebar) sit at its edges.
+            screen.GetComponent<RectTransform>().anchorMin = Vector2.zero;
+            screen.GetComponent<RectTransform>().anchorMax = Vector2.one;
+            screen.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
             // The screens wake when first shown; the dialogue and the ad wake at load and switch off.
             if (screenName == "UIDialogue" || screenName == "UIDebugAd")
             {
@@ -103,6 +107,9 @@ public partial class GameHost
         UIShop shop = named["UIShop"].GetComponent<UIShop>();
         shop.gemIapIds = new[] { "gems.small", "gems.medium", "gems.large" };
         shop.gemValues = new[] { 50, 150, 500 };
+        // The editor pause's buttons: back to the editor, and save and leave to the editor menu.
+        Child(named["UIEditorPause"], "ResumeButton", typeof(Button), typeof(StateTransition)).GetComponent<StateTransition>().selection = global::gameState.Editor;
+        Child(named["UIEditorPause"], "ExitButton", typeof(Button), typeof(StateTransition)).GetComponent<StateTransition>().selection = global::gameState.EditorMenu;
 
         foreach (GameObject root in roots)
         {

@@ -87,11 +87,27 @@ namespace UnityEngine
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
+        // The pivot's place relative to its anchors, as Unity lays a rect out in its parent rect.
         public Vector2 anchoredPosition
         {
-            get { return new Vector2(m_LocalPosition.x, m_LocalPosition.y); }
-            set { m_LocalPosition = new Vector3(value.x, value.y, m_LocalPosition.z); }
+            get { Vector2 a = AnchorPoint(); return new Vector2(m_LocalPosition.x - a.x, m_LocalPosition.y - a.y); }
+            set { Vector2 a = AnchorPoint(); m_LocalPosition = new Vector3(a.x + value.x, a.y + value.y, m_LocalPosition.z); }
         }
-        public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
+        public Rect rect
+        {
+            get
+            {
+                Vector2 span = ParentRect().size;
+                Vector2 size = new Vector2(sizeDelta.x + (anchorMax.x - anchorMin.x) * span.x, sizeDelta.y + (anchorMax.y - anchorMin.y) * span.y);
+                return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
+            }
+        }
+        Rect ParentRect() => m_Parent is RectTransform p ? p.rect : Rect.zero;
+        // The anchors' point (blended by the pivot) in the parent's space; 0 for centred anchors in a centred parent.
+        Vector2 AnchorPoint()
+        {
+            Rect r = ParentRect();
+            return new Vector2(r.x + r.width * (anchorMin.x + (anchorMax.x - anchorMin.x) * pivot.x), r.y + r.height * (anchorMin.y + (anchorMax.y - anchorMin.y) * pivot.y));
+        }
     }
 }

@@ -81,9 +81,9 @@ namespace UnityEngine
 
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
         {
-            Vector2 size = rect.sizeDelta, pivot = rect.pivot;
-            Vector3 a = rect.TransformPoint(new Vector3(-pivot.x * size.x, -pivot.y * size.y, 0f));
-            Vector3 b = rect.TransformPoint(new Vector3((1f - pivot.x) * size.x, (1f - pivot.y) * size.y, 0f));
+            Rect r = rect.rect;
+            Vector3 a = rect.TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
+            Vector3 b = rect.TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
             if (cam != null && cam.orthographic) { a = cam.WorldToScreenPoint(a); b = cam.WorldToScreenPoint(b); }
             return screenPoint.x >= Mathf.Min(a.x, b.x) && screenPoint.x <= Mathf.Max(a.x, b.x)
                 && screenPoint.y >= Mathf.Min(a.y, b.y) && screenPoint.y <= Mathf.Max(a.y, b.y);
