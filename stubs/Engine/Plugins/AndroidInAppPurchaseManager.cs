@@ -1,13 +1,13 @@
-// Stand-in for Stan's Assets Android Native billing (AndroidInAppPurchaseManager): the store never loads and nothing is ever bought.
-public class GoogleProductTemplate
+// Stand-in for the Android billing plug-in (AndroidInAppPurchaseManager): the store never loads and nothing is ever bought.
+public class BillingProduct
 {
     public string SKU = "";
     public string LocalizedPrice = "N/A";
 }
 
-public class AndroidInventory
+public class BillingInventory
 {
-    public GoogleProductTemplate GetProductDetails(string SKU) { return new GoogleProductTemplate { SKU = SKU }; }
+    public BillingProduct GetProductDetails(string SKU) { return new BillingProduct { SKU = SKU }; }
     public bool IsProductPurchased(string SKU) { return false; }
 }
 
@@ -17,5 +17,5 @@ public class AndroidInAppPurchaseManager
     public static AndroidInAppPurchaseManager Client { get { return client; } }
 
     public bool IsInventoryLoaded { get { return false; } }
-    public AndroidInventory Inventory { get; } = new AndroidInventory();
+    public BillingInventory Inventory { get; } = new BillingInventory();
 }
