@@ -616,13 +616,13 @@ public class GameState : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The lowest id no WIP or Shared entry and no editor file uses; both share the editor file names.
+	/// The lowest id no listed level and no editor file uses: GetEditorTrackInfo finds an entry by fileId alone.
 	/// </summary>
 	public int GetEmptyFileId()
 	{
 		for (int id = 0; ; id++)
 		{
-			if (!editorLevels.Exists(l => l.fileId == id && (l.type == levelType.WIP || l.type == levelType.Shared))
+			if (!editorLevels.Exists(l => l.fileId == id)
 				&& !File.Exists(persistentDataPath + "/editor_track_" + id.ToString("D6") + ".bytes"))
 				return id;
 		}

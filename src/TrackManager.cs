@@ -2820,9 +2820,7 @@ public class TrackManager : MonoBehaviour
             // character outside the alphabet gives IndexOf -1 and subtracts from the result
             // instead of failing.
             int digit = dict.IndexOf(_levelCode.Substring(length - i - 1, 1));
-            // Goes through float Mathf.Pow, so large powers lose precision. A five-character code
-            // can reach 33^5 - 1 = 39,135,392, which is above the range a float holds exactly.
-            returnVal += Mathf.FloorToInt(digit * Mathf.Pow(dict.Length, i));
+            returnVal += digit * Mathf.RoundToInt(Mathf.Pow(dict.Length, i));
         }
 
         return returnVal;

@@ -193,7 +193,7 @@ class Backend
         File.AppendAllText(Path.Combine(dataDir, "server", _call + ".log"), DateTime.UtcNow.ToString("o") + " " + string.Join("&", fields) + "\n");
     }
 
-    // The game's own code rule (TrackManager.LevelCodeToLevelId / LevelIdToLevelCode), float maths included.
+    // The game's own code rule (TrackManager.LevelCodeToLevelId / LevelIdToLevelCode).
     public static int LevelCodeToLevelId(string _levelCode)
     {
         int length = _levelCode.Length;
@@ -201,7 +201,7 @@ class Backend
         for (int i = 0; i < length; i++)
         {
             int digit = Dict.IndexOf(_levelCode.Substring(length - i - 1, 1));
-            returnVal += (int)Math.Floor(digit * (float)Math.Pow((float)Dict.Length, (float)i));
+            returnVal += digit * (int)Math.Pow(Dict.Length, i);
         }
         return returnVal;
     }
