@@ -114,4 +114,37 @@ public class NetTests
             Assert.False(File.Exists(play.gameData + "/downloaded/" + TrackManager.LevelCodeToLevelId("zzzzz") + ".bytes"));
         }
     }
+
+    // Job 9: past the fourth slot the map offers test level 201 (the test pack); played, it is rated up on the
+    // results, the server counts the vote, and the level is marked tested so the map offers it no more.
+    [Fact]
+    public void ATestLevelIsPlayedRatedCountedByTheServerAndThenMarkedTested()
+    {
+        string gameData;
+        using (Play play = Named("Alice"))
+        {
+            gameData = play.gameData;
+        }
+        // A player who has got past the fourth slot of the path.
+        PlayerPrefs.SetInt("path_button", 4);
+        using (Play play = Named("Alice", gameData))
+        {
+            GameObject badge = play.host.Find("Canvas/UIMap/GoodOrBad");
+            play.WaitFor(() => badge.activeSelf);
+            play.Do("press Canvas/UIMap GoodOrBadButton");
+            play.WaitFor(() => GameState.currentGameState == gameState.Game && GameState.Instance.ball.GetComponent<Ball>().resting);
+            Assert.Contains("parText: Par 3", play.Screen());
+            Shoot(play, 0f, 380f);
+            play.WaitFor(() => play.Screen().Contains("upvotesText: 0"));
+            Assert.True(play.host.Find("Canvas/UIGameOver/rateHolder").activeSelf);
+            play.Do("press Canvas/UIGameOver RateButton 1");
+            play.WaitFor(() => File.Exists(play.serverData + "/server/ratings/201.txt"));
+            Assert.Equal(GameState.Instance.playerId + " 1\n", File.ReadAllText(play.serverData + "/server/ratings/201.txt"));
+            Assert.False(play.host.Find("Canvas/UIGameOver/rateHolder").activeSelf);
+            play.Do("press Canvas/UIGameOver MapButton", "wait 120");
+            Assert.Contains("state: Map", play.Screen());
+            Assert.False(badge.activeSelf);
+            Assert.Equal(201, PlayerPrefs.GetInt("tested_0"));
+        }
+    }
 }
