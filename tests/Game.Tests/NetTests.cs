@@ -147,4 +147,57 @@ public class NetTests
             Assert.Equal(201, PlayerPrefs.GetInt("tested_0"));
         }
     }
+
+    const string Slot = "Canvas/UIEditorMenu/trackSlotsHolder/TrackSlot(Clone)/";
+
+    // Job 15: a level built in the editor, test-played and published (its code shown, its card rated through
+    // /getrating), downloads by that code into another player's fresh game, where a vote on it reaches its card.
+    [Fact]
+    public void ALevelBuiltInTheEditorIsPublishedDownloadedByItsCodeElsewhereAndRatedOnItsCard()
+    {
+        string code, aliceData, serverData;
+        byte[] level;
+        using (Play play = new Play())
+        {
+            play.TapOn("cube EditorMenu");
+            play.Do("press " + Slot + "EditButton PointerDown", "press " + Slot + "EditButton PointerClick", "wait 60",
+                "drag 281 70 540 960 20", "drag 281 70 540 1024 20", "drag 281 70 540 1024 20", "drag 841 70 540 1024 20",
+                "press Canvas/UIEditor TabButtonPressed 2", "drag 71 70 540 776 20", "press Canvas/UIEditorPause Show",
+                "type Canvas/UIEditorPause/levelNameField Long Putt", "press Canvas/UIEditorPause LevelNameInputOnEndEdit Long Putt",
+                "press Canvas/UIEditorPause Share", "press Canvas/UIEditorPause Test");
+            play.WaitFor(() => GameState.currentGameState == gameState.Game && GameState.Instance.ball.GetComponent<Ball>().resting);
+            Shoot(play, 0f, 380f);
+            play.Do("press Canvas/UIGameOver PublishButton", "press Canvas/UIPublish GoLiveButton");
+            play.WaitFor(() => play.Screen().Contains("shareInfoText: Level code is "));
+            code = GameState.Instance.editorLevels[0].levelCode;
+            Assert.Contains("shareInfoText: Level code is " + code.ToUpper(), play.Screen());
+            level = File.ReadAllBytes(play.gameData + "/editor_track_000000.bytes");
+            Assert.Equal(level, File.ReadAllBytes(play.serverData + "/levels/" + TrackManager.LevelCodeToLevelId(code) + ".bytes"));
+            play.Do("press Canvas/UIPublish DoneButton", "press Canvas/UIEditorMenu SelectFilterShared");
+            play.WaitFor(() => play.Screen().Contains(Slot + "upvotesText: 0"));
+            string shown = play.Screen();
+            Assert.Contains(Slot + "nameText: Long Putt", shown);
+            Assert.Contains(Slot + "codeText: " + code.ToUpper(), shown);
+            aliceData = play.gameData;
+            serverData = play.serverData;
+        }
+        using (Play play = new Play(_serverData: serverData))
+        {
+            play.TapOn("cube EditorMenu");
+            play.Do(DownloadDialog, "type Canvas/UIEditorMenu/levelCodeField " + code.ToUpper(), "press Canvas/UIEditorMenu DownloadLevel");
+            play.WaitFor(() => play.Screen().Contains("downloadInfoText: Downloaded"));
+            Assert.Equal(level, File.ReadAllBytes(play.gameData + "/downloaded/" + TrackManager.LevelCodeToLevelId(code) + ".bytes"));
+            play.Do("press " + Slot + "PlayButton PointerDown", "press " + Slot + "PlayButton PointerClick");
+            play.WaitFor(() => GameState.currentGameState == gameState.Game && GameState.Instance.ball.GetComponent<Ball>().resting);
+            Shoot(play, 0f, 380f);
+            play.Do("press Canvas/UIGameOver RateButton 1");
+            play.WaitFor(() => File.Exists(serverData + "/server/ratings/" + TrackManager.LevelCodeToLevelId(code) + ".txt"));
+        }
+        using (Play play = new Play(_gameData: aliceData, _serverData: serverData))
+        {
+            play.TapOn("cube EditorMenu");
+            play.Do("press Canvas/UIEditorMenu SelectFilterShared");
+            play.WaitFor(() => play.Screen().Contains(Slot + "upvotesText: 1"));
+        }
+    }
 }
