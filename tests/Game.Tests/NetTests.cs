@@ -200,4 +200,29 @@ public class NetTests
             play.WaitFor(() => play.Screen().Contains(Slot + "upvotesText: 1"));
         }
     }
+
+    // Job 21: a finished course's replay is saved (the shot's path up to the hole) and uploaded; the server keeps
+    // the same file under the course and the player. (Its playback as a ghost is in the tournament test.)
+    [Fact]
+    public void AFinishedRoundsReplayIsSavedAndTheServerStoresIt()
+    {
+        using (Play play = Named("Alice"))
+        {
+            play.WaitFor(() => File.Exists(play.gameData + "/downloaded/101.jpg"));
+            play.TapOn("map course 1");
+            play.WaitFor(() => GameState.currentGameState == gameState.Game && GameState.Instance.ball.GetComponent<Ball>().resting);
+            Shoot(play, 0f, 380f);
+            Assert.Contains("state: GameOver", play.Screen());
+            string saved = play.gameData + "/replay/replay_000101.bytes";
+            string stored = play.serverData + "/server/replays/101_" + GameState.Instance.playerId + "_0.bytes";
+            play.WaitFor(() => File.Exists(stored));
+            Assert.Equal(File.ReadAllBytes(saved), File.ReadAllBytes(stored));
+            TrackManager.Playthrough replay = new TrackManager.Playthrough();
+            Assert.True(replay.LoadFromFile(saved));
+            Assert.Equal((101, 1, GameState.Instance.playerId), (replay.levelCode, replay.strokes, replay.playerId));
+            Assert.Equal(TrackManager.CalculateMD5(play.gameData + "/downloaded/101.bytes"), replay.levelHash);
+            Assert.True(replay.events.Count > 2);
+            Assert.True(Vector3.Distance(replay.events[replay.events.Count - 1].playerPos, GameState.Instance.ball.transform.position) < 0.3f);
+        }
+    }
 }
