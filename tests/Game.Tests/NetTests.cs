@@ -150,6 +150,20 @@ public class NetTests
 
     const string Slot = "Canvas/UIEditorMenu/trackSlotsHolder/TrackSlot(Clone)/";
 
+    // A new level (three tiles, a hole, the start) built in the editor, named, test-played into the hole, then Go Live.
+    static void BuildTestAndPublish(Play _play)
+    {
+        _play.TapOn("cube EditorMenu");
+        _play.Do("press " + Slot + "EditButton PointerDown", "press " + Slot + "EditButton PointerClick", "wait 60",
+            "drag 281 70 540 960 20", "drag 281 70 540 1024 20", "drag 281 70 540 1024 20", "drag 841 70 540 1024 20",
+            "press Canvas/UIEditor TabButtonPressed 2", "drag 71 70 540 776 20", "press Canvas/UIEditorPause Show",
+            "type Canvas/UIEditorPause/levelNameField Long Putt", "press Canvas/UIEditorPause LevelNameInputOnEndEdit Long Putt",
+            "press Canvas/UIEditorPause Share", "press Canvas/UIEditorPause Test");
+        _play.WaitFor(() => GameState.currentGameState == gameState.Game && GameState.Instance.ball.GetComponent<Ball>().resting);
+        Shoot(_play, 0f, 380f);
+        _play.Do("press Canvas/UIGameOver PublishButton", "press Canvas/UIPublish GoLiveButton");
+    }
+
     // Job 15: a level built in the editor, test-played and published (its code shown, its card rated through
     // /getrating), downloads by that code into another player's fresh game, where a vote on it reaches its card.
     [Fact]
@@ -159,15 +173,7 @@ public class NetTests
         byte[] level;
         using (Play play = new Play())
         {
-            play.TapOn("cube EditorMenu");
-            play.Do("press " + Slot + "EditButton PointerDown", "press " + Slot + "EditButton PointerClick", "wait 60",
-                "drag 281 70 540 960 20", "drag 281 70 540 1024 20", "drag 281 70 540 1024 20", "drag 841 70 540 1024 20",
-                "press Canvas/UIEditor TabButtonPressed 2", "drag 71 70 540 776 20", "press Canvas/UIEditorPause Show",
-                "type Canvas/UIEditorPause/levelNameField Long Putt", "press Canvas/UIEditorPause LevelNameInputOnEndEdit Long Putt",
-                "press Canvas/UIEditorPause Share", "press Canvas/UIEditorPause Test");
-            play.WaitFor(() => GameState.currentGameState == gameState.Game && GameState.Instance.ball.GetComponent<Ball>().resting);
-            Shoot(play, 0f, 380f);
-            play.Do("press Canvas/UIGameOver PublishButton", "press Canvas/UIPublish GoLiveButton");
+            BuildTestAndPublish(play);
             play.WaitFor(() => play.Screen().Contains("shareInfoText: Level code is "));
             code = GameState.Instance.editorLevels[0].levelCode;
             Assert.Contains("shareInfoText: Level code is " + code.ToUpper(), play.Screen());
@@ -223,6 +229,51 @@ public class NetTests
             Assert.Equal(TrackManager.CalculateMD5(play.gameData + "/downloaded/101.bytes"), replay.levelHash);
             Assert.True(replay.events.Count > 2);
             Assert.True(Vector3.Distance(replay.events[replay.events.Count - 1].playerPos, GameState.Instance.ball.transform.position) < 0.3f);
+        }
+    }
+
+    // Rules: a publish that can't reach the server shows the error with its OK button, which leads back to the
+    // results; the level stays unpublished (no code, still in My levels).
+    [Fact]
+    public void APublishWithoutTheServerShowsTheErrorAndKeepsTheLevelUnpublished()
+    {
+        using (Play play = new Play(false))
+        {
+            BuildTestAndPublish(play);
+            play.WaitFor(() => play.Screen().Contains("shareInfoText: Error: "));
+            Assert.True(play.host.Find("Canvas/UIPublish/errorOkButton").activeSelf);
+            Assert.False(play.host.Find("Canvas/UIPublish/successUI").activeSelf);
+            play.Do("press Canvas/UIPublish UploadErrorOKButton");
+            Assert.Contains("state: GameOver", play.Screen());
+            Assert.Equal((levelType.WIP, ""), (GameState.Instance.editorLevels[0].type, GameState.Instance.editorLevels[0].levelCode));
+        }
+    }
+
+    // Rules: the rank request fails both without the server and when the server no longer knows the tournament
+    // (a "fail" reply); either way the screen says so and shows no rank.
+    [Fact]
+    public void TheTournamentRankSaysNoConnectionOfflineAndOnAFailReply()
+    {
+        string gameData, serverData;
+        using (Play play = Named("Alice"))
+        {
+            gameData = play.gameData;
+            serverData = play.serverData;
+        }
+        using (Play play = new Play(false, gameData))
+        {
+            play.TapOn("cube Map");
+            play.Do("press Canvas/UIMap TournamentButton");
+            play.WaitFor(() => play.Screen().Contains("infoText: No internet connection."));
+            Assert.Contains("positionText: N/A", play.Screen());
+        }
+        File.WriteAllText(serverData + "/tournament.txt", "2 102 72 n3wt0r");
+        using (Play play = new Play(_gameData: gameData, _serverData: serverData))
+        {
+            play.TapOn("cube Map");
+            play.Do("press Canvas/UIMap TournamentButton");
+            play.WaitFor(() => play.Screen().Contains("infoText: No internet connection."));
+            Assert.EndsWith("tid=1&secret=k7r2p9\n", File.ReadAllText(serverData + "/server/tpos.log"));
         }
     }
 }
