@@ -42,16 +42,23 @@ public partial class GameHost
         Resources.Register(_path, _prefab);
     }
 
+    // Walls give back most of the ball's speed; the floor keeps the default friction.
+    static readonly PhysicMaterial wallMaterial = new PhysicMaterial("Wall") { bounciness = 0.9f };
+
     // A one-unit tile of floor with a low wall (a cap) on each side; caps where two tiles meet are removed.
     static GameObject Tile(string _name, float _slope = 0f)
     {
         GameObject root = Root(_name, "Track");
         GameObject floor = Part(root, "Floor", new Vector3(0, -0.05f, 0), new Vector3(1, 0.1f, 1), "Floor");
         floor.transform.localRotation = Quaternion.Euler(_slope, 0, 0);
-        Part(root, "CapN", new Vector3(0, 0.1f, 0.5f), new Vector3(1, 0.2f, 0.04f), "Wall", "Cap");
-        Part(root, "CapS", new Vector3(0, 0.1f, -0.5f), new Vector3(1, 0.2f, 0.04f), "Wall", "Cap");
-        Part(root, "CapE", new Vector3(0.5f, 0.1f, 0), new Vector3(0.04f, 0.2f, 1), "Wall", "Cap");
-        Part(root, "CapW", new Vector3(-0.5f, 0.1f, 0), new Vector3(0.04f, 0.2f, 1), "Wall", "Cap");
+        foreach (GameObject cap in new[] {
+            Part(root, "CapN", new Vector3(0, 0.1f, 0.5f), new Vector3(1, 0.2f, 0.04f), "Wall", "Cap"),
+            Part(root, "CapS", new Vector3(0, 0.1f, -0.5f), new Vector3(1, 0.2f, 0.04f), "Wall", "Cap"),
+            Part(root, "CapE", new Vector3(0.5f, 0.1f, 0), new Vector3(0.04f, 0.2f, 1), "Wall", "Cap"),
+            Part(root, "CapW", new Vector3(-0.5f, 0.1f, 0), new Vector3(0.04f, 0.2f, 1), "Wall", "Cap") })
+        {
+            cap.GetComponent<BoxCollider>().sharedMaterial = wallMaterial;
+        }
         return root;
     }
 
@@ -100,7 +107,7 @@ public partial class GameHost
         foreach (string name in new[] { "MapHole", "MapChest" })
         {
             GameObject mapSlot = Root(name);
-            mapSlot.layer = LayerMask.NameToLayer("UI");
+            mapSlot.layer = LayerMask.NameToLayer("TransparentFX");
             mapSlot.AddComponent<BoxCollider>().size = new Vector3(1, 0.5f, 1);
             mapSlot.AddComponent<MapLevel>().isChest = name == "MapChest";
             Register(GameState.prefabsPath + name, mapSlot);
@@ -155,9 +162,14 @@ public partial class GameHost
     public static GameObject BallPrefab()
     {
         GameObject ball = Root("Bunny", "Ball");
+        // Heavy enough that a full pull (an impulse of 100) rolls about eight tiles; it slides
+        // (rotation frozen), so half the floor's friction and the drag slow it.
         Rigidbody rb = ball.AddComponent<Rigidbody>();
+        rb.mass = 10f;
         rb.drag = 0.5f;
-        ball.AddComponent<SphereCollider>().radius = 0.1f;
+        SphereCollider sphere = ball.AddComponent<SphereCollider>();
+        sphere.radius = 0.1f;
+        sphere.sharedMaterial = new PhysicMaterial("Ball") { dynamicFriction = 0f, staticFriction = 0f, bounciness = 0.5f };
         GameObject body = Part(ball, "Body", Vector3.zero, Vector3.one * 0.2f, _collider: false);
         Ball script = ball.AddComponent<Ball>();
         script.rb = rb;

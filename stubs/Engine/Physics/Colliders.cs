@@ -1,4 +1,5 @@
-// Stand-in for Unity's Collider, BoxCollider, SphereCollider, MeshCollider and PhysicMaterial: shapes are world AABBs or spheres.
+// Stand-in for Unity's Collider, BoxCollider, SphereCollider, MeshCollider and PhysicMaterial: shapes are world AABBs or spheres;
+// a box is also an oriented box against spheres and rays (tracks are turned -30 degrees in play).
 
 namespace UnityEngine
 {
@@ -51,6 +52,15 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
         internal override Bounds Box => TransformBounds(transform, new Bounds(center, size));
+
+        // The box in world space: its centre, rotation and half size (no shear).
+        internal void Oriented(out Vector3 c, out Quaternion q, out Vector3 half)
+        {
+            c = transform.TransformPoint(center);
+            q = transform.rotation;
+            Vector3 s = Vector3.Scale(size, transform.lossyScale);
+            half = new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z)) * 0.5f;
+        }
     }
 
     public class SphereCollider : Collider

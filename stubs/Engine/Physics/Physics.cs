@@ -112,6 +112,15 @@ namespace UnityEngine
                 return true;
             }
             Bounds box = c.bounds;
+            Quaternion q = Quaternion.identity;
+            if (c is BoxCollider bc)
+            {
+                bc.Oriented(out Vector3 bcc, out q, out Vector3 half);
+                Quaternion iq = Quaternion.Inverse(q);
+                o = iq * (o - bcc);
+                d = iq * d;
+                box = new Bounds(Vector3.zero, half * 2f);
+            }
             Vector3 mn = box.min, mx = box.max;
             float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
             int axis = -1; float sign = 0f;
@@ -130,6 +139,7 @@ namespace UnityEngine
             if (axis < 0 || tmin > tmax || tmin < 0f) return false;
             t = tmin;
             n[axis] = sign;
+            n = q * n;
             return true;
         }
 
@@ -157,11 +167,11 @@ namespace UnityEngine
                 p = b.SphereCenter + n * b.SphereRadius;
                 return a.SphereRadius + b.SphereRadius - m;
             }
-            if (a.IsSphere) return SphereBox(a.SphereCenter, a.SphereRadius, Box(b), out n, out p);
+            if (a.IsSphere) return b is BoxCollider bb ? SphereObb(a.SphereCenter, a.SphereRadius, bb, out n, out p) : SphereBox(a.SphereCenter, a.SphereRadius, Box(b), out n, out p);
             Bounds A = Box(a);
             if (b.IsSphere)
             {
-                float s = SphereBox(b.SphereCenter, b.SphereRadius, A, out n, out p);
+                float s = a is BoxCollider ab ? SphereObb(b.SphereCenter, b.SphereRadius, ab, out n, out p) : SphereBox(b.SphereCenter, b.SphereRadius, A, out n, out p);
                 p -= n * s;
                 n = -n;
                 return s;
@@ -177,6 +187,16 @@ namespace UnityEngine
             }
             p = Vector3.Max(B.min, Vector3.Min(B.max, A.center));
             return best;
+        }
+
+        // The sphere against the box in the box's own frame, turned back to the world.
+        static float SphereObb(Vector3 c, float r, BoxCollider b, out Vector3 n, out Vector3 p)
+        {
+            b.Oriented(out Vector3 bc, out Quaternion q, out Vector3 half);
+            float d = SphereBox(Quaternion.Inverse(q) * (c - bc), r, new Bounds(Vector3.zero, half * 2f), out n, out p);
+            n = q * n;
+            p = bc + q * p;
+            return d;
         }
 
         static float SphereBox(Vector3 c, float r, Bounds b, out Vector3 n, out Vector3 p)
