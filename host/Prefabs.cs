@@ -127,7 +127,7 @@ public partial class GameHost
         line.AddComponent<LeaderboardLine>();
         Register(GameState.prefabsPath + "LeaderboardLine", line);
 
-        GameObject floorPlane = Part(Root("FloorPlane"), "Plane", new Vector3(0, -0.15f, 0), new Vector3(1, 0.1f, 1), "Floor").transform.parent.gameObject;
+        GameObject floorPlane = Part(Root("FloorPlane"), "Plane", new Vector3(0, -0.15f, 0), new Vector3(1, 0.1f, 1), "Floor", "OutOfBounds").transform.parent.gameObject;
         floorPlane.transform.GetChild(0).gameObject.AddComponent<VDColorHandler>();
         floorPlane.AddComponent<VDColorHandler>();
         Register(GameState.prefabsPath + "FloorPlane", floorPlane);

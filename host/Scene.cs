@@ -46,7 +46,9 @@ public partial class GameHost
         ball.name = "Ball";
         named["ball"] = ball;
 
+        // The ground lies below the tracks; a ball that lands on it is out of bounds.
         GameObject floor = Add(Root("Floor"));
+        floor.transform.position = new Vector3(0, -0.5f, 0);
         floor.AddComponent<FloorAO>().floorSample = new GameObject("FloorSample");
         floor.GetComponent<FloorAO>().floorSample.transform.SetParent(floor.transform, false);
         named["floor"] = floor;
@@ -87,6 +89,12 @@ public partial class GameHost
                 screen.SetActive(false);
             }
         }
+        // The aim circle round the ball: a press inside it aims, outside it turns the camera.
+        GameObject dottedCircle = Child(canvas, "DottedCircle", typeof(Image));
+        dottedCircle.GetComponent<RectTransform>().sizeDelta = new Vector2(500, 500);
+        named["dottedCircle"] = dottedCircle;
+        // The pause screen's resume button: a StateTransition back to play.
+        Child(named["UIPause"], "ResumeButton", typeof(Button), typeof(StateTransition)).GetComponent<StateTransition>().selection = global::gameState.Game;
         GameObject menuCamera = new GameObject("MenuCamera");
         menuCamera.transform.position = stage.transform.position + new Vector3(0, 2.5f, -5f);
         menuCamera.transform.rotation = Quaternion.Euler(20, 0, 0);

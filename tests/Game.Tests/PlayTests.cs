@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class PlayTests
+{
+    // A course file as the editor saves it (version 8), on the server; pieces one tile apart, by tile column and row.
+    static void Course(Play _play, int _id, int _mode, params (string name, int x, int z)[] _pieces)
+    {
+        string dir = Path.Combine(_play.serverData, "levels");
+        File.WriteAllBytes(Path.Combine(dir, _id + ".jpg"), new byte[] { 1 });
+        using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(dir, _id + ".bytes"))))
+        {
+            w.Write(8); w.Write(_mode); w.Write("Course " + _id); w.Write(0); w.Write(""); w.Write(1); w.Write(0);
+            w.Write(_pieces.Length);
+            for (int i = 0; i < _pieces.Length; i++)
+            {
+                bool track = _pieces[i].name.StartsWith("Tile") || _pieces[i].name == "Hole";
+                w.Write(i); w.Write(track ? 0 : 2); w.Write(_pieces[i].name);
+                foreach (float f in new float[] { _pieces[i].x, 0, _pieces[i].z, 0, 0, 0, 1, 1, 1, 1 }) w.Write(f);
+                w.Write(false);
+            }
+        }
+    }
+
+    // Four tiles in a row from the start to the hole.
+    static readonly (string, int, int)[] straight = { ("Tile03", 0, 0), ("Tile01", 0, 1), ("Tile01", 0, 2), ("Hole", 0, 3) };
+
+    // A new player on the map, named.
+    static Play OnMap()
+    {
+        Play play = new Play();
+        play.TapOn("cube Map");
+        play.WaitFor(() => play.Screen().Contains("map course 1") && play.Screen().Contains("[UIChangeName]"));
+        play.Do("type Canvas/UIChangeName/nameField Alice", "press Canvas/UIChangeName Change", "press Canvas/UIDialogue okClick");
+        return play;
+    }
+
+    // Taps a course until it is in play (the first tap downloads a missing one).
+    static void PlayCourse(Play _play, int _number)
+    {
+        _play.TapOn("map course " + _number);
+        if (!_play.Screen().Contains("state: Game"))
+        {
+            _play.WaitFor(() => File.Exists(_play.gameData + "/downloaded/" + TrackManager.Instance.inGameTracks[_number - 1].trackId + ".jpg"));
+            _play.TapOn("map course " + _number);
+        }
+        Assert.Contains("state: Game", _play.Screen());
+        _play.WaitFor(() => GameState.Instance.ball.GetComponent<Ball>().resting);
+    }
+
+    // A pull from the screen centre that sends the ball along the course's _angle (0 up the rows, 90 along the
+    // columns; the course is turned -30 degrees in play and the camera's yaw turns the shot), then the ball's roll.
+    static void Shoot(Play _play, float _angle, float _pull)
+    {
+        float a = (_angle - 30f - GameState.Instance.mainCamera.GetComponent<MainCamera>().GetCameraYAngle()) * Mathf.Deg2Rad;
+        _play.Do(FormattableString.Invariant($"drag 540 960 {540 - Mathf.Sin(a) * _pull} {960 - Mathf.Cos(a) * _pull}"));
+        _play.WaitFor(() => GameState.Instance.ball.GetComponent<Ball>().resting || GameState.currentGameState != gameState.Game);
+    }
+
+    static Vector3 BallPos => GameState.Instance.ball.transform.position;
+
+    [Fact]
+    public void MapPlaysAnUnlockedCourseDownloadedWhenMissingAndALockedOneSaysSo()
+    {
+        using (Play play = OnMap())
+        {
+            Course(play, 101, 0, straight);
+            play.TapOn("map course 2 (locked)");
+            Assert.Contains("Course Locked!", play.Screen());
+            play.Do("press Canvas/UIDialogue okClick");
+            play.TapOn("map course 1");
+            Assert.DoesNotContain("state: Game", play.Screen());
+            play.WaitFor(() => File.Exists(play.gameData + "/downloaded/101.bytes"));
+            PlayCourse(play, 1);
+            string shown = play.Screen();
+            Assert.Contains("parText: Par 2", shown);
+            Assert.Contains("timerText: 12.5s", shown);
+            Assert.Equal(0f, Vector3.Distance(BallPos, new Vector3(0, 0.1f, 0)), 2);
+        }
+    }
+}
