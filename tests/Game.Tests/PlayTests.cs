@@ -80,4 +80,41 @@ public class PlayTests
             Assert.Equal(0f, Vector3.Distance(BallPos, new Vector3(0, 0.1f, 0)), 2);
         }
     }
+
+    [Fact]
+    public void AimShootTurnAndZoomTheCameraAndADeathOrAFallPutsTheBallBackAtTheLastShot()
+    {
+        using (Play play = OnMap())
+        {
+            Course(play, 101, 0, ("Tile03", 0, 0), ("Tile01", 0, 1), ("Tile01", 1, 1), ("Spikes", 1, 1), ("Tile01", 0, 2), ("Spring", 0, 2));
+            PlayCourse(play, 1);
+            Transform cam = GameState.Instance.mainCamera.transform;
+            // A drag round the screen's edge, outside the aim circle, turns the camera about the ball.
+            play.Do("drag 540 1500 1000 960");
+            Assert.InRange(cam.eulerAngles.y, 30f, 330f);
+            // Two fingers spreading apart zoom in.
+            float far = Vector3.Distance(cam.position, BallPos);
+            for (int i = 1; i <= 10; i++)
+            {
+                Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(440 - 20 * i, 1400), deltaPosition = new Vector2(-20, 0), phase = TouchPhase.Moved },
+                    new Touch { fingerId = 1, position = new Vector2(640 + 20 * i, 1400), deltaPosition = new Vector2(20, 0), phase = TouchPhase.Moved });
+                EngineLoop.Frame();
+            }
+            Input.SetTouches();
+            play.Do("tap 540 1700", "wait 60");
+            Assert.True(Vector3.Distance(cam.position, BallPos) < far - 2f, "zoom " + far + " -> " + Vector3.Distance(cam.position, BallPos));
+
+            // Up one tile, then into the spikes, then onto the spring that throws the ball off the course.
+            Shoot(play, 0f, 200f);
+            Vector3 lastShot = BallPos;
+            Assert.InRange(lastShot.z, 0.6f, 1.2f);
+            Shoot(play, 90f, 300f);
+            Assert.Equal(1, GameState.Instance.deathsCount);
+            Assert.True(Vector3.Distance(BallPos, lastShot) < 0.05f, "after the spikes " + BallPos);
+            Shoot(play, 0f, 300f);
+            Assert.Equal(2, GameState.Instance.deathsCount);
+            Assert.True(Vector3.Distance(BallPos, lastShot) < 0.05f, "after the fall " + BallPos);
+            Assert.Contains("shotsCountText: 3", play.Screen());
+        }
+    }
 }
