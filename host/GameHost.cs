@@ -227,8 +227,13 @@ public partial class GameHost
         return index > 0 ? _t.name + "#" + index : _t.name;
     }
 
+    // The player closes the game: the scripts hear OnApplicationQuit, as Unity sends it.
     public void Quit()
     {
         EngineLoop.Frame();
+        foreach (GameObject go in EngineLoop.Active<MonoBehaviour>().Select(b => b.gameObject).Distinct().ToList())
+        {
+            go.SendMessage("OnApplicationQuit", null, SendMessageOptions.DontRequireReceiver);
+        }
     }
 }

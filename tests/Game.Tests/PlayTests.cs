@@ -24,13 +24,11 @@ public class PlayTests
         }
     }
 
-    // Four tiles in a row from the start to the hole.
-    static readonly (string, int, int)[] straight = { ("Tile03", 0, 0), ("Tile01", 0, 1), ("Tile01", 0, 2), ("Hole", 0, 3) };
-
-    // A new player on the map, named.
-    static Play OnMap()
+    // A new player on the map, named; _server changes the server's data before the pack comes.
+    static Play OnMap(Action<Play> _server = null)
     {
         Play play = new Play();
+        _server?.Invoke(play);
         play.TapOn("cube Map");
         play.WaitFor(() => play.Screen().Contains("map course 1") && play.Screen().Contains("[UIChangeName]"));
         play.Do("type Canvas/UIChangeName/nameField Alice", "press Canvas/UIChangeName Change", "press Canvas/UIDialogue okClick");
@@ -66,10 +64,12 @@ public class PlayTests
     {
         using (Play play = OnMap())
         {
-            Course(play, 101, 0, straight);
             play.TapOn("map course 2 (locked)");
             Assert.Contains("Course Locked!", play.Screen());
             play.Do("press Canvas/UIDialogue okClick");
+            // The pack's courses come with it; one that failed to come is fetched on the first tap.
+            play.WaitFor(() => File.Exists(play.gameData + "/downloaded/105.jpg"));
+            File.Delete(play.gameData + "/downloaded/101.bytes");
             play.TapOn("map course 1");
             Assert.DoesNotContain("state: Game", play.Screen());
             play.WaitFor(() => File.Exists(play.gameData + "/downloaded/101.bytes"));
@@ -84,9 +84,8 @@ public class PlayTests
     [Fact]
     public void AimShootTurnAndZoomTheCameraAndADeathOrAFallPutsTheBallBackAtTheLastShot()
     {
-        using (Play play = OnMap())
+        using (Play play = OnMap(p => Course(p, 101, 0, ("Tile03", 0, 0), ("Tile01", 0, 1), ("Tile01", 1, 1), ("Spikes", 1, 1), ("Tile01", 0, 2), ("Spring", 0, 2))))
         {
-            Course(play, 101, 0, ("Tile03", 0, 0), ("Tile01", 0, 1), ("Tile01", 1, 1), ("Spikes", 1, 1), ("Tile01", 0, 2), ("Spring", 0, 2));
             PlayCourse(play, 1);
             Transform cam = GameState.Instance.mainCamera.transform;
             // A drag round the screen's edge, outside the aim circle, turns the camera about the ball.
@@ -115,6 +114,36 @@ public class PlayTests
             Assert.Equal(2, GameState.Instance.deathsCount);
             Assert.True(Vector3.Distance(BallPos, lastShot) < 0.05f, "after the fall " + BallPos);
             Assert.Contains("shotsCountText: 3", play.Screen());
+        }
+    }
+
+    [Fact]
+    public void FinishingACourseGivesItsGoalsStarsAndGemsAndUnlocksTheNext()
+    {
+        string gameData;
+        using (Play play = OnMap())
+        {
+            PlayCourse(play, 1);
+            Shoot(play, 0f, 400f);
+            string results = play.Screen();
+            Assert.Contains("state: GameOver", results);
+            Assert.Contains("Course Complete!", results);
+            Assert.Contains("Shots: 1 / par 2", results);
+            Assert.Contains("3/3 stars", results);
+            play.Do("press Canvas/UIGameOver MapButton", "wait 120");
+            string map = play.Screen();
+            Assert.Contains("map course 2 at", map);
+            Assert.Contains("map course 3 (locked)", map);
+            Assert.Contains("gemsText: 3", map);
+            Assert.Contains("Canvas/UIInfo/starsText: 3/12", map);
+            gameData = play.gameData;
+        }
+        using (Play again = new Play(_gameData: gameData))
+        {
+            again.TapOn("cube Map");
+            again.WaitFor(() => again.Screen().Contains("map course 2 at"));
+            Assert.Contains("gemsText: 3", again.Screen());
+            Assert.Equal(1, PlayerPrefs.GetInt("path_button"));
         }
     }
 }
