@@ -146,4 +146,37 @@ public class PlayTests
             Assert.Equal(1, PlayerPrefs.GetInt("path_button"));
         }
     }
+
+    [Fact]
+    public void PauseResumesLeavesToTheMapAndSkipsACourseForThreeGems()
+    {
+        using (Play play = OnMap())
+        {
+            PlayCourse(play, 1);
+            play.Do("press Canvas/UIGame PauseButton");
+            string paused = play.Screen();
+            Assert.Contains("state: Paused", paused);
+            Assert.Contains("Course Type: Time Attack", paused);
+            Assert.Contains("finish in 2 or less shots", paused);
+            play.Do("press Canvas/UIPause SkipLevelButton");
+            Assert.Contains("You need 3 gems to skip this level.", play.Screen());
+            play.Do("press Canvas/UIDialogue okClick", "press Canvas/UIPause/ResumeButton onClick");
+            Assert.Contains("state: Game", play.Screen());
+            Shoot(play, 0f, 400f);
+            play.Do("press Canvas/UIGameOver MapButton", "wait 120");
+            Assert.Contains("gemsText: 3", play.Screen());
+
+            PlayCourse(play, 2);
+            play.Do("press Canvas/UIGame PauseButton", "press Canvas/UIPause MenuButton");
+            Assert.Contains("state: Map", play.Screen());
+            Assert.Contains("map course 3 (locked)", play.Screen());
+            PlayCourse(play, 2);
+            play.Do("press Canvas/UIGame PauseButton", "press Canvas/UIPause SkipLevelButton", "wait 120");
+            string map = play.Screen();
+            Assert.Contains("state: Map", map);
+            Assert.Contains("map course 3 at", map);
+            Assert.Contains("gemsText: 0", map);
+            Assert.Equal(2, GameState.currentPathButton);
+        }
+    }
 }
