@@ -179,4 +179,36 @@ public class PlayTests
             Assert.Equal(2, GameState.currentPathButton);
         }
     }
+
+    [Fact]
+    public void OpeningTheChestAtTheEndOfThePathBringsTheNextPackOfCourses()
+    {
+        string gameData;
+        using (Play play = OnMap())
+        {
+            // Pack 1 played through: its five courses open and the chest after them reached, its time up.
+            play.WaitFor(() => play.Screen().Contains("map chest"));
+            TrackManager.Instance.inGameTracks.ForEach(t => t.unlocked = true);
+            GameState.currentPathButton = 5;
+            GameState.Instance.WriteTimestamp("unbiasedmain", DateTime.UtcNow.AddMinutes(-1));
+            GameState.Instance.SaveBase();
+            gameData = play.gameData;
+        }
+        using (Play play = new Play(_gameData: gameData))
+        {
+            play.TapOn("cube Map");
+            Assert.Contains("map course 5 at", play.Screen());
+            play.TapOn("map chest");
+            for (int i = 0; i < 10 && !play.Screen().Contains("state: Map"); i++)
+            {
+                play.Do("press Canvas/UIOpenChest Open", "wait 60");
+            }
+            play.WaitFor(() => play.Screen().Contains("map course 6 at"));
+            string map = play.Screen();
+            Assert.Contains("map course 7 (locked)", map);
+            Assert.Equal(6, GameState.currentPathButton);
+            Assert.Contains(2, TrackManager.Instance.inGamePacks);
+            Assert.True(File.Exists(play.gameData + "/downloaded/107.bytes"));
+        }
+    }
 }
