@@ -211,4 +211,82 @@ public class PlayTests
             Assert.True(File.Exists(play.gameData + "/downloaded/107.bytes"));
         }
     }
+
+    // Goals are won once each: par (shots), time from the first shot (Time Attack), every carrot (Pick Them All);
+    // only newly won ones add stars and gems.
+    [Fact]
+    public void GoalsForParTimeAndCarrotsAreWonOnceEach()
+    {
+        using (Play play = OnMap())
+        {
+            PlayCourse(play, 1);
+            Shoot(play, 0f, 150f);
+            play.Do("wait 800");
+            Shoot(play, 0f, 500f);
+            Assert.Contains("Shots: 2 / par 2", play.Screen());
+            Assert.Contains("2/3 stars", play.Screen());
+            Assert.Equal(new[] { true, true, false }, TrackManager.Instance.GetInGameTrackWithId(101).goalUnlocked);
+            play.Do("press Canvas/UIGameOver RetryButton");
+            play.WaitFor(() => GameState.Instance.ball.GetComponent<Ball>().resting);
+            Shoot(play, 0f, 150f);
+            Shoot(play, 0f, 150f);
+            Shoot(play, 0f, 500f);
+            Assert.Contains("Shots: 3 / par 2", play.Screen());
+            Assert.Contains("3/3 stars", play.Screen());
+            play.Do("press Canvas/UIGameOver MapButton", "wait 120");
+            Assert.Contains("gemsText: 3", play.Screen());
+            Assert.Contains("Canvas/UIInfo/starsText: 3/12", play.Screen());
+        }
+        // A Pick Them All course with a carrot behind the start.
+        using (Play play = OnMap(p => Course(p, 101, 1, ("Tile01", 0, -1), ("Coin", 0, -1), ("Tile03", 0, 0), ("Tile01", 0, 1), ("Coin", 0, 1),
+            ("Tile01", 0, 2), ("Coin", 0, 2), ("Hole", 0, 3))))
+        {
+            PlayCourse(play, 1);
+            Shoot(play, 0f, 500f);
+            Assert.Contains("2/3 stars", play.Screen());
+            play.Do("press Canvas/UIGameOver RetryButton");
+            play.WaitFor(() => GameState.Instance.ball.GetComponent<Ball>().resting);
+            Shoot(play, 180f, 200f);
+            Assert.Contains("carrotText: 1/3", play.Screen());
+            Shoot(play, 0f, 600f);
+            Assert.Contains("3/3 stars", play.Screen());
+        }
+    }
+
+    // Only a course finished from the player's own slot opens the next one; after the fifth course comes the
+    // path chest, which starts its timer when reached.
+    [Fact]
+    public void ThePathUnlocksStepByStepFromThePlayersSlot()
+    {
+        string gameData;
+        using (Play play = OnMap())
+        {
+            PlayCourse(play, 1);
+            Shoot(play, 0f, 400f);
+            play.Do("press Canvas/UIGameOver MapButton", "wait 120");
+            PlayCourse(play, 1);
+            Shoot(play, 0f, 400f);
+            play.Do("press Canvas/UIGameOver MapButton", "wait 120");
+            Assert.Contains("map course 2 at", play.Screen());
+            Assert.Contains("map course 3 (locked)", play.Screen());
+            Assert.Equal(1, GameState.currentPathButton);
+            Assert.Equal(3, GameState.gemsCount);
+            // On to the fifth course.
+            TrackManager.Instance.inGameTracks.ForEach(t => t.unlocked = true);
+            GameState.currentPathButton = 4;
+            GameState.Instance.SaveBase();
+            gameData = play.gameData;
+        }
+        using (Play play = new Play(_gameData: gameData))
+        {
+            play.TapOn("cube Map");
+            Assert.Contains("map chest (locked)", play.Screen());
+            PlayCourse(play, 5);
+            play.Do("press Canvas/UIGame PauseButton", "press Canvas/UIPause SkipLevelButton", "wait 120");
+            Assert.Contains("map chest at", play.Screen());
+            Assert.Equal(5, GameState.currentPathButton);
+            Assert.InRange((GameState.Instance.timeOfMainChest - DateTime.UtcNow).TotalMinutes, 119, 120);
+            Assert.False(GameState.pathChestOpened);
+        }
+    }
 }
