@@ -39,6 +39,9 @@ public partial class GameHost
             case "drag":
                 Drag(Float(words[1]), Float(words[2]), Float(words[3]), Float(words[4]), words.Length > 5 ? int.Parse(words[5]) : 10);
                 break;
+            case "pinch":
+                Pinch(Float(words[1]), Float(words[2]), Float(words[3]), Float(words[4]), words.Length > 5 ? int.Parse(words[5]) : 10);
+                break;
             case "press":
                 Press(words[1], words.Length > 2 ? words[2] : "onClick", words.Length > 3 ? string.Join(" ", words.Skip(3)) : null);
                 break;
@@ -75,6 +78,21 @@ public partial class GameHost
             EngineLoop.Frame();
         }
         Input.SetMouseButton(0, false);
+        EngineLoop.Frame();
+    }
+
+    // Two fingers either side of X Y, their distance going from the first value to the second, then lifted.
+    public void Pinch(float _x, float _y, float _from, float _to, int _frames)
+    {
+        for (int i = 0; i <= _frames; i++)
+        {
+            float half = Mathf.Lerp(_from, _to, (float)i / _frames) / 2f, step = i == 0 ? 0f : (_to - _from) / _frames / 2f;
+            TouchPhase phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved;
+            Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(_x - half, _y), deltaPosition = new Vector2(-step, 0), phase = phase },
+                new Touch { fingerId = 1, position = new Vector2(_x + half, _y), deltaPosition = new Vector2(step, 0), phase = phase });
+            EngineLoop.Frame();
+        }
+        Input.SetTouches();
         EngineLoop.Frame();
     }
 
@@ -194,7 +212,7 @@ public partial class GameHost
             foreach (TrackManager.TrackPiece piece in TrackManager.Instance.currentTrackData.trackPieces.Values.Where(p => p.instance != null))
             {
                 Vector3 w = piece.instance.transform.position;
-                sb.AppendLine("piece " + piece.id + " " + piece.name + " (" + w.x.ToString("0.##", CultureInfo.InvariantCulture) + " " + w.y.ToString("0.##", CultureInfo.InvariantCulture) + " " + w.z.ToString("0.##", CultureInfo.InvariantCulture) + ") at " + ScreenPos(cam, w));
+                sb.AppendLine("piece " + piece.id + " " + piece.name + " (" + w.x.ToString("0.##", CultureInfo.InvariantCulture) + " " + w.y.ToString("0.##", CultureInfo.InvariantCulture) + " " + w.z.ToString("0.##", CultureInfo.InvariantCulture) + ") turned " + Mathf.RoundToInt(piece.instance.transform.eulerAngles.y) + (piece.mirrored ? " mirrored" : "") + " at " + ScreenPos(cam, w));
             }
         }
         return sb.ToString().TrimEnd();
@@ -227,8 +245,13 @@ public partial class GameHost
         return index > 0 ? _t.name + "#" + index : _t.name;
     }
 
+    // As the engine does when the app closes: OnApplicationQuit on the active objects (the game saves then).
     public void Quit()
     {
+        foreach (GameObject go in EngineLoop.Active<MonoBehaviour>().Select(b => b.gameObject).Distinct().ToList())
+        {
+            go.SendMessage("OnApplicationQuit", null, SendMessageOptions.DontRequireReceiver);
+        }
         EngineLoop.Frame();
     }
 }

@@ -6,7 +6,7 @@ public static class Program
     public static int Main(string[] _args)
     {
         GameHost host = GameHost.Start();
-        Console.WriteLine("Ready. Commands: tap X Y | drag X1 Y1 X2 Y2 [frames] | press PATH METHOD [ARG] | type PATH TEXT | wait FRAMES | screen | quit");
+        Console.WriteLine("Ready. Commands: tap X Y | drag X1 Y1 X2 Y2 [frames] | pinch X Y D1 D2 [frames] | press PATH METHOD [ARG] | type PATH TEXT | wait FRAMES | screen | quit");
         string line;
         while ((line = Console.ReadLine()) != null)
         {
