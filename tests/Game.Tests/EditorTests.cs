@@ -91,4 +91,53 @@ public class EditorTests
             Assert.True(File.Exists(play.gameData + "/downloaded/101.bytes"));
         }
     }
+
+    static string Line(Play _play, string _start)
+    {
+        return _play.Screen().Split('\n').FirstOrDefault(l => l.StartsWith(_start));
+    }
+
+    [Fact]
+    public void EditorPlacesMovesTurnsRaisesMirrorsClonesAndDeletesPieces()
+    {
+        using (Play play = new Play())
+        {
+            NewLevel(play, 0);
+            play.Do("press Canvas/UIEditor TabButtonPressed 0");
+            Assert.NotNull(Line(play, "sidebar Hole x0 "));
+            Place(play, "Hole", "800 1200");
+            Assert.Null(Line(play, "piece 3 "));
+            play.Do("press Canvas/UIEditor TabButtonPressed 1");
+            Place(play, "Ramp", "540 1200");
+            play.Do("press Canvas/UIEditor TabButtonPressed 3");
+            Place(play, "Tree", "250 1300");
+            Assert.StartsWith("piece 3 Ramp (0 0 5) turned 0 at", Line(play, "piece 3 "));
+            Assert.StartsWith("piece 4 Tree", Line(play, "piece 4 "));
+
+            play.Do("tap " + At(play, "piece 3 "), "press Canvas/UIEditor RotateSelectedPiece", "press Canvas/UIEditor ChangeHeightForSelectedPiece 1");
+            Assert.StartsWith("piece 3 Ramp (0 0.5 5) turned 270 at", Line(play, "piece 3 "));
+            play.Do("press Canvas/UIEditor ChangeHeightForSelectedPiece -1", "press Canvas/UIEditor MirrorSelectedPiece", "drag 540 960 680 960 20");
+            Assert.StartsWith("piece 3 Ramp (2 0 5) turned 270 mirrored at", Line(play, "piece 3 "));
+            play.Do("press Canvas/UIEditor CloneSelectedPiece");
+            Assert.StartsWith("piece 5 Ramp (3 0 5) turned 270 mirrored", Line(play, "piece 5 "));
+            play.Do("press Canvas/UIEditor DeleteSelectedPiece");
+            Assert.Null(Line(play, "piece 5 "));
+
+            string before = At(play, "piece 0 ");
+            play.Do("pinch 540 960 200 600");
+            Assert.True(int.Parse(At(play, "piece 0 ").Split(' ')[1]) < int.Parse(before.Split(' ')[1]) - 100, before + " -> " + At(play, "piece 0 "));
+            before = At(play, "piece 0 ");
+            play.Do("drag 900 1700 900 1500");
+            Assert.True(int.Parse(At(play, "piece 0 ").Split(' ')[1]) < int.Parse(before.Split(' ')[1]) - 150, before + " -> " + At(play, "piece 0 "));
+            Leave(play);
+            Assert.Equal(5, ReadPieces(0));
+        }
+    }
+
+    // The pieces in the saved level file.
+    static int ReadPieces(int _fileId)
+    {
+        TrackManager.Instance.LoadTrack(_fileId, false, false, levelType.WIP, out TrackManager.TrackData data);
+        return data.trackPieces.Count;
+    }
 }
