@@ -140,4 +140,41 @@ public class EditorTests
         TrackManager.Instance.LoadTrack(_fileId, false, false, levelType.WIP, out TrackManager.TrackData data);
         return data.trackPieces.Count;
     }
+
+    [Fact]
+    public void EditorPauseNamesThemesChecksBeforeSharingAndTestPlays()
+    {
+        using (Play play = new Play())
+        {
+            NewLevel(play, 1);
+            play.Do("press " + Pause + " Show", "press " + Pause + " Share");
+            string shown = play.Screen();
+            Assert.Contains("modeInfoText: Course Type: Pick Them All", shown);
+            Assert.Contains("editInfoText: edit time: 0 mins ", shown);
+            Assert.Contains("title: Course Name missing!", shown);
+            play.Do("press Canvas/UIDialogue okClick", "type " + Pause + "/levelNameField Carrot Run", "press " + Pause + " LevelNameInputOnEndEdit Carrot Run", "press " + Pause + " ThemeButton 2", "press " + Pause + " Share");
+            Assert.Contains("title: Golden Carrots missing!", play.Screen());
+            play.Do("press Canvas/UIDialogue okClick", "press " + Pause + "/ResumeButton onClick");
+            Assert.DoesNotContain("[UIEditorPause]", play.Screen());
+            for (int i = 0; i < 3; i++)
+            {
+                Place(play, "Coin", At(play, "piece 1 Hole"));
+            }
+            Assert.NotNull(Line(play, "sidebar Coin x0 "));
+
+            play.Do("press " + Pause + " Show", "press " + Pause + " Share");
+            Assert.Contains("levelNameText: Testing \"Carrot Run\"", play.Screen());
+            play.Do("press " + Pause + " Test");
+            play.WaitFor(() => play.Screen().Contains("state: Game"));
+            Assert.Contains("carrotText: 0/3", play.Screen());
+            Assert.True(play.host.Find("Canvas/UIGame/buttonEdit").activeSelf);
+            play.Do("press Canvas/UIGame EditButton");
+            Assert.Contains("state: Editor", play.Screen());
+            Assert.NotNull(Line(play, "piece 5 Coin"));
+            Leave(play);
+            Assert.Contains("nameText: Carrot Run", play.Screen());
+            TrackManager.Instance.LoadTrack(0, false, false, levelType.WIP, out TrackManager.TrackData data);
+            Assert.Equal(("Carrot Run", 2, 1, 6), (data.levelName, data.theme, data.levelMode, data.trackPieces.Count));
+        }
+    }
 }
