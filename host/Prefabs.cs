@@ -104,7 +104,7 @@ public partial class GameHost
         foreach (string name in new[] { "MapHole", "MapChest" })
         {
             GameObject mapSlot = Root(name);
-            mapSlot.layer = LayerMask.NameToLayer("UI");
+            mapSlot.layer = LayerMask.NameToLayer("TransparentFX");
             mapSlot.AddComponent<BoxCollider>().size = new Vector3(1, 0.5f, 1);
             mapSlot.AddComponent<MapLevel>().isChest = name == "MapChest";
             Register(GameState.prefabsPath + name, mapSlot);

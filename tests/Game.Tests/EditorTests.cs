@@ -177,4 +177,39 @@ public class EditorTests
             Assert.Equal(("Carrot Run", 2, 1, 6), (data.levelName, data.theme, data.levelMode, data.trackPieces.Count));
         }
     }
+
+    [Fact]
+    public void EditingABuiltInCourseMakesANewLevelOfIt()
+    {
+        string gameData;
+        using (Play first = new Play())
+        {
+            first.TapOn("cube Map");
+            first.WaitFor(() => first.Screen().Contains("[UIChangeName]"));
+            first.Do("type Canvas/UIChangeName/nameField Eve", "press Canvas/UIChangeName Change");
+            gameData = first.gameData;
+        }
+        using (Play play = new Play(_gameData: gameData))
+        {
+            play.TapOn("cube Map");
+            play.WaitFor(() => play.Screen().Contains("map course 1 at"));
+            play.TapOn("map course 1");
+            play.WaitFor(() => File.Exists(gameData + "/downloaded/101.bytes"));
+            if (!play.Screen().Contains("state: Game"))
+            {
+                play.TapOn("map course 1");
+            }
+            play.WaitFor(() => play.Screen().Contains("state: Game"));
+            byte[] course = File.ReadAllBytes(gameData + "/downloaded/101.bytes");
+            play.Do("press Canvas/UIGame EditButton");
+            Assert.Contains("state: Editor", play.Screen());
+            Assert.NotNull(Line(play, "piece 3 Hole (0 0 3)"));
+            play.Do("press Canvas/UIEditor TabButtonPressed 2");
+            Place(play, "Spring", At(play, "piece 2 Tile01"));
+            Leave(play);
+            Assert.Contains("nameText: Level 0", play.Screen());
+            Assert.Equal(6, ReadPieces(0));
+            Assert.Equal(course, File.ReadAllBytes(gameData + "/downloaded/101.bytes"));
+        }
+    }
 }
