@@ -1,0 +1,215 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+public class EditorTests
+{
+    const string Menu = "Canvas/UIEditorMenu/trackSlotsHolder/";
+    const string Pause = "Canvas/UIEditorPause";
+
+    // The screen line's last two words: where "sidebar Hole x1" or "piece 0 Tile01" is on screen.
+    static string At(Play _play, string _label)
+    {
+        string[] words = _play.Screen().Split('\n').First(l => l.StartsWith(_label)).Trim().Split(' ');
+        return words[words.Length - 2] + " " + words[words.Length - 1];
+    }
+
+    // The card showing this name ("New Level" is the blank one) or "codeText: CODE", as a path.
+    static string Slot(Play _play, string _text)
+    {
+        _text = _text.Contains(':') ? _text : "nameText: " + _text;
+        string line = _play.Screen().Split('\n').First(l => l.Contains("/" + _text)).Trim();
+        return line.Substring(0, line.IndexOf("/" + _text));
+    }
+
+    // A slot button is an EventTrigger: finger down, then the click.
+    static void Press(Play _play, string _button)
+    {
+        _play.Do("press " + _button + " PointerDown", "press " + _button + " PointerClick");
+    }
+
+    static void Place(Play _play, string _piece, string _where)
+    {
+        _play.Do("drag " + At(_play, "sidebar " + _piece + " ") + " " + _where + " 20");
+    }
+
+    // From the main menu: a new level in the editor with a tile, the hole beyond it and the start on the tile.
+    static void NewLevel(Play _play, int _mode)
+    {
+        _play.TapOn("cube EditorMenu");
+        _play.Do("press " + Slot(_play, "New Level") + " SetNewLevelMode " + _mode);
+        Press(_play, Slot(_play, "New Level") + "/EditButton");
+        _play.WaitFor(() => _play.Screen().Contains("state: Editor"));
+        Place(_play, "Tile01", "540 960");
+        Place(_play, "Hole", "540 1024");
+        _play.Do("press Canvas/UIEditor TabButtonPressed 2");
+        Place(_play, "Start", At(_play, "piece 0 Tile01"));
+    }
+
+    static void Leave(Play _play)
+    {
+        _play.Do("press " + Pause + " Show", "press " + Pause + "/ExitButton onClick");
+    }
+
+    [Fact]
+    public void EditorMenuMakesPlaysEditsSharesAndDeletesLevels()
+    {
+        using (Play play = new Play())
+        {
+            NewLevel(play, 0);
+            Leave(play);
+            Assert.Contains("headerText: My levels", play.Screen());
+            Assert.True(File.Exists(play.gameData + "/editor_track_000000.jpg"));
+
+            Press(play, Slot(play, "Level 0") + "/PlayButton");
+            play.WaitFor(() => play.Screen().Contains("state: Game"));
+            play.Do("press Canvas/UIGame PauseButton", "press Canvas/UIPause MenuButton");
+            Assert.Contains("state: EditorMenu", play.Screen());
+
+            Press(play, Slot(play, "Level 0") + "/EditButton");
+            play.WaitFor(() => play.Screen().Contains("piece 2 Start"));
+            Leave(play);
+
+            play.Do("press Canvas/UIEditorMenu DownloadDialogue True", "type Canvas/UIEditorMenu/levelCodeField AAADC", "press Canvas/UIEditorMenu DownloadLevel");
+            play.WaitFor(() => play.Screen().Contains("downloadInfoText: Downloaded"));
+            string shown = play.Screen();
+            Assert.Contains("headerText: Downloaded levels", shown);
+            Assert.Contains("codeText: AAADC", shown);
+            Assert.DoesNotContain("Level 0", shown);
+            Press(play, Slot(play, "codeText: AAADC") + "/ShareButton");
+            Assert.Contains("Share this code with your friends:\nAAADC", play.Screen());
+            play.Do("press Canvas/UIDialogue okClick", "press Canvas/UIEditorMenu SelectFilterShared");
+            Assert.Contains("headerText: My Live levels", play.Screen());
+            Assert.DoesNotContain("nameText", play.Screen());
+
+            play.Do("press Canvas/UIEditorMenu SelectFilterWip");
+            Press(play, Slot(play, "Level 0") + "/DeleteButton");
+            Assert.Contains("\"Level 0\" will be deleted for good.", play.Screen());
+            play.Do("press Canvas/UIDialogue yesClick");
+            Assert.DoesNotContain("Level 0", play.Screen());
+            Assert.False(File.Exists(play.gameData + "/editor_track_000000.bytes"));
+            Assert.True(File.Exists(play.gameData + "/downloaded/101.bytes"));
+        }
+    }
+
+    static string Line(Play _play, string _start)
+    {
+        return _play.Screen().Split('\n').FirstOrDefault(l => l.StartsWith(_start));
+    }
+
+    [Fact]
+    public void EditorPlacesMovesTurnsRaisesMirrorsClonesAndDeletesPieces()
+    {
+        using (Play play = new Play())
+        {
+            NewLevel(play, 0);
+            play.Do("press Canvas/UIEditor TabButtonPressed 0");
+            Assert.NotNull(Line(play, "sidebar Hole x0 "));
+            Place(play, "Hole", "800 1200");
+            Assert.Null(Line(play, "piece 3 "));
+            play.Do("press Canvas/UIEditor TabButtonPressed 1");
+            Place(play, "Ramp", "540 1200");
+            play.Do("press Canvas/UIEditor TabButtonPressed 3");
+            Place(play, "Tree", "250 1300");
+            Assert.StartsWith("piece 3 Ramp (0 0 5) turned 0 at", Line(play, "piece 3 "));
+            Assert.StartsWith("piece 4 Tree", Line(play, "piece 4 "));
+
+            play.Do("tap " + At(play, "piece 3 "), "press Canvas/UIEditor RotateSelectedPiece", "press Canvas/UIEditor ChangeHeightForSelectedPiece 1");
+            Assert.StartsWith("piece 3 Ramp (0 0.5 5) turned 270 at", Line(play, "piece 3 "));
+            play.Do("press Canvas/UIEditor ChangeHeightForSelectedPiece -1", "press Canvas/UIEditor MirrorSelectedPiece", "drag 540 960 680 960 20");
+            Assert.StartsWith("piece 3 Ramp (2 0 5) turned 270 mirrored at", Line(play, "piece 3 "));
+            play.Do("press Canvas/UIEditor CloneSelectedPiece");
+            Assert.StartsWith("piece 5 Ramp (3 0 5) turned 270 mirrored", Line(play, "piece 5 "));
+            play.Do("press Canvas/UIEditor DeleteSelectedPiece");
+            Assert.Null(Line(play, "piece 5 "));
+
+            string before = At(play, "piece 0 ");
+            play.Do("pinch 540 960 200 600");
+            Assert.True(int.Parse(At(play, "piece 0 ").Split(' ')[1]) < int.Parse(before.Split(' ')[1]) - 100, before + " -> " + At(play, "piece 0 "));
+            before = At(play, "piece 0 ");
+            play.Do("drag 900 1700 900 1500");
+            Assert.True(int.Parse(At(play, "piece 0 ").Split(' ')[1]) < int.Parse(before.Split(' ')[1]) - 150, before + " -> " + At(play, "piece 0 "));
+            Leave(play);
+            Assert.Equal(5, ReadPieces(0));
+        }
+    }
+
+    // The pieces in the saved level file.
+    static int ReadPieces(int _fileId)
+    {
+        TrackManager.Instance.LoadTrack(_fileId, false, false, levelType.WIP, out TrackManager.TrackData data);
+        return data.trackPieces.Count;
+    }
+
+    [Fact]
+    public void EditorPauseNamesThemesChecksBeforeSharingAndTestPlays()
+    {
+        using (Play play = new Play())
+        {
+            NewLevel(play, 1);
+            play.Do("press " + Pause + " Show", "press " + Pause + " Share");
+            string shown = play.Screen();
+            Assert.Contains("modeInfoText: Course Type: Pick Them All", shown);
+            Assert.Contains("editInfoText: edit time: 0 mins ", shown);
+            Assert.Contains("title: Course Name missing!", shown);
+            play.Do("press Canvas/UIDialogue okClick", "type " + Pause + "/levelNameField Carrot Run", "press " + Pause + " LevelNameInputOnEndEdit Carrot Run", "press " + Pause + " ThemeButton 2", "press " + Pause + " Share");
+            Assert.Contains("title: Golden Carrots missing!", play.Screen());
+            play.Do("press Canvas/UIDialogue okClick", "press " + Pause + "/ResumeButton onClick");
+            Assert.DoesNotContain("[UIEditorPause]", play.Screen());
+            for (int i = 0; i < 3; i++)
+            {
+                Place(play, "Coin", At(play, "piece 1 Hole"));
+            }
+            Assert.NotNull(Line(play, "sidebar Coin x0 "));
+
+            play.Do("press " + Pause + " Show", "press " + Pause + " Share");
+            Assert.Contains("levelNameText: Testing \"Carrot Run\"", play.Screen());
+            play.Do("press " + Pause + " Test");
+            play.WaitFor(() => play.Screen().Contains("state: Game"));
+            Assert.Contains("carrotText: 0/3", play.Screen());
+            Assert.True(play.host.Find("Canvas/UIGame/buttonEdit").activeSelf);
+            play.Do("press Canvas/UIGame EditButton");
+            Assert.Contains("state: Editor", play.Screen());
+            Assert.NotNull(Line(play, "piece 5 Coin"));
+            Leave(play);
+            Assert.Contains("nameText: Carrot Run", play.Screen());
+            TrackManager.Instance.LoadTrack(0, false, false, levelType.WIP, out TrackManager.TrackData data);
+            Assert.Equal(("Carrot Run", 2, 1, 6), (data.levelName, data.theme, data.levelMode, data.trackPieces.Count));
+        }
+    }
+
+    [Fact]
+    public void EditingABuiltInCourseMakesANewLevelOfIt()
+    {
+        string gameData;
+        using (Play first = new Play())
+        {
+            first.TapOn("cube Map");
+            first.WaitFor(() => first.Screen().Contains("[UIChangeName]"));
+            first.Do("type Canvas/UIChangeName/nameField Eve", "press Canvas/UIChangeName Change");
+            gameData = first.gameData;
+        }
+        using (Play play = new Play(_gameData: gameData))
+        {
+            play.TapOn("cube Map");
+            play.WaitFor(() => play.Screen().Contains("map course 1 at"));
+            play.TapOn("map course 1");
+            play.WaitFor(() => File.Exists(gameData + "/downloaded/101.bytes"));
+            if (!play.Screen().Contains("state: Game"))
+            {
+                play.TapOn("map course 1");
+            }
+            play.WaitFor(() => play.Screen().Contains("state: Game"));
+            byte[] course = File.ReadAllBytes(gameData + "/downloaded/101.bytes");
+            play.Do("press Canvas/UIGame EditButton");
+            Assert.Contains("state: Editor", play.Screen());
+            Assert.NotNull(Line(play, "piece 3 Hole (0 0 3)"));
+            play.Do("press Canvas/UIEditor TabButtonPressed 2");
+            Place(play, "Spring", At(play, "piece 2 Tile01"));
+            Leave(play);
+            Assert.Contains("nameText: Level 0", play.Screen());
+            Assert.Equal(6, ReadPieces(0));
+            Assert.Equal(course, File.ReadAllBytes(gameData + "/downloaded/101.bytes"));
+        }
+    }
+}
