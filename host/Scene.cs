@@ -116,6 +116,8 @@ public partial class GameHost
             Placeholders.Fill(root);
         }
 
+        NestPanels();
+
         // The order Unity's script execution order gives: GameState first, the screens last.
         foreach (GameObject root in roots.Where(r => r != canvas))
         {
@@ -147,6 +149,39 @@ public partial class GameHost
             {
                 field.SetValue(_behaviour, go.GetComponent(field.FieldType));
             }
+        }
+    }
+
+    // Texts inside the panels that show and hide them (chest timers and prices, chest items), and the outfits
+    // screen's button template: an inactive CostumeButton whose token badge holds its text and image.
+    void NestPanels()
+    {
+        UIMap map = named["UIMap"].GetComponent<UIMap>();
+        Nest(map.chestInfoUI, map.chestTimerText, map.chestGemsText);
+        Nest(map.chestStarsProgressHolder, map.chestStarsStarsCount, map.chestStarsProgressFill);
+        Nest(map.chestStarsTimerHolder, map.chestStarsTimerText, map.chestStarsGemCountText);
+        Nest(map.chestFreeTimerHolder, map.chestFreeTimerText);
+        UIOpenChest chest = named["UIOpenChest"].GetComponent<UIOpenChest>();
+        Nest(chest.countHolder, chest.countText);
+        Nest(chest.itemHolder, chest.itemImage, chest.itemCardNameText);
+        Nest(chest.itemFillCountHolder, chest.itemFillCountText, chest.itemFillImage);
+        Nest(chest.itemDescriptionHolder, chest.itemNameText, chest.itemCategoryText, chest.itemCountText, chest.itemFillCountHolder);
+        UIChestInfo info = named["UIChestInfo"].GetComponent<UIChestInfo>();
+        Nest(info.openButton, info.priceText);
+        Nest(info.dialogue, info.titleText, info.timerText, info.openButton, info.adButton);
+        UIShop shop = named["UIShop"].GetComponent<UIShop>();
+        Nest(shop.gemHolder, shop.gemCountText);
+        CostumeButton button = named["UICostumes"].GetComponent<UICostumes>().buttonTemplate;
+        Nest(button.tokenHolder, button.tokenText, button.tokenImage);
+        button.tokenColors = new[] { new Color(0.55f, 0.8f, 0.3f), new Color(0.25f, 0.55f, 1f), new Color(0.7f, 0.3f, 0.9f) };
+        button.gameObject.SetActive(false);
+    }
+
+    static void Nest(GameObject _panel, params UnityEngine.Object[] _parts)
+    {
+        foreach (UnityEngine.Object part in _parts)
+        {
+            (part is Component c ? c.transform : ((GameObject)part).transform).SetParent(_panel.transform, false);
         }
     }
 }

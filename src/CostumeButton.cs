@@ -48,7 +48,7 @@ public class CostumeButton : MonoBehaviour
 	
 	public void Pressed( ) 
 	{
-		
+		GameState.Instance.gameUI.UICostumes.GetComponent<UICostumes>().CostumePressed(this);
 	}
 	
 	public void PointerDown( ) {
