@@ -83,6 +83,18 @@ public sealed class Play : IDisposable
         return Do("tap " + words[words.Length - 2] + " " + words[words.Length - 1]);
     }
 
+    // A saved game as a player would have it: _setup sets the game's state, the game's own SaveBase writes it;
+    // restart on it with new Play(_gameData: dir).
+    public static string Saved(Action _setup)
+    {
+        using (Play play = new Play())
+        {
+            _setup();
+            GameState.Instance.SaveBase();
+            return play.gameData;
+        }
+    }
+
     public void Dispose()
     {
         host.Quit();
