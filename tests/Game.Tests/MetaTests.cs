@@ -8,19 +8,19 @@ public class MetaTests
 {
     static readonly string[] decorations = { "Tree", "Bush", "Rock", "Clock" };
 
-    // Alice has finished the first _done courses of pack 1 and stands on path slot _done (slot 5 is the path chest).
+    // Alice got pack 1 on the map, has finished its first _done courses and stands on path slot _done (slot 5 is
+    // the path chest).
     static string SavedPlayer(int _done, Action _more)
     {
-        return Play.Saved(() =>
+        return Play.Saved(play =>
         {
             GameState.Instance.playerName = "Alice";
-            GameState.Instance.playerId = 7;
-            TrackManager.Instance.inGamePacks.Add(1);
+            play.TapOn("cube Map");
+            play.WaitFor(() => play.Screen().Contains("map course 5"));
             for (int i = 0; i < 5; i++)
             {
-                TrackManager.Track track = new TrackManager.Track(101 + i, "", i <= _done, 3, 20f, 0, 0, "s");
-                track.goalUnlocked[0] = i < _done;
-                TrackManager.Instance.inGameTracks.Add(track);
+                TrackManager.Instance.inGameTracks[i].unlocked = i <= _done;
+                TrackManager.Instance.inGameTracks[i].goalUnlocked[0] = i < _done;
             }
             GameState.currentPathButton = _done;
             _more();

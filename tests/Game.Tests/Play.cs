@@ -85,11 +85,11 @@ public sealed class Play : IDisposable
 
     // A saved game as a player would have it: _setup sets the game's state, the game's own SaveBase writes it;
     // restart on it with new Play(_gameData: dir).
-    public static string Saved(Action _setup)
+    public static string Saved(Action<Play> _setup)
     {
         using (Play play = new Play())
         {
-            _setup();
+            _setup(play);
             GameState.Instance.SaveBase();
             return play.gameData;
         }
