@@ -87,6 +87,11 @@ public partial class GameHost
             go.GetComponent<Button>().onClick.Invoke();
             return;
         }
+        if (_method == "onValueChanged")
+        {
+            go.GetComponent<Slider>().value = Float(_arg);
+            return;
+        }
         foreach (MonoBehaviour behaviour in go.GetComponents<MonoBehaviour>())
         {
             MethodInfo method = behaviour.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
@@ -158,19 +163,23 @@ public partial class GameHost
             {
                 if (!string.IsNullOrEmpty(text.text))
                 {
-                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text);
+                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text.Replace("\n", " "));
                 }
             }
             foreach (Text text in screen.GetComponentsInChildren<Text>(false))
             {
                 if (!string.IsNullOrEmpty(text.text))
                 {
-                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text);
+                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text.Replace("\n", " "));
                 }
             }
             foreach (TMP_InputField field in screen.GetComponentsInChildren<TMP_InputField>(false))
             {
                 sb.AppendLine("  " + PathOf(field.transform) + " (input): " + field.text);
+            }
+            foreach (Slider slider in screen.GetComponentsInChildren<Slider>(false))
+            {
+                sb.AppendLine("  " + PathOf(slider.transform) + " (slider): " + slider.value.ToString(CultureInfo.InvariantCulture));
             }
         }
         foreach (CubeButton cube in EngineLoop.Active<CubeButton>())
@@ -200,8 +209,10 @@ public partial class GameHost
         return path;
     }
 
+    // Leaving the game, as the engine does: the scripts get OnApplicationQuit (GameState saves).
     public void Quit()
     {
         EngineLoop.Frame();
+        EngineLoop.Quit();
     }
 }

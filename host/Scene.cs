@@ -115,6 +115,7 @@ public partial class GameHost
         {
             Placeholders.Fill(root);
         }
+        SceneButtons();
 
         // The order Unity's script execution order gives: GameState first, the screens last.
         foreach (GameObject root in roots.Where(r => r != canvas))
@@ -122,6 +123,57 @@ public partial class GameHost
             root.SetActive(true);
         }
         canvas.SetActive(true);
+    }
+
+    // The scene's buttons and sliders wired to the screens' public methods, where no script of the game makes them.
+    void SceneButtons()
+    {
+        foreach (string screenName in new[] { "UIMap", "UIEditorMenu", "UICostumes" })
+        {
+            SceneButton(named[screenName], "BackButton", null).gameObject.AddComponent<StateTransition>().selection = global::gameState.MainMenu;
+        }
+        UISettings settings = named["UISettings"].GetComponent<UISettings>();
+        UIShop shop = named["UIShop"].GetComponent<UIShop>();
+        SceneButton(named["UIMap"], "ShopButton", shop.Show);
+        SceneButton(named["UIMap"], "SettingsButton", settings.Show);
+        SceneButton(named["UIShop"], "CloseButton", shop.Hide);
+        SceneButton(named["UISettings"], "CloseButton", settings.Hide);
+        SceneButton(named["UISettings"], "ChangeNameButton", null).gameObject.AddComponent<StateTransition>().selection = global::gameState.ChangePlayerName;
+        SceneButton(named["UISettings"], "TwitterButton", settings.Twitter);
+        SceneButton(named["UISettings"], "BallKingButton", settings.BallKing);
+        SceneButton(named["UISettings"], "CreditsButton", () => settings.CreditsButton(true));
+        settings.batteryButton.onClick.AddListener(settings.BatteryButton);
+        settings.sfxSlider.onValueChanged.AddListener(settings.OnSfxVolumeChange);
+        settings.voxSlider.onValueChanged.AddListener(settings.OnVoxVolumeChange);
+        settings.bgmSlider.onValueChanged.AddListener(settings.OnBgmVolumeChange);
+        // The anti-aliasing slider: 0..3 is the sample count's exponent.
+        Slider aa = Placeholders.Make(typeof(Slider), "AASlider", settings.transform) as Slider;
+        aa.maxValue = 3f;
+        aa.onValueChanged.AddListener(mainCamera.GetComponent<OnPrePostRender>().SwicthAA);
+
+        UIMap map = named["UIMap"].GetComponent<UIMap>();
+        map.UIWhatsNew.SetActive(false);
+        Label(map.UIWhatsNewDialogue, "WhatsNewText", "What's New: new courses and outfits!");
+        SceneButton(map.UIWhatsNewDialogue, "CloseButton", () => map.UIWhatsNew.SetActive(false));
+        map.UIWhatsNewDialogue.transform.SetParent(map.UIWhatsNew.transform, false);
+        GameObject tutorial = named["UIGame"].GetComponent<UIGame>().UITutorial;
+        tutorial.SetActive(false);
+        Label(tutorial, "TutorialText", "Press inside the circle, pull back to aim, release to shoot.");
+    }
+
+    Button SceneButton(GameObject _parent, string _name, UnityEngine.Events.UnityAction _onClick)
+    {
+        Button button = Placeholders.Make(typeof(Button), _name, _parent.transform) as Button;
+        if (_onClick != null)
+        {
+            button.onClick.AddListener(_onClick);
+        }
+        return button;
+    }
+
+    static void Label(GameObject _parent, string _name, string _text)
+    {
+        (Placeholders.Make(typeof(TextMeshProUGUI), _name, _parent.transform) as TextMeshProUGUI).text = _text;
     }
 
     GameObject Add(GameObject _root)

@@ -147,6 +147,8 @@ public class GameUI : MonoBehaviour
 			GameState.Instance.Reset(true);
 			GameState.Instance.ResetCharacter(true);
 			cam.InitRotation();
+			// The tutorial comes with the first course until the player shoots there; Ball hides it at the first touch.
+			UIGame.GetComponent<UIGame>().UITutorial.SetActive(TrackManager.currentTrackType == levelType.InGame && GameState.currentPathButton == 0 && !GameState.Instance.triedPlaying);
 		}
 		else if (_state == gameState.Editor)
 		{

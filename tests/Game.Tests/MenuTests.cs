@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using UnityEngine;
 using Xunit;
 
 public class MenuTests
@@ -22,6 +25,116 @@ public class MenuTests
             again.TapOn("cube Map");
             Assert.DoesNotContain("[UIChangeName]", again.Screen());
             Assert.Contains("playerNameText: Alice", again.Screen());
+        }
+    }
+
+    [Fact]
+    public void RenameFromTheSettingsScreen()
+    {
+        using (Play play = new Play())
+        {
+            play.TapOn("cube Map");
+            play.WaitFor(() => play.Screen().Contains("map course 1") && play.Screen().Contains("[UIChangeName]"));
+            play.Do("type Canvas/UIChangeName/nameField Alice", "press Canvas/UIChangeName Change");
+            play.Do("press Canvas/UIMap/SettingsButton onClick", "press Canvas/UISettings/ChangeNameButton onClick");
+            Assert.Contains("currentNameText: Current name: Alice", play.Screen());
+            play.Do("type Canvas/UIChangeName/nameField Bob", "press Canvas/UIChangeName Change");
+            string shown = play.Screen();
+            Assert.True(shown.Contains("Your new name is Bob") && shown.Contains("playerNameText: Bob"), shown);
+            Assert.DoesNotContain("[UIChangeName]", shown);
+            Assert.Equal("Bob", PlayerPrefs.GetString("player_name"));
+        }
+    }
+
+    [Fact]
+    public void MenuCubesLeadToTheMapEditorMenuAndOutfitsAndBack()
+    {
+        using (Play play = new Play())
+        {
+            play.TapOn("cube Map");
+            Assert.Contains("[UIMap]", play.Screen());
+            play.Do("press Canvas/UIMap/ShopButton onClick");
+            Assert.Contains("[UIShop]", play.Screen());
+            play.Do("press Canvas/UIShop/CloseButton onClick", "press Canvas/UIMap/BackButton onClick");
+            Assert.Contains("state: MainMenu", play.Screen());
+            play.TapOn("cube EditorMenu");
+            Assert.Contains("headerText: My levels", play.Screen());
+            play.Do("press Canvas/UIEditorMenu/BackButton onClick");
+            play.TapOn("cube Costumes");
+            Assert.Contains("buttonHolder/Hat-Cap", play.Screen());
+            play.Do("press Canvas/UICostumes/BackButton onClick");
+            string shown = play.Screen();
+            Assert.True(shown.Contains("state: MainMenu") && shown.Contains("[UIMainMenu]") && !shown.Contains("[UICostumes]"), shown);
+        }
+    }
+
+    [Fact]
+    public void SettingsSetTheMixBatterySaverAndAntiAliasingAndSurviveARestart()
+    {
+        string gameData;
+        StringWriter log = new StringWriter();
+        TextWriter console = Console.Out;
+        using (Play play = new Play(_server: false))
+        {
+            play.TapOn("cube Map");
+            play.Do("type Canvas/UIChangeName/nameField Alice", "press Canvas/UIChangeName Change", "press Canvas/UIMap/SettingsButton onClick");
+            Console.SetOut(log);
+            play.Do("press Canvas/UISettings/sfxSlider onValueChanged 0.25", "press Canvas/UISettings/voxSlider onValueChanged 0", "press Canvas/UISettings/bgmSlider onValueChanged 0.5",
+                "press Canvas/UISettings/batteryButton onClick", "press Canvas/UISettings/AASlider onValueChanged 2", "press Canvas/UISettings/BallKingButton onClick");
+            Console.SetOut(console);
+            Assert.Contains("OpenURL: https://play.google.com/store/apps/details?id=com.bradeto.ballking", log.ToString());
+            Assert.Equal(new[] { 0.25f, 0f, 0.5f }, Mix());
+            Assert.Contains("batteryText: Conserve Battery is ON", play.Screen());
+            OnPrePostRender post = GameState.Instance.mainCamera.GetComponent<OnPrePostRender>();
+            Assert.True(post._MSAA == MSAA.X4 && post.mainRT.antiAliasing == 4 && QualitySettings.antiAliasing == 4);
+            play.Do("press Canvas/UISettings/CloseButton onClick");
+            gameData = play.gameData;
+        }
+        using (Play again = new Play(_server: false, _gameData: gameData))
+        {
+            Assert.Equal(new[] { 0.25f, 0f, 0.5f }, Mix());
+            Assert.False(GameState.Instance.mainCamera.GetComponent<OnPrePostRender>().enabled);
+            again.TapOn("cube Map");
+            again.Do("press Canvas/UIMap/SettingsButton onClick");
+            string shown = again.Screen();
+            Assert.True(shown.Contains("sfxSlider (slider): 0.25") && shown.Contains("bgmSlider (slider): 0.5") && shown.Contains("Conserve Battery is ON"), shown);
+        }
+    }
+
+    static float[] Mix()
+    {
+        float[] values = new float[3];
+        string[] names = { "sfxVolume", "voxVolume", "bgmVolume" };
+        for (int i = 0; i < 3; i++)
+        {
+            GameState.Instance.mixController.getParameterValue(names[i], out values[i], out float final);
+        }
+        return values;
+    }
+
+    [Fact]
+    public void WhatsNewShowsOnceAfterAnUpdateNeverOnAFirstInstall()
+    {
+        string gameData;
+        using (Play play = new Play(_server: false))
+        {
+            play.TapOn("cube Map");
+            play.Do("type Canvas/UIChangeName/nameField Alice", "press Canvas/UIChangeName Change");
+            Assert.DoesNotContain("What's New", play.Screen());
+            gameData = play.gameData;
+        }
+        PlayerPrefs.SetString("version", "0.9");
+        using (Play updated = new Play(_server: false, _gameData: gameData))
+        {
+            updated.TapOn("cube Map");
+            Assert.Contains("WhatsNewText: What's New", updated.Screen());
+            updated.Do("press Canvas/UIMap/UIWhatsNew/UIWhatsNewDialogue/CloseButton onClick");
+            Assert.DoesNotContain("What's New", updated.Screen());
+        }
+        using (Play again = new Play(_server: false, _gameData: gameData))
+        {
+            again.TapOn("cube Map");
+            Assert.DoesNotContain("What's New", again.Screen());
         }
     }
 }

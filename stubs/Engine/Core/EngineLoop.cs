@@ -44,6 +44,13 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
+        // The player leaves: every live script gets OnApplicationQuit.
+        public static void Quit()
+        {
+            foreach (MonoBehaviour b in s_Behaviours.ToArray())
+                if (b.cLive && !b.cDestroyed) Messages.Call(b, "OnApplicationQuit");
+        }
+
         static void StartPass()
         {
             int n = s_Behaviours.Count;
