@@ -137,4 +137,51 @@ public class MenuTests
             Assert.DoesNotContain("What's New", again.Screen());
         }
     }
+
+    // SaveBase's keys against LoadBase's: a fresh save reads back as a fresh game, a played one as played.
+    [Fact]
+    public void ProgressComesBackAfterARestart()
+    {
+        DateTime end = new DateTime(2030, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+        string gameData;
+        using (Play play = new Play(_server: false))
+        {
+            gameData = play.gameData;
+        }
+        using (Play fresh = new Play(_server: false, _gameData: gameData))
+        {
+            Assert.Equal("None 0 0 0 False", GameState.Instance.playerName + " " + GameState.gemsCount + " " + GameState.currentPathButton + " " + GameState.currentTournamentId + " " + GameState.Instance.showWhatsNew);
+            Assert.True(GameState.currentTournamentTime == float.MaxValue && GameState.currentTournamentEnd < DateTime.UtcNow && GameState.Instance.timeOfMainChest < DateTime.UtcNow);
+            GameState.gemsCount = 7;
+            GameState.starsCount = 5;
+            GameState.commonTokenCount = 1;
+            GameState.rareTokenCount = 2;
+            GameState.epicTokenCount = 3;
+            GameState.currentPathButton = 4;
+            GameState.pathChestOpened = true;
+            GameState.starChestType = 1;
+            GameState.adsChestType = 2;
+            GameState.expCount = 9;
+            GameState.currentTournamentId = 3;
+            GameState.tournamentSecret = "k7r2p9";
+            GameState.tournamentPrizeClaimed = true;
+            GameState.currentTournamentPosition = 11;
+            GameState.currentTournamentTime = 12.5f;
+            GameState.currentTournamentEnd = end;
+            GameState.Instance.editorLevels.Add(new GameState.LevelInfo { type = levelType.Shared, levelCode = "abcde", fileId = 2, levelName = "Mine", levelMode = 1 });
+            GameState.Instance.WriteTimestamp("unbiasedmain", end.AddHours(-1));
+            GameState.Instance.WriteTimestamp("unbiasedstar", end.AddHours(-2));
+            GameState.Instance.WriteTimestamp("unbiasedads", end.AddHours(-3));
+        }
+        using (Play again = new Play(_server: false, _gameData: gameData))
+        {
+            Assert.Equal("7 5 1 2 3 4 True 1 2 9", string.Join(" ", GameState.gemsCount, GameState.starsCount, GameState.commonTokenCount, GameState.rareTokenCount, GameState.epicTokenCount,
+                GameState.currentPathButton, GameState.pathChestOpened, GameState.starChestType, GameState.adsChestType, GameState.expCount));
+            Assert.Equal("3 k7r2p9 True 11 12.5", string.Join(" ", GameState.currentTournamentId, GameState.tournamentSecret, GameState.tournamentPrizeClaimed, GameState.currentTournamentPosition, GameState.currentTournamentTime));
+            Assert.Equal(end, GameState.currentTournamentEnd);
+            Assert.Equal(new[] { end.AddHours(-1), end.AddHours(-2), end.AddHours(-3) }, new[] { GameState.Instance.timeOfMainChest, GameState.Instance.timeOfStarsChest, GameState.Instance.timeOfAdsChest });
+            GameState.LevelInfo level = Assert.Single(GameState.Instance.editorLevels);
+            Assert.Equal("Shared abcde 2 Mine 1", string.Join(" ", level.type, level.levelCode, level.fileId, level.levelName, level.levelMode));
+        }
+    }
 }

@@ -97,7 +97,11 @@ namespace UnityEngine
                 if (v != null) return v;
                 if (m_Type == typeof(string)) return "";
                 if (m_Type.IsArray) return Array.CreateInstance(m_Type.GetElementType(), 0);
-                return m_Type.IsGenericType && m_Type.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(m_Type) : null;
+                if (!m_Type.IsGenericType || m_Type.GetGenericTypeDefinition() != typeof(List<>)) return null;
+                // Kept on the object: reading JSON fills the list it gets here (objects are made without their constructor).
+                v = Activator.CreateInstance(m_Type);
+                m_Inner.SetValue(target, v);
+                return v;
             }
         }
         static readonly JsonSerializerSettings s_Settings = new JsonSerializerSettings { ContractResolver = new FieldsResolver(), ReferenceLoopHandling = ReferenceLoopHandling.Ignore };
