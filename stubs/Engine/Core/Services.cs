@@ -97,14 +97,10 @@ namespace UnityEngine
                 if (v != null) return v;
                 if (m_Type == typeof(string)) return "";
                 if (m_Type.IsArray) return Array.CreateInstance(m_Type.GetElementType(), 0);
-                if (!m_Type.IsGenericType || m_Type.GetGenericTypeDefinition() != typeof(List<>)) return null;
-                // Kept on the object: reading JSON fills the list it gets here (objects are made without their constructor).
-                v = Activator.CreateInstance(m_Type);
-                m_Inner.SetValue(target, v);
-                return v;
+                return m_Type.IsGenericType && m_Type.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(m_Type) : null;
             }
         }
-        static readonly JsonSerializerSettings s_Settings = new JsonSerializerSettings { ContractResolver = new FieldsResolver(), ReferenceLoopHandling = ReferenceLoopHandling.Ignore };
+        static readonly JsonSerializerSettings s_Settings = new JsonSerializerSettings { ContractResolver = new FieldsResolver(), ReferenceLoopHandling = ReferenceLoopHandling.Ignore, ObjectCreationHandling = ObjectCreationHandling.Replace };
 
         public static string ToJson(object obj) => obj == null ? "" : JsonConvert.SerializeObject(obj, s_Settings);
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, s_Settings);
