@@ -137,12 +137,12 @@ public partial class GameHost
     {
         foreach (string screenName in new[] { "UIMap", "UIEditorMenu", "UICostumes" })
         {
-            SceneButton(named[screenName], "BackButton", null).gameObject.AddComponent<StateTransition>().selection = global::gameState.MainMenu;
+            SceneButton(named[screenName], "BackButton", null, -440, 860).gameObject.AddComponent<StateTransition>().selection = global::gameState.MainMenu;
         }
         UISettings settings = named["UISettings"].GetComponent<UISettings>();
         UIShop shop = named["UIShop"].GetComponent<UIShop>();
-        SceneButton(named["UIMap"], "ShopButton", shop.Show);
-        SceneButton(named["UIMap"], "SettingsButton", settings.Show);
+        SceneButton(named["UIMap"], "ShopButton", shop.Show, 440, 860);
+        SceneButton(named["UIMap"], "SettingsButton", settings.Show, 440, 740);
         SceneButton(named["UIShop"], "CloseButton", shop.Hide);
         SceneButton(named["UISettings"], "CloseButton", settings.Hide);
         SceneButton(named["UISettings"], "ChangeNameButton", null).gameObject.AddComponent<StateTransition>().selection = global::gameState.ChangePlayerName;
@@ -168,9 +168,11 @@ public partial class GameHost
         Label(tutorial, "TutorialText", "Press inside the circle, pull back to aim, release to shoot.");
     }
 
-    Button SceneButton(GameObject _parent, string _name, UnityEngine.Events.UnityAction _onClick)
+    // At _x, _y from the screen's centre: the map's and menus' buttons sit at the edges, clear of the taps on the world.
+    Button SceneButton(GameObject _parent, string _name, UnityEngine.Events.UnityAction _onClick, float _x = 0, float _y = 0)
     {
         Button button = Placeholders.Make(typeof(Button), _name, _parent.transform) as Button;
+        button.GetComponent<RectTransform>().anchoredPosition = new Vector2(_x, _y);
         if (_onClick != null)
         {
             button.onClick.AddListener(_onClick);

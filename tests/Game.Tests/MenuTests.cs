@@ -184,4 +184,21 @@ public class MenuTests
             Assert.Equal("Shared abcde 2 Mine 1", string.Join(" ", level.type, level.levelCode, level.fileId, level.levelName, level.levelMode));
         }
     }
+
+    [Fact]
+    public void TutorialShowsOnTheFirstCourseUntilTheFirstTouch()
+    {
+        using (Play play = new Play())
+        {
+            play.TapOn("cube Map");
+            play.WaitFor(() => play.Screen().Contains("map course 1") && play.Screen().Contains("[UIChangeName]"));
+            play.Do("type Canvas/UIChangeName/nameField Alice", "press Canvas/UIChangeName Change", "press Canvas/UIDialogue okClick");
+            play.WaitFor(() => File.Exists(Path.Combine(play.gameData, "downloaded", "101.jpg")));
+            play.TapOn("map course 1");
+            play.WaitFor(() => play.Screen().Contains("state: Game"));
+            Assert.Contains("UITutorial/TutorialText: Press inside the circle", play.Screen());
+            play.Do("tap 540 960");
+            Assert.DoesNotContain("TutorialText", play.Screen());
+        }
+    }
 }
