@@ -149,6 +149,8 @@ public partial class GameHost
         SceneButton(named["UISettings"], "TwitterButton", settings.Twitter);
         SceneButton(named["UISettings"], "BallKingButton", settings.BallKing);
         SceneButton(named["UISettings"], "CreditsButton", () => settings.CreditsButton(true));
+        Label(settings.creditsHolder, "CreditsText", "Credits");
+        SceneButton(settings.creditsHolder, "CloseButton", () => settings.CreditsButton(false));
         settings.batteryButton.onClick.AddListener(settings.BatteryButton);
         settings.sfxSlider.onValueChanged.AddListener(settings.OnSfxVolumeChange);
         settings.voxSlider.onValueChanged.AddListener(settings.OnVoxVolumeChange);
