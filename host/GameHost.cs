@@ -110,6 +110,11 @@ public partial class GameHost
             go.GetComponent<Button>().onClick.Invoke();
             return;
         }
+        if (_method == "onValueChanged")
+        {
+            go.GetComponent<Slider>().value = Float(_arg);
+            return;
+        }
         foreach (MonoBehaviour behaviour in go.GetComponents<MonoBehaviour>())
         {
             MethodInfo method = behaviour.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
@@ -184,19 +189,23 @@ public partial class GameHost
                 // The editor's sidebar counts are listed with their buttons below.
                 if (!string.IsNullOrEmpty(text.text) && text.transform.parent.GetComponent<TrackPieceButton>() == null)
                 {
-                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text);
+                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text.Replace("\n", " "));
                 }
             }
             foreach (Text text in screen.GetComponentsInChildren<Text>(false))
             {
                 if (!string.IsNullOrEmpty(text.text))
                 {
-                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text);
+                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text.Replace("\n", " "));
                 }
             }
             foreach (TMP_InputField field in screen.GetComponentsInChildren<TMP_InputField>(false))
             {
                 sb.AppendLine("  " + PathOf(field.transform) + " (input): " + field.text);
+            }
+            foreach (Slider slider in screen.GetComponentsInChildren<Slider>(false))
+            {
+                sb.AppendLine("  " + PathOf(slider.transform) + " (slider): " + slider.value.ToString(CultureInfo.InvariantCulture));
             }
         }
         foreach (CubeButton cube in EngineLoop.Active<CubeButton>())
@@ -250,13 +259,10 @@ public partial class GameHost
         return index > 0 ? _t.name + "#" + index : _t.name;
     }
 
-    // As the engine does when the app closes: OnApplicationQuit on the active objects (the game saves then).
+    // Leaving the game, as the engine does: the scripts get OnApplicationQuit (GameState saves).
     public void Quit()
     {
-        foreach (GameObject go in EngineLoop.Active<MonoBehaviour>().Select(b => b.gameObject).Distinct().ToList())
-        {
-            go.SendMessage("OnApplicationQuit", null, SendMessageOptions.DontRequireReceiver);
-        }
         EngineLoop.Frame();
+        EngineLoop.Quit();
     }
 }
