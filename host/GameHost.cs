@@ -189,14 +189,14 @@ public partial class GameHost
                 // The editor's sidebar counts are listed with their buttons below.
                 if (!string.IsNullOrEmpty(text.text) && text.transform.parent.GetComponent<TrackPieceButton>() == null)
                 {
-                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text.Replace("\n", " "));
+                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text);
                 }
             }
             foreach (Text text in screen.GetComponentsInChildren<Text>(false))
             {
                 if (!string.IsNullOrEmpty(text.text))
                 {
-                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text.Replace("\n", " "));
+                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text);
                 }
             }
             foreach (TMP_InputField field in screen.GetComponentsInChildren<TMP_InputField>(false))

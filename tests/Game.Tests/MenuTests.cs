@@ -84,7 +84,7 @@ public class MenuTests
             Console.SetOut(console);
             Assert.Contains("OpenURL: https://play.google.com/store/apps/details?id=com.bradeto.ballking", log.ToString());
             Assert.Equal(new[] { 0.25f, 0f, 0.5f }, Mix());
-            Assert.Contains("batteryText: Conserve Battery is ON", play.Screen());
+            Assert.Contains("batteryText: Conserve\nBattery\nis ON", play.Screen());
             OnPrePostRender post = GameState.Instance.mainCamera.GetComponent<OnPrePostRender>();
             Assert.True(post._MSAA == MSAA.X4 && post.mainRT.antiAliasing == 4 && QualitySettings.antiAliasing == 4);
             play.Do("press Canvas/UISettings/CloseButton onClick");
@@ -97,7 +97,7 @@ public class MenuTests
             again.TapOn("cube Map");
             again.Do("press Canvas/UIMap/SettingsButton onClick");
             string shown = again.Screen();
-            Assert.True(shown.Contains("sfxSlider (slider): 0.25") && shown.Contains("bgmSlider (slider): 0.5") && shown.Contains("Conserve Battery is ON"), shown);
+            Assert.True(shown.Contains("sfxSlider (slider): 0.25") && shown.Contains("bgmSlider (slider): 0.5") && shown.Contains("Conserve\nBattery\nis ON"), shown);
         }
     }
 
