@@ -124,6 +124,8 @@ public class MetaTests
             OpenAll(play);
             Assert.Equal(0, PlayerPrefs.GetInt("stars"));
             Assert.Equal(3, PlayerPrefs.GetInt("gems"));
+            Assert.Contains("chestStarsStarsCount: 0/12", play.Screen());
+            Assert.InRange(PlayerPrefs.GetInt("star_chest_type"), 0, 1);
         }
     }
 
