@@ -46,7 +46,9 @@ public partial class GameHost
         ball.name = "Ball";
         named["ball"] = ball;
 
+        // The ground lies below the tracks; a ball that lands on it is out of bounds.
         GameObject floor = Add(Root("Floor"));
+        floor.transform.position = new Vector3(0, -0.5f, 0);
         floor.AddComponent<FloorAO>().floorSample = new GameObject("FloorSample");
         floor.GetComponent<FloorAO>().floorSample.transform.SetParent(floor.transform, false);
         named["floor"] = floor;
@@ -91,6 +93,12 @@ public partial class GameHost
                 screen.SetActive(false);
             }
         }
+        // The aim circle round the ball: a press inside it aims, outside it turns the camera.
+        GameObject dottedCircle = Child(canvas, "DottedCircle", typeof(Image));
+        dottedCircle.GetComponent<RectTransform>().sizeDelta = new Vector2(500, 500);
+        named["dottedCircle"] = dottedCircle;
+        // The pause screen's resume button: a StateTransition back to play.
+        Child(named["UIPause"], "ResumeButton", typeof(Button), typeof(StateTransition)).GetComponent<StateTransition>().selection = global::gameState.Game;
         GameObject menuCamera = new GameObject("MenuCamera");
         menuCamera.transform.position = stage.transform.position + new Vector3(0, 2.5f, -5f);
         menuCamera.transform.rotation = Quaternion.Euler(20, 0, 0);
@@ -122,6 +130,7 @@ public partial class GameHost
         {
             Placeholders.Fill(root);
         }
+        SceneButtons();
 
         NestPanels();
 
@@ -131,6 +140,61 @@ public partial class GameHost
             root.SetActive(true);
         }
         canvas.SetActive(true);
+    }
+
+    // The scene's buttons and sliders wired to the screens' public methods, where no script of the game makes them.
+    void SceneButtons()
+    {
+        foreach (string screenName in new[] { "UIMap", "UIEditorMenu", "UICostumes" })
+        {
+            SceneButton(named[screenName], "BackButton", null, -440, 860).gameObject.AddComponent<StateTransition>().selection = global::gameState.MainMenu;
+        }
+        UISettings settings = named["UISettings"].GetComponent<UISettings>();
+        UIShop shop = named["UIShop"].GetComponent<UIShop>();
+        SceneButton(named["UIMap"], "ShopButton", shop.Show, 440, 860);
+        SceneButton(named["UIMap"], "SettingsButton", settings.Show, 440, 740);
+        SceneButton(named["UIShop"], "CloseButton", shop.Hide);
+        SceneButton(named["UISettings"], "CloseButton", settings.Hide);
+        SceneButton(named["UISettings"], "ChangeNameButton", null).gameObject.AddComponent<StateTransition>().selection = global::gameState.ChangePlayerName;
+        SceneButton(named["UISettings"], "TwitterButton", settings.Twitter);
+        SceneButton(named["UISettings"], "BallKingButton", settings.BallKing);
+        SceneButton(named["UISettings"], "CreditsButton", () => settings.CreditsButton(true));
+        Label(settings.creditsHolder, "CreditsText", "Credits");
+        SceneButton(settings.creditsHolder, "CloseButton", () => settings.CreditsButton(false));
+        settings.batteryButton.onClick.AddListener(settings.BatteryButton);
+        settings.sfxSlider.onValueChanged.AddListener(settings.OnSfxVolumeChange);
+        settings.voxSlider.onValueChanged.AddListener(settings.OnVoxVolumeChange);
+        settings.bgmSlider.onValueChanged.AddListener(settings.OnBgmVolumeChange);
+        // The anti-aliasing slider: 0..3 is the sample count's exponent.
+        Slider aa = Placeholders.Make(typeof(Slider), "AASlider", settings.transform) as Slider;
+        aa.maxValue = 3f;
+        aa.onValueChanged.AddListener(mainCamera.GetComponent<OnPrePostRender>().SwicthAA);
+
+        UIMap map = named["UIMap"].GetComponent<UIMap>();
+        map.UIWhatsNew.SetActive(false);
+        Label(map.UIWhatsNewDialogue, "WhatsNewText", "What's New: new courses and outfits!");
+        SceneButton(map.UIWhatsNewDialogue, "CloseButton", () => map.UIWhatsNew.SetActive(false));
+        map.UIWhatsNewDialogue.transform.SetParent(map.UIWhatsNew.transform, false);
+        GameObject tutorial = named["UIGame"].GetComponent<UIGame>().UITutorial;
+        tutorial.SetActive(false);
+        Label(tutorial, "TutorialText", "Press inside the circle, pull back to aim, release to shoot.");
+    }
+
+    // At _x, _y from the screen's centre: the map's and menus' buttons sit at the edges, clear of the taps on the world.
+    Button SceneButton(GameObject _parent, string _name, UnityEngine.Events.UnityAction _onClick, float _x = 0, float _y = 0)
+    {
+        Button button = Placeholders.Make(typeof(Button), _name, _parent.transform) as Button;
+        button.GetComponent<RectTransform>().anchoredPosition = new Vector2(_x, _y);
+        if (_onClick != null)
+        {
+            button.onClick.AddListener(_onClick);
+        }
+        return button;
+    }
+
+    static void Label(GameObject _parent, string _name, string _text)
+    {
+        (Placeholders.Make(typeof(TextMeshProUGUI), _name, _parent.transform) as TextMeshProUGUI).text = _text;
     }
 
     GameObject Add(GameObject _root)

@@ -1,0 +1,292 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class PlayTests
+{
+    // A course file as the editor saves it (version 8), on the server; pieces one tile apart, by tile column and row.
+    static void Course(Play _play, int _id, int _mode, params (string name, int x, int z)[] _pieces)
+    {
+        string dir = Path.Combine(_play.serverData, "levels");
+        File.WriteAllBytes(Path.Combine(dir, _id + ".jpg"), new byte[] { 1 });
+        using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(dir, _id + ".bytes"))))
+        {
+            w.Write(8); w.Write(_mode); w.Write("Course " + _id); w.Write(0); w.Write(""); w.Write(1); w.Write(0);
+            w.Write(_pieces.Length);
+            for (int i = 0; i < _pieces.Length; i++)
+            {
+                bool track = _pieces[i].name.StartsWith("Tile") || _pieces[i].name == "Hole";
+                w.Write(i); w.Write(track ? 0 : 2); w.Write(_pieces[i].name);
+                foreach (float f in new float[] { _pieces[i].x, 0, _pieces[i].z, 0, 0, 0, 1, 1, 1, 1 }) w.Write(f);
+                w.Write(false);
+            }
+        }
+    }
+
+    // A new player on the map, named; _server changes the server's data before the pack comes.
+    static Play OnMap(Action<Play> _server = null)
+    {
+        Play play = new Play();
+        _server?.Invoke(play);
+        play.TapOn("cube Map");
+        play.WaitFor(() => play.Screen().Contains("map course 1") && play.Screen().Contains("[UIChangeName]"));
+        play.Do("type Canvas/UIChangeName/nameField Alice", "press Canvas/UIChangeName Change", "press Canvas/UIDialogue okClick");
+        return play;
+    }
+
+    // Taps a course until it is in play (the first tap downloads a missing one).
+    static void PlayCourse(Play _play, int _number)
+    {
+        _play.TapOn("map course " + _number);
+        if (!_play.Screen().Contains("state: Game"))
+        {
+            _play.WaitFor(() => File.Exists(_play.gameData + "/downloaded/" + TrackManager.Instance.inGameTracks[_number - 1].trackId + ".jpg"));
+            _play.TapOn("map course " + _number);
+        }
+        Assert.Contains("state: Game", _play.Screen());
+        _play.WaitFor(() => GameState.Instance.ball.GetComponent<Ball>().resting);
+    }
+
+    // A pull from the screen centre that sends the ball along the course's _angle (0 up the rows, 90 along the
+    // columns; the course is turned -30 degrees in play and the camera's yaw turns the shot), then the ball's roll.
+    static void Shoot(Play _play, float _angle, float _pull)
+    {
+        float a = (_angle - 30f - GameState.Instance.mainCamera.GetComponent<MainCamera>().GetCameraYAngle()) * Mathf.Deg2Rad;
+        _play.Do(FormattableString.Invariant($"drag 540 960 {540 - Mathf.Sin(a) * _pull} {960 - Mathf.Cos(a) * _pull}"));
+        _play.WaitFor(() => GameState.Instance.ball.GetComponent<Ball>().resting || GameState.currentGameState != gameState.Game);
+    }
+
+    static Vector3 BallPos => GameState.Instance.ball.transform.position;
+
+    [Fact]
+    public void MapPlaysAnUnlockedCourseDownloadedWhenMissingAndALockedOneSaysSo()
+    {
+        using (Play play = OnMap())
+        {
+            play.TapOn("map course 2 (locked)");
+            Assert.Contains("Course Locked!", play.Screen());
+            play.Do("press Canvas/UIDialogue okClick");
+            // The pack's courses come with it; one that failed to come is fetched on the first tap.
+            play.WaitFor(() => File.Exists(play.gameData + "/downloaded/105.jpg"));
+            File.Delete(play.gameData + "/downloaded/101.bytes");
+            play.TapOn("map course 1");
+            Assert.DoesNotContain("state: Game", play.Screen());
+            play.WaitFor(() => File.Exists(play.gameData + "/downloaded/101.bytes"));
+            PlayCourse(play, 1);
+            string shown = play.Screen();
+            Assert.Contains("parText: Par 2", shown);
+            Assert.Contains("timerText: 12.5s", shown);
+            Assert.Equal(0f, Vector3.Distance(BallPos, new Vector3(0, 0.1f, 0)), 2);
+        }
+    }
+
+    [Fact]
+    public void AimShootTurnAndZoomTheCameraAndADeathOrAFallPutsTheBallBackAtTheLastShot()
+    {
+        using (Play play = OnMap(p => Course(p, 101, 0, ("Tile03", 0, 0), ("Tile01", 0, 1), ("Tile01", 1, 1), ("Spikes", 1, 1), ("Tile01", 0, 2), ("Spring", 0, 2))))
+        {
+            PlayCourse(play, 1);
+            Transform cam = GameState.Instance.mainCamera.transform;
+            // A drag round the screen's edge, outside the aim circle, turns the camera about the ball.
+            play.Do("drag 540 1500 1000 960");
+            Assert.InRange(cam.eulerAngles.y, 30f, 330f);
+            // Two fingers spreading apart zoom in.
+            float far = Vector3.Distance(cam.position, BallPos);
+            for (int i = 1; i <= 10; i++)
+            {
+                Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(440 - 20 * i, 1400), deltaPosition = new Vector2(-20, 0), phase = TouchPhase.Moved },
+                    new Touch { fingerId = 1, position = new Vector2(640 + 20 * i, 1400), deltaPosition = new Vector2(20, 0), phase = TouchPhase.Moved });
+                EngineLoop.Frame();
+            }
+            Input.SetTouches();
+            play.Do("tap 540 1700", "wait 60");
+            Assert.True(Vector3.Distance(cam.position, BallPos) < far - 2f, "zoom " + far + " -> " + Vector3.Distance(cam.position, BallPos));
+
+            // Up one tile, then into the spikes, then onto the spring that throws the ball off the course.
+            Shoot(play, 0f, 200f);
+            Vector3 lastShot = BallPos;
+            Assert.InRange(lastShot.z, 0.6f, 1.2f);
+            Shoot(play, 90f, 300f);
+            Assert.Equal(1, GameState.Instance.deathsCount);
+            Assert.True(Vector3.Distance(BallPos, lastShot) < 0.05f, "after the spikes " + BallPos);
+            Shoot(play, 0f, 300f);
+            Assert.Equal(2, GameState.Instance.deathsCount);
+            Assert.True(Vector3.Distance(BallPos, lastShot) < 0.05f, "after the fall " + BallPos);
+            Assert.Contains("shotsCountText: 3", play.Screen());
+        }
+    }
+
+    [Fact]
+    public void FinishingACourseGivesItsGoalsStarsAndGemsAndUnlocksTheNext()
+    {
+        string gameData;
+        using (Play play = OnMap())
+        {
+            PlayCourse(play, 1);
+            Shoot(play, 0f, 400f);
+            string results = play.Screen();
+            Assert.Contains("state: GameOver", results);
+            Assert.Contains("Course Complete!", results);
+            Assert.Contains("Shots: 1 / par 2", results);
+            Assert.Contains("3/3 stars", results);
+            play.Do("press Canvas/UIGameOver MapButton", "wait 120");
+            string map = play.Screen();
+            Assert.Contains("map course 2 at", map);
+            Assert.Contains("map course 3 (locked)", map);
+            Assert.Contains("gemsText: 3", map);
+            Assert.Contains("Canvas/UIInfo/starsText: 3/12", map);
+            gameData = play.gameData;
+        }
+        using (Play again = new Play(_gameData: gameData))
+        {
+            again.TapOn("cube Map");
+            again.WaitFor(() => again.Screen().Contains("map course 2 at"));
+            Assert.Contains("gemsText: 3", again.Screen());
+            Assert.Equal(1, PlayerPrefs.GetInt("path_button"));
+        }
+    }
+
+    [Fact]
+    public void PauseResumesLeavesToTheMapAndSkipsACourseForThreeGems()
+    {
+        using (Play play = OnMap())
+        {
+            PlayCourse(play, 1);
+            play.Do("press Canvas/UIGame PauseButton");
+            string paused = play.Screen();
+            Assert.Contains("state: Paused", paused);
+            Assert.Contains("Course Type: Time Attack", paused);
+            Assert.Contains("finish in 2 or less shots", paused);
+            play.Do("press Canvas/UIPause SkipLevelButton");
+            Assert.Contains("You need 3 gems to skip this level.", play.Screen());
+            play.Do("press Canvas/UIDialogue okClick", "press Canvas/UIPause/ResumeButton onClick");
+            Assert.Contains("state: Game", play.Screen());
+            Shoot(play, 0f, 400f);
+            play.Do("press Canvas/UIGameOver MapButton", "wait 120");
+            Assert.Contains("gemsText: 3", play.Screen());
+
+            PlayCourse(play, 2);
+            play.Do("press Canvas/UIGame PauseButton", "press Canvas/UIPause MenuButton");
+            Assert.Contains("state: Map", play.Screen());
+            Assert.Contains("map course 3 (locked)", play.Screen());
+            PlayCourse(play, 2);
+            play.Do("press Canvas/UIGame PauseButton", "press Canvas/UIPause SkipLevelButton", "wait 120");
+            string map = play.Screen();
+            Assert.Contains("state: Map", map);
+            Assert.Contains("map course 3 at", map);
+            Assert.Contains("gemsText: 0", map);
+            Assert.Equal(2, GameState.currentPathButton);
+        }
+    }
+
+    [Fact]
+    public void OpeningTheChestAtTheEndOfThePathBringsTheNextPackOfCourses()
+    {
+        string gameData;
+        using (Play play = OnMap())
+        {
+            // Pack 1 played through: its five courses open and the chest after them reached, its time up.
+            play.WaitFor(() => play.Screen().Contains("map chest"));
+            TrackManager.Instance.inGameTracks.ForEach(t => t.unlocked = true);
+            GameState.currentPathButton = 5;
+            GameState.Instance.WriteTimestamp("unbiasedmain", DateTime.UtcNow.AddMinutes(-1));
+            GameState.Instance.SaveBase();
+            gameData = play.gameData;
+        }
+        using (Play play = new Play(_gameData: gameData))
+        {
+            play.TapOn("cube Map");
+            Assert.Contains("map course 5 at", play.Screen());
+            play.TapOn("map chest");
+            for (int i = 0; i < 10 && !play.Screen().Contains("state: Map"); i++)
+            {
+                play.Do("press Canvas/UIOpenChest Open", "wait 60");
+            }
+            play.WaitFor(() => play.Screen().Contains("map course 6 at"));
+            string map = play.Screen();
+            Assert.Contains("map course 7 (locked)", map);
+            Assert.Equal(6, GameState.currentPathButton);
+            Assert.Contains(2, TrackManager.Instance.inGamePacks);
+            Assert.True(File.Exists(play.gameData + "/downloaded/107.bytes"));
+        }
+    }
+
+    // Goals are won once each: par (shots), time from the first shot (Time Attack), every carrot (Pick Them All);
+    // only newly won ones add stars and gems.
+    [Fact]
+    public void GoalsForParTimeAndCarrotsAreWonOnceEach()
+    {
+        using (Play play = OnMap())
+        {
+            PlayCourse(play, 1);
+            Shoot(play, 0f, 150f);
+            play.Do("wait 800");
+            Shoot(play, 0f, 500f);
+            Assert.Contains("Shots: 2 / par 2", play.Screen());
+            Assert.Contains("2/3 stars", play.Screen());
+            Assert.Equal(new[] { true, true, false }, TrackManager.Instance.GetInGameTrackWithId(101).goalUnlocked);
+            play.Do("press Canvas/UIGameOver RetryButton");
+            play.WaitFor(() => GameState.Instance.ball.GetComponent<Ball>().resting);
+            Shoot(play, 0f, 150f);
+            Shoot(play, 0f, 150f);
+            Shoot(play, 0f, 500f);
+            Assert.Contains("Shots: 3 / par 2", play.Screen());
+            Assert.Contains("3/3 stars", play.Screen());
+            play.Do("press Canvas/UIGameOver MapButton", "wait 120");
+            Assert.Contains("gemsText: 3", play.Screen());
+            Assert.Contains("Canvas/UIInfo/starsText: 3/12", play.Screen());
+        }
+        // A Pick Them All course with a carrot behind the start.
+        using (Play play = OnMap(p => Course(p, 101, 1, ("Tile01", 0, -1), ("Coin", 0, -1), ("Tile03", 0, 0), ("Tile01", 0, 1), ("Coin", 0, 1),
+            ("Tile01", 0, 2), ("Coin", 0, 2), ("Hole", 0, 3))))
+        {
+            PlayCourse(play, 1);
+            Shoot(play, 0f, 500f);
+            Assert.Contains("2/3 stars", play.Screen());
+            play.Do("press Canvas/UIGameOver RetryButton");
+            play.WaitFor(() => GameState.Instance.ball.GetComponent<Ball>().resting);
+            Shoot(play, 180f, 200f);
+            Assert.Contains("carrotText: 1/3", play.Screen());
+            Shoot(play, 0f, 600f);
+            Assert.Contains("3/3 stars", play.Screen());
+        }
+    }
+
+    // Only a course finished from the player's own slot opens the next one; after the fifth course comes the
+    // path chest, which starts its timer when reached.
+    [Fact]
+    public void ThePathUnlocksStepByStepFromThePlayersSlot()
+    {
+        string gameData;
+        using (Play play = OnMap())
+        {
+            PlayCourse(play, 1);
+            Shoot(play, 0f, 400f);
+            play.Do("press Canvas/UIGameOver MapButton", "wait 120");
+            PlayCourse(play, 1);
+            Shoot(play, 0f, 400f);
+            play.Do("press Canvas/UIGameOver MapButton", "wait 120");
+            Assert.Contains("map course 2 at", play.Screen());
+            Assert.Contains("map course 3 (locked)", play.Screen());
+            Assert.Equal(1, GameState.currentPathButton);
+            Assert.Equal(3, GameState.gemsCount);
+            // On to the fifth course.
+            TrackManager.Instance.inGameTracks.ForEach(t => t.unlocked = true);
+            GameState.currentPathButton = 4;
+            GameState.Instance.SaveBase();
+            gameData = play.gameData;
+        }
+        using (Play play = new Play(_gameData: gameData))
+        {
+            play.TapOn("cube Map");
+            Assert.Contains("map chest (locked)", play.Screen());
+            PlayCourse(play, 5);
+            play.Do("press Canvas/UIGame PauseButton", "press Canvas/UIPause SkipLevelButton", "wait 120");
+            Assert.Contains("map chest at", play.Screen());
+            Assert.Equal(5, GameState.currentPathButton);
+            Assert.InRange((GameState.Instance.timeOfMainChest - DateTime.UtcNow).TotalMinutes, 119, 120);
+            Assert.False(GameState.pathChestOpened);
+        }
+    }
+}
