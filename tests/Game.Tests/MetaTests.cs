@@ -137,7 +137,7 @@ public class MetaTests
         {
             play.TapOn("cube Map");
             Settle(play);
-            play.Do("press Canvas/UIShop Show");
+            play.Do("press Canvas/UIMap/ShopButton onClick");
             Assert.Contains("gemIapPriceText0: N/A", play.Screen());
             play.Do("press Canvas/UIShop GemsButton 1");
             Assert.Contains("title: Store unavailable", play.Screen());
