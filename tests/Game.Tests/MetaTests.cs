@@ -66,7 +66,7 @@ public class MetaTests
             play.TapOn("cube Map");
             Settle(play);
             Assert.Contains("chestInfoUI/chestGemsText: Open 12", play.Screen());
-            play.Do("press Canvas/UIMap UnlockChestNowButton");
+            play.TapOn("map chest");
             string info = play.Screen();
             Assert.Contains("titleText: Rare Chest", info);
             Assert.Contains("priceText: Open now for 12", info);
