@@ -66,7 +66,7 @@ public class MetaTests
             play.TapOn("cube Map");
             Settle(play);
             Assert.Contains("chestInfoUI/chestGemsText: Open 12", play.Screen());
-            play.Do("press Canvas/UIMap UnlockChestNowButton");
+            play.TapOn("map chest");
             string info = play.Screen();
             Assert.Contains("titleText: Rare Chest", info);
             Assert.Contains("priceText: Open now for 12", info);
@@ -124,6 +124,8 @@ public class MetaTests
             OpenAll(play);
             Assert.Equal(0, PlayerPrefs.GetInt("stars"));
             Assert.Equal(3, PlayerPrefs.GetInt("gems"));
+            Assert.Contains("chestStarsStarsCount: 0/12", play.Screen());
+            Assert.InRange(PlayerPrefs.GetInt("star_chest_type"), 0, 1);
         }
     }
 
@@ -135,7 +137,7 @@ public class MetaTests
         {
             play.TapOn("cube Map");
             Settle(play);
-            play.Do("press Canvas/UIShop Show");
+            play.Do("press Canvas/UIMap/ShopButton onClick");
             Assert.Contains("gemIapPriceText0: N/A", play.Screen());
             play.Do("press Canvas/UIShop GemsButton 1");
             Assert.Contains("title: Store unavailable", play.Screen());
