@@ -29,6 +29,8 @@ public class NetTests
         _play.WaitFor(() => GameState.Instance.ball.GetComponent<Ball>().resting || GameState.currentGameState != gameState.Game);
     }
 
+    static void InPlay(Play _play) => _play.WaitFor(() => GameState.currentGameState == gameState.Game && GameState.Instance.ball.GetComponent<Ball>().resting);
+
     static string Row(string _field) => "scrollViewContent/LeaderboardLine(Clone)/" + _field;
 
     // Job 8: tournament 1 on course 102 is joined, played (the rank and the leaderboard from the server), raced
@@ -44,7 +46,7 @@ public class NetTests
             play.WaitFor(() => play.Screen().Contains("Can't load leaderboard"));
             Assert.Contains("timerText: Ends in 71h", play.Screen());
             play.Do("press Canvas/UITournament PlayButton");
-            play.WaitFor(() => GameState.currentGameState == gameState.Game && GameState.Instance.ball.GetComponent<Ball>().resting);
+            InPlay(play);
             Shoot(play, 0f, 250f);
             Shoot(play, 90f, 250f);
             Assert.Contains("Best: ", play.Screen());
@@ -66,7 +68,7 @@ public class NetTests
             play.WaitFor(() => File.Exists(play.gameData + "/downloaded/tournament_replay_1_" + alice + ".bytes"));
             Assert.Contains(Row("nameText: Player" + alice), play.Screen());
             play.Do("press Canvas/UITournament PlayButton");
-            play.WaitFor(() => GameState.currentGameState == gameState.Game && GameState.Instance.ball.GetComponent<Ball>().resting);
+            InPlay(play);
             GameObject ghost = GameState.Instance.replayBall[0];
             Assert.False(ghost.activeSelf);
             Vector3 start = ghost.transform.position;
@@ -132,7 +134,7 @@ public class NetTests
             GameObject badge = play.host.Find("Canvas/UIMap/GoodOrBad");
             play.WaitFor(() => badge.activeSelf);
             play.Do("press Canvas/UIMap GoodOrBadButton");
-            play.WaitFor(() => GameState.currentGameState == gameState.Game && GameState.Instance.ball.GetComponent<Ball>().resting);
+            InPlay(play);
             Assert.Contains("parText: Par 3", play.Screen());
             Shoot(play, 0f, 380f);
             play.WaitFor(() => play.Screen().Contains("upvotesText: 0"));
@@ -159,7 +161,7 @@ public class NetTests
             "press Canvas/UIEditor TabButtonPressed 2", "drag 71 70 540 776 20", "press Canvas/UIEditorPause Show",
             "type Canvas/UIEditorPause/levelNameField Long Putt", "press Canvas/UIEditorPause LevelNameInputOnEndEdit Long Putt",
             "press Canvas/UIEditorPause Share", "press Canvas/UIEditorPause Test");
-        _play.WaitFor(() => GameState.currentGameState == gameState.Game && GameState.Instance.ball.GetComponent<Ball>().resting);
+        InPlay(_play);
         Shoot(_play, 0f, 380f);
         _play.Do("press Canvas/UIGameOver PublishButton", "press Canvas/UIPublish GoLiveButton");
     }
@@ -194,7 +196,7 @@ public class NetTests
             play.WaitFor(() => play.Screen().Contains("downloadInfoText: Downloaded"));
             Assert.Equal(level, File.ReadAllBytes(play.gameData + "/downloaded/" + TrackManager.LevelCodeToLevelId(code) + ".bytes"));
             play.Do("press " + Slot + "PlayButton PointerDown", "press " + Slot + "PlayButton PointerClick");
-            play.WaitFor(() => GameState.currentGameState == gameState.Game && GameState.Instance.ball.GetComponent<Ball>().resting);
+            InPlay(play);
             Shoot(play, 0f, 380f);
             play.Do("press Canvas/UIGameOver RateButton 1");
             play.WaitFor(() => File.Exists(serverData + "/server/ratings/" + TrackManager.LevelCodeToLevelId(code) + ".txt"));
@@ -216,7 +218,7 @@ public class NetTests
         {
             play.WaitFor(() => File.Exists(play.gameData + "/downloaded/101.jpg"));
             play.TapOn("map course 1");
-            play.WaitFor(() => GameState.currentGameState == gameState.Game && GameState.Instance.ball.GetComponent<Ball>().resting);
+            InPlay(play);
             Shoot(play, 0f, 380f);
             Assert.Contains("state: GameOver", play.Screen());
             string saved = play.gameData + "/replay/replay_000101.bytes";
