@@ -66,6 +66,11 @@ public static class Placeholders
                 {
                     field.SetValue(_component, Make(fieldType, field.Name, _component.transform));
                 }
+                else if (value == null && fieldType.Assembly == typeof(UnityEngine.Object).Assembly && fieldType.IsClass)
+                {
+                    // An engine value the inspector holds (a Gradient): a default one.
+                    field.SetValue(_component, Activator.CreateInstance(fieldType, true));
+                }
             }
         }
     }
