@@ -212,4 +212,78 @@ public class EditorTests
             Assert.Equal(course, File.ReadAllBytes(gameData + "/downloaded/101.bytes"));
         }
     }
+
+    // The placed pieces as the screen lists them, without where they are on screen.
+    static string[] Pieces(Play _play)
+    {
+        return _play.Screen().Split('\n').Where(l => l.StartsWith("piece ")).Select(l => l.Substring(0, l.LastIndexOf(" at "))).ToArray();
+    }
+
+    [Fact]
+    public void PieceLimitsCountRefuseComeBackAndDecorationLimitsOutliveARestart()
+    {
+        string gameData;
+        using (Play play = new Play(false))
+        {
+            NewLevel(play, 0);
+            Assert.Null(Line(play, "sidebar Coin"));
+            play.Do("press Canvas/UIEditor TabButtonPressed 3");
+            for (int i = 0; i < 4; i++)
+            {
+                Place(play, "Tree", (300 + 150 * i) + " 1400");
+            }
+            Assert.Equal(3, Pieces(play).Count(l => l.Contains(" Tree ")));
+            Assert.NotNull(Line(play, "sidebar Tree x0 "));
+            Assert.False(play.host.Find("Canvas/UIEditor/editUICloneButton").activeSelf);
+            play.Do("press Canvas/UIEditor DeleteSelectedPiece", "tap " + At(play, "piece 3 Tree"));
+            Assert.NotNull(Line(play, "sidebar Tree x1 "));
+            Assert.True(play.host.Find("Canvas/UIEditor/editUICloneButton").activeSelf);
+            Leave(play);
+            Press(play, Slot(play, "Level 0") + "/EditButton");
+            play.WaitFor(() => play.Screen().Contains("state: Editor"));
+            Assert.NotNull(Line(play, "sidebar Hole x0 "));
+            play.Do("press Canvas/UIEditor TabButtonPressed 3");
+            Assert.NotNull(Line(play, "sidebar Tree x1 "));
+            Leave(play);
+            // A chest's decoration reward, as UIOpenChest gives it.
+            GameState.buildingPieces.GetBuildingPiece("Tree", pieceType.Decoration).maxCount += 2;
+            GameState.buildingPieces.SaveBuildingPieces();
+            gameData = play.gameData;
+        }
+        using (Play again = new Play(false, gameData))
+        {
+            again.TapOn("cube EditorMenu");
+            Press(again, Slot(again, "Level 0") + "/EditButton");
+            again.WaitFor(() => again.Screen().Contains("state: Editor"));
+            again.Do("press Canvas/UIEditor TabButtonPressed 3");
+            Assert.NotNull(Line(again, "sidebar Tree x3 "));
+        }
+    }
+
+    [Fact]
+    public void ASavedLevelComesBackAfterARestartAsItWasLeft()
+    {
+        string gameData;
+        string[] left;
+        using (Play play = new Play(false))
+        {
+            NewLevel(play, 0);
+            play.Do("tap " + At(play, "piece 1 Hole"), "press Canvas/UIEditor RotateSelectedPiece", "press Canvas/UIEditor MirrorSelectedPiece", "press Canvas/UIEditor ChangeHeightForSelectedPiece 1");
+            play.Do("press " + Pause + " Show", "type " + Pause + "/levelNameField Loop", "press " + Pause + " LevelNameInputOnEndEdit Loop", "press " + Pause + " ThemeButton 1", "press " + Pause + "/ResumeButton onClick");
+            left = Pieces(play);
+            Assert.Contains("piece 1 Hole (0 0.5 1) turned 270 mirrored", left);
+            Leave(play);
+            gameData = play.gameData;
+        }
+        using (Play again = new Play(false, gameData))
+        {
+            again.TapOn("cube EditorMenu");
+            Press(again, Slot(again, "Loop") + "/EditButton");
+            again.WaitFor(() => again.Screen().Contains("state: Editor"));
+            Assert.Equal(left, Pieces(again));
+            Assert.Equal(1, TrackManager.Instance.currentTrackData.theme);
+            again.Do("press " + Pause + " Show");
+            Assert.Contains("levelNameField (input): Loop", again.Screen());
+        }
+    }
 }
