@@ -49,7 +49,12 @@ public partial class GameHost
                 Find(words[1]).GetComponent<TMP_InputField>().text = string.Join(" ", words.Skip(2));
                 break;
             case "wait":
-                EngineLoop.Frames(int.Parse(words[1]));
+                // At a player's pace: the frames leave real time for the server's replies.
+                for (int i = int.Parse(words[1]); i > 0; i--)
+                {
+                    EngineLoop.Frame();
+                    System.Threading.Thread.Sleep(5);
+                }
                 return "";
             case "screen":
                 return Screen();
@@ -103,6 +108,11 @@ public partial class GameHost
         if (_method == "onClick")
         {
             go.GetComponent<Button>().onClick.Invoke();
+            return;
+        }
+        if (_method == "onValueChanged")
+        {
+            go.GetComponent<Slider>().value = Float(_arg);
             return;
         }
         foreach (MonoBehaviour behaviour in go.GetComponents<MonoBehaviour>())
@@ -179,19 +189,23 @@ public partial class GameHost
                 // The editor's sidebar counts are listed with their buttons below.
                 if (!string.IsNullOrEmpty(text.text) && text.transform.parent.GetComponent<TrackPieceButton>() == null)
                 {
-                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text);
+                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text.Replace("\n", " "));
                 }
             }
             foreach (Text text in screen.GetComponentsInChildren<Text>(false))
             {
                 if (!string.IsNullOrEmpty(text.text))
                 {
-                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text);
+                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text.Replace("\n", " "));
                 }
             }
             foreach (TMP_InputField field in screen.GetComponentsInChildren<TMP_InputField>(false))
             {
                 sb.AppendLine("  " + PathOf(field.transform) + " (input): " + field.text);
+            }
+            foreach (Slider slider in screen.GetComponentsInChildren<Slider>(false))
+            {
+                sb.AppendLine("  " + PathOf(slider.transform) + " (slider): " + slider.value.ToString(CultureInfo.InvariantCulture));
             }
         }
         foreach (CubeButton cube in EngineLoop.Active<CubeButton>())
@@ -245,13 +259,10 @@ public partial class GameHost
         return index > 0 ? _t.name + "#" + index : _t.name;
     }
 
-    // As the engine does when the app closes: OnApplicationQuit on the active objects (the game saves then).
+    // Leaving the game, as the engine does: the scripts get OnApplicationQuit (GameState saves).
     public void Quit()
     {
-        foreach (GameObject go in EngineLoop.Active<MonoBehaviour>().Select(b => b.gameObject).Distinct().ToList())
-        {
-            go.SendMessage("OnApplicationQuit", null, SendMessageOptions.DontRequireReceiver);
-        }
         EngineLoop.Frame();
+        EngineLoop.Quit();
     }
 }

@@ -69,7 +69,7 @@ public class UITournament : MonoBehaviour
 			if (span.TotalSeconds > 0)
 			{
 				// Time remaining
-				timerText.text = "Ends in " + string.Format("{0:D2}h {1:D2}m {2:D2}s", span.Hours, span.Minutes, span.Seconds);
+				timerText.text = "Ends in " + string.Format("{0:D2}h {1:D2}m {2:D2}s", (int)span.TotalHours, span.Minutes, span.Seconds);
 
 				positionLabelText.text = "Current position";
 			}
@@ -107,7 +107,7 @@ public class UITournament : MonoBehaviour
 		if (span.TotalSeconds > 0)
 		{
 			// Time remaining
-			timerText.text = "Ends in " + string.Format("{0:D2}h {1:D2}m {2:D2}s", span.Hours, span.Minutes, span.Seconds);
+			timerText.text = "Ends in " + string.Format("{0:D2}h {1:D2}m {2:D2}s", (int)span.TotalHours, span.Minutes, span.Seconds);
 		}
 		else
 		{
@@ -303,7 +303,9 @@ public class UITournament : MonoBehaviour
 			else
 			{
 				infoText.text = string.Empty;
-				LoadLeaderboards();
+				// The leader's replay is the ghost PlayButton loads.
+				if (LoadLeaderboards())
+					TrackManager.Instance.DownloadTournamentReplay(GameState.currentTournamentId, playerIds[0]);
 			}
 		});
 	}
@@ -335,7 +337,7 @@ public class UITournament : MonoBehaviour
 			string name = string.Empty;
 			for (int i = 4; i < splitInputs.Length; ++i)
 			{
-				name += splitInputs[i] + " ";
+				name += (i > 4 ? " " : string.Empty) + splitInputs[i];
 			}
 
 			// Rows are stacked 40 units apart downward from y=1970, e.g. the third row sits at
