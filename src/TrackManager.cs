@@ -810,7 +810,9 @@ public class TrackManager : MonoBehaviour
             GameState.Instance.SaveBase();
 
             GameState.Instance.gameUI.UIEditor.GetComponent<UIEditor>().fileId = newLevelInfo.fileId;
+            GameState.Instance.gameUI.UIEditor.GetComponent<UIEditor>().levelType = newLevelInfo.type;
             GameState.Instance.gameUI.UIEditor.GetComponent<UIEditor>().inGameLevel = true;
+            currentTrackType = newLevelInfo.type;
             GameState.Instance.gameUI.ChangeState(gameState.Editor);
         }
         else

@@ -206,8 +206,12 @@ public class EditorTests
             Assert.NotNull(Line(play, "piece 3 Hole (0 0 3)"));
             play.Do("press Canvas/UIEditor TabButtonPressed 2");
             Place(play, "Spring", At(play, "piece 2 Tile01"));
+            // Its test play is the new level's, no longer the career course's (timer counting up).
+            play.Do("press " + Pause + " Show", "type " + Pause + "/levelNameField Remix", "press " + Pause + " LevelNameInputOnEndEdit Remix", "press " + Pause + " Share", "press " + Pause + " Test");
+            Assert.Contains("timerText: 0.0s", play.Screen());
+            play.Do("press Canvas/UIGame EditButton");
             Leave(play);
-            Assert.Contains("nameText: Level 0", play.Screen());
+            Assert.Contains("nameText: Remix", play.Screen());
             Assert.Equal(6, ReadPieces(0));
             Assert.Equal(course, File.ReadAllBytes(gameData + "/downloaded/101.bytes"));
         }
