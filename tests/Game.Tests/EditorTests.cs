@@ -4,7 +4,6 @@ using Xunit;
 
 public class EditorTests
 {
-    const string Menu = "Canvas/UIEditorMenu/trackSlotsHolder/";
     const string Pause = "Canvas/UIEditorPause";
 
     // The screen line's last two words: where "sidebar Hole x1" or "piece 0 Tile01" is on screen.
