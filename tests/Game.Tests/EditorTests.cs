@@ -76,7 +76,7 @@ public class EditorTests
             Assert.Contains("codeText: AAADC", shown);
             Assert.DoesNotContain("Level 0", shown);
             Press(play, Slot(play, "codeText: AAADC") + "/ShareButton");
-            Assert.Contains("Share this code with your friends: AAADC", play.Screen());
+            Assert.Matches(@"Share this code with your friends:\s+AAADC", play.Screen());
             play.Do("press Canvas/UIDialogue okClick", "press Canvas/UIEditorMenu SelectFilterShared");
             Assert.Contains("headerText: My Live levels", play.Screen());
             Assert.DoesNotContain("nameText", play.Screen());
