@@ -22,7 +22,8 @@ public sealed class Play : IDisposable
         gameData = _gameData ?? Temp("game");
         serverData = _serverData ?? Temp("server");
         Environment.SetEnvironmentVariable("GAME_DATA", gameData);
-        Environment.SetEnvironmentVariable("GAME_SERVER", null);
+        // Without the server the game's calls go to a local port where nothing listens: offline.
+        Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:" + FreePort());
         if (_server)
         {
             int port = FreePort();
