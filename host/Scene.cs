@@ -130,6 +130,14 @@ public partial class GameHost
         {
             Placeholders.Fill(root);
         }
+        // The aim arrow's colour runs along a gradient; the pause screen's goal stars are small 3D models.
+        UIGame uiGame = named["UIGame"].GetComponent<UIGame>();
+        uiGame.powerGradient = new Gradient();
+        uiGame.powerText.transform.SetParent(uiGame.powerTextBg.transform, false);
+        foreach (GameObject star in named["UIPause"].GetComponent<UIPause>().stars)
+        {
+            star.AddComponent<MeshRenderer>();
+        }
 
         // The order Unity's script execution order gives: GameState first, the screens last.
         foreach (GameObject root in roots.Where(r => r != canvas))

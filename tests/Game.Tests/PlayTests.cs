@@ -199,6 +199,8 @@ public class PlayTests
             play.TapOn("cube Map");
             Assert.Contains("map course 5 at", play.Screen());
             play.TapOn("map chest");
+            // The chest fetches the next pack as it opens; a player's taps take longer than the download.
+            play.WaitFor(() => TrackManager.Instance.inGameTracks.Count == 7);
             for (int i = 0; i < 10 && !play.Screen().Contains("state: Map"); i++)
             {
                 play.Do("press Canvas/UIOpenChest Open", "wait 60");
