@@ -39,6 +39,9 @@ public partial class GameHost
             case "drag":
                 Drag(Float(words[1]), Float(words[2]), Float(words[3]), Float(words[4]), words.Length > 5 ? int.Parse(words[5]) : 10);
                 break;
+            case "pinch":
+                Pinch(Float(words[1]), Float(words[2]), Float(words[3]), Float(words[4]), words.Length > 5 ? int.Parse(words[5]) : 10);
+                break;
             case "press":
                 Press(words[1], words.Length > 2 ? words[2] : "onClick", words.Length > 3 ? string.Join(" ", words.Skip(3)) : null);
                 break;
@@ -46,7 +49,12 @@ public partial class GameHost
                 Find(words[1]).GetComponent<TMP_InputField>().text = string.Join(" ", words.Skip(2));
                 break;
             case "wait":
-                EngineLoop.Frames(int.Parse(words[1]));
+                // At a player's pace: the frames leave real time for the server's replies.
+                for (int i = int.Parse(words[1]); i > 0; i--)
+                {
+                    EngineLoop.Frame();
+                    System.Threading.Thread.Sleep(5);
+                }
                 return "";
             case "screen":
                 return Screen();
@@ -78,6 +86,21 @@ public partial class GameHost
         EngineLoop.Frame();
     }
 
+    // Two fingers either side of X Y, their distance going from the first value to the second, then lifted.
+    public void Pinch(float _x, float _y, float _from, float _to, int _frames)
+    {
+        for (int i = 0; i <= _frames; i++)
+        {
+            float half = Mathf.Lerp(_from, _to, (float)i / _frames) / 2f, step = i == 0 ? 0f : (_to - _from) / _frames / 2f;
+            TouchPhase phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved;
+            Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(_x - half, _y), deltaPosition = new Vector2(-step, 0), phase = phase },
+                new Touch { fingerId = 1, position = new Vector2(_x + half, _y), deltaPosition = new Vector2(step, 0), phase = phase });
+            EngineLoop.Frame();
+        }
+        Input.SetTouches();
+        EngineLoop.Frame();
+    }
+
     // What a wired scene button does: METHOD on the component of PATH that has it ("onClick": the Button's listeners).
     public void Press(string _path, string _method, string _arg)
     {
@@ -85,6 +108,11 @@ public partial class GameHost
         if (_method == "onClick")
         {
             go.GetComponent<Button>().onClick.Invoke();
+            return;
+        }
+        if (_method == "onValueChanged")
+        {
+            go.GetComponent<Slider>().value = Float(_arg);
             return;
         }
         foreach (MonoBehaviour behaviour in go.GetComponents<MonoBehaviour>())
@@ -161,19 +189,23 @@ public partial class GameHost
                 // The editor's sidebar counts are listed with their buttons below.
                 if (!string.IsNullOrEmpty(text.text) && text.transform.parent.GetComponent<TrackPieceButton>() == null)
                 {
-                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text);
+                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text.Replace("\n", " "));
                 }
             }
             foreach (Text text in screen.GetComponentsInChildren<Text>(false))
             {
                 if (!string.IsNullOrEmpty(text.text))
                 {
-                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text);
+                    sb.AppendLine("  " + PathOf(text.transform) + ": " + text.text.Replace("\n", " "));
                 }
             }
             foreach (TMP_InputField field in screen.GetComponentsInChildren<TMP_InputField>(false))
             {
                 sb.AppendLine("  " + PathOf(field.transform) + " (input): " + field.text);
+            }
+            foreach (Slider slider in screen.GetComponentsInChildren<Slider>(false))
+            {
+                sb.AppendLine("  " + PathOf(slider.transform) + " (slider): " + slider.value.ToString(CultureInfo.InvariantCulture));
             }
         }
         foreach (CubeButton cube in EngineLoop.Active<CubeButton>())
@@ -194,7 +226,7 @@ public partial class GameHost
             foreach (TrackManager.TrackPiece piece in TrackManager.Instance.currentTrackData.trackPieces.Values.Where(p => p.instance != null))
             {
                 Vector3 w = piece.instance.transform.position;
-                sb.AppendLine("piece " + piece.id + " " + piece.name + " (" + w.x.ToString("0.##", CultureInfo.InvariantCulture) + " " + w.y.ToString("0.##", CultureInfo.InvariantCulture) + " " + w.z.ToString("0.##", CultureInfo.InvariantCulture) + ") at " + ScreenPos(cam, w));
+                sb.AppendLine("piece " + piece.id + " " + piece.name + " (" + w.x.ToString("0.##", CultureInfo.InvariantCulture) + " " + w.y.ToString("0.##", CultureInfo.InvariantCulture) + " " + w.z.ToString("0.##", CultureInfo.InvariantCulture) + ") turned " + Mathf.RoundToInt(piece.instance.transform.eulerAngles.y) + (piece.mirrored ? " mirrored" : "") + " at " + ScreenPos(cam, w));
             }
         }
         return sb.ToString().TrimEnd();
@@ -227,13 +259,10 @@ public partial class GameHost
         return index > 0 ? _t.name + "#" + index : _t.name;
     }
 
-    // The player closes the game: the scripts hear OnApplicationQuit, as Unity sends it.
+    // Leaving the game, as the engine does: the scripts get OnApplicationQuit (GameState saves).
     public void Quit()
     {
         EngineLoop.Frame();
-        foreach (GameObject go in EngineLoop.Active<MonoBehaviour>().Select(b => b.gameObject).Distinct().ToList())
-        {
-            go.SendMessage("OnApplicationQuit", null, SendMessageOptions.DontRequireReceiver);
-        }
+        EngineLoop.Quit();
     }
 }

@@ -133,11 +133,14 @@ public partial class GameHost
         // The aim arrow's colour runs along a gradient; the pause screen's goal stars are small 3D models.
         UIGame uiGame = named["UIGame"].GetComponent<UIGame>();
         uiGame.powerGradient = new Gradient();
-        uiGame.powerText.transform.SetParent(uiGame.powerTextBg.transform, false);
+        Nest(uiGame.powerTextBg, uiGame.powerText);
         foreach (GameObject star in named["UIPause"].GetComponent<UIPause>().stars)
         {
             star.AddComponent<MeshRenderer>();
         }
+        SceneButtons();
+
+        NestPanels();
 
         // The order Unity's script execution order gives: GameState first, the screens last.
         foreach (GameObject root in roots.Where(r => r != canvas))
@@ -145,6 +148,61 @@ public partial class GameHost
             root.SetActive(true);
         }
         canvas.SetActive(true);
+    }
+
+    // The scene's buttons and sliders wired to the screens' public methods, where no script of the game makes them.
+    void SceneButtons()
+    {
+        foreach (string screenName in new[] { "UIMap", "UIEditorMenu", "UICostumes" })
+        {
+            SceneButton(named[screenName], "BackButton", null, -440, 860).gameObject.AddComponent<StateTransition>().selection = global::gameState.MainMenu;
+        }
+        UISettings settings = named["UISettings"].GetComponent<UISettings>();
+        UIShop shop = named["UIShop"].GetComponent<UIShop>();
+        SceneButton(named["UIMap"], "ShopButton", shop.Show, 440, 860);
+        SceneButton(named["UIMap"], "SettingsButton", settings.Show, 440, 740);
+        SceneButton(named["UIShop"], "CloseButton", shop.Hide);
+        SceneButton(named["UISettings"], "CloseButton", settings.Hide);
+        SceneButton(named["UISettings"], "ChangeNameButton", null).gameObject.AddComponent<StateTransition>().selection = global::gameState.ChangePlayerName;
+        SceneButton(named["UISettings"], "TwitterButton", settings.Twitter);
+        SceneButton(named["UISettings"], "BallKingButton", settings.BallKing);
+        SceneButton(named["UISettings"], "CreditsButton", () => settings.CreditsButton(true));
+        Label(settings.creditsHolder, "CreditsText", "Credits");
+        SceneButton(settings.creditsHolder, "CloseButton", () => settings.CreditsButton(false));
+        settings.batteryButton.onClick.AddListener(settings.BatteryButton);
+        settings.sfxSlider.onValueChanged.AddListener(settings.OnSfxVolumeChange);
+        settings.voxSlider.onValueChanged.AddListener(settings.OnVoxVolumeChange);
+        settings.bgmSlider.onValueChanged.AddListener(settings.OnBgmVolumeChange);
+        // The anti-aliasing slider: 0..3 is the sample count's exponent.
+        Slider aa = Placeholders.Make(typeof(Slider), "AASlider", settings.transform) as Slider;
+        aa.maxValue = 3f;
+        aa.onValueChanged.AddListener(mainCamera.GetComponent<OnPrePostRender>().SwicthAA);
+
+        UIMap map = named["UIMap"].GetComponent<UIMap>();
+        map.UIWhatsNew.SetActive(false);
+        Label(map.UIWhatsNewDialogue, "WhatsNewText", "What's New: new courses and outfits!");
+        SceneButton(map.UIWhatsNewDialogue, "CloseButton", () => map.UIWhatsNew.SetActive(false));
+        map.UIWhatsNewDialogue.transform.SetParent(map.UIWhatsNew.transform, false);
+        GameObject tutorial = named["UIGame"].GetComponent<UIGame>().UITutorial;
+        tutorial.SetActive(false);
+        Label(tutorial, "TutorialText", "Press inside the circle, pull back to aim, release to shoot.");
+    }
+
+    // At _x, _y from the screen's centre: the map's and menus' buttons sit at the edges, clear of the taps on the world.
+    Button SceneButton(GameObject _parent, string _name, UnityEngine.Events.UnityAction _onClick, float _x = 0, float _y = 0)
+    {
+        Button button = Placeholders.Make(typeof(Button), _name, _parent.transform) as Button;
+        button.GetComponent<RectTransform>().anchoredPosition = new Vector2(_x, _y);
+        if (_onClick != null)
+        {
+            button.onClick.AddListener(_onClick);
+        }
+        return button;
+    }
+
+    static void Label(GameObject _parent, string _name, string _text)
+    {
+        (Placeholders.Make(typeof(TextMeshProUGUI), _name, _parent.transform) as TextMeshProUGUI).text = _text;
     }
 
     GameObject Add(GameObject _root)
@@ -170,6 +228,39 @@ public partial class GameHost
             {
                 field.SetValue(_behaviour, go.GetComponent(field.FieldType));
             }
+        }
+    }
+
+    // Texts inside the panels that show and hide them (chest timers and prices, chest items), and the outfits
+    // screen's button template: an inactive CostumeButton whose token badge holds its text and image.
+    void NestPanels()
+    {
+        UIMap map = named["UIMap"].GetComponent<UIMap>();
+        Nest(map.chestInfoUI, map.chestTimerText, map.chestGemsText);
+        Nest(map.chestStarsProgressHolder, map.chestStarsStarsCount, map.chestStarsProgressFill);
+        Nest(map.chestStarsTimerHolder, map.chestStarsTimerText, map.chestStarsGemCountText);
+        Nest(map.chestFreeTimerHolder, map.chestFreeTimerText);
+        UIOpenChest chest = named["UIOpenChest"].GetComponent<UIOpenChest>();
+        Nest(chest.countHolder, chest.countText);
+        Nest(chest.itemHolder, chest.itemImage, chest.itemCardNameText);
+        Nest(chest.itemFillCountHolder, chest.itemFillCountText, chest.itemFillImage);
+        Nest(chest.itemDescriptionHolder, chest.itemNameText, chest.itemCategoryText, chest.itemCountText, chest.itemFillCountHolder);
+        UIChestInfo info = named["UIChestInfo"].GetComponent<UIChestInfo>();
+        Nest(info.openButton, info.priceText);
+        Nest(info.dialogue, info.titleText, info.timerText, info.openButton, info.adButton);
+        UIShop shop = named["UIShop"].GetComponent<UIShop>();
+        Nest(shop.gemHolder, shop.gemCountText);
+        CostumeButton button = named["UICostumes"].GetComponent<UICostumes>().buttonTemplate;
+        Nest(button.tokenHolder, button.tokenText, button.tokenImage);
+        button.tokenColors = new[] { new Color(0.55f, 0.8f, 0.3f), new Color(0.25f, 0.55f, 1f), new Color(0.7f, 0.3f, 0.9f) };
+        button.gameObject.SetActive(false);
+    }
+
+    static void Nest(GameObject _panel, params UnityEngine.Object[] _parts)
+    {
+        foreach (UnityEngine.Object part in _parts)
+        {
+            (part is Component c ? c.transform : ((GameObject)part).transform).SetParent(_panel.transform, false);
         }
     }
 }
