@@ -95,9 +95,13 @@ public partial class GameHost
             TouchPhase phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved;
             Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(_x - half, _y), deltaPosition = new Vector2(-step, 0), phase = phase },
                 new Touch { fingerId = 1, position = new Vector2(_x + half, _y), deltaPosition = new Vector2(step, 0), phase = phase });
+            // The first finger is also the mouse, as Unity simulates it from touches.
+            Input.SetMousePosition(new Vector3(_x - half, _y, 0));
+            Input.SetMouseButton(0, true);
             EngineLoop.Frame();
         }
         Input.SetTouches();
+        Input.SetMouseButton(0, false);
         EngineLoop.Frame();
     }
 

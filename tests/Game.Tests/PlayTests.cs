@@ -93,14 +93,7 @@ public class PlayTests
             Assert.InRange(cam.eulerAngles.y, 30f, 330f);
             // Two fingers spreading apart zoom in.
             float far = Vector3.Distance(cam.position, BallPos);
-            for (int i = 1; i <= 10; i++)
-            {
-                Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(440 - 20 * i, 1400), deltaPosition = new Vector2(-20, 0), phase = TouchPhase.Moved },
-                    new Touch { fingerId = 1, position = new Vector2(640 + 20 * i, 1400), deltaPosition = new Vector2(20, 0), phase = TouchPhase.Moved });
-                EngineLoop.Frame();
-            }
-            Input.SetTouches();
-            play.Do("tap 540 1700", "wait 60");
+            play.Do("pinch 540 1400 200 600", "wait 60");
             Assert.True(Vector3.Distance(cam.position, BallPos) < far - 2f, "zoom " + far + " -> " + Vector3.Distance(cam.position, BallPos));
 
             // Up one tile, then into the spikes, then onto the spring that throws the ball off the course.
