@@ -284,4 +284,30 @@ public class PlayTests
             Assert.False(GameState.pathChestOpened);
         }
     }
+
+    // The course turned -30 degrees in play: a hard shot across it bounces between its side walls and comes to
+    // rest on the course.
+    [Fact]
+    public void AShotAcrossTheCourseBouncesOffItsWallsAndComesToRest()
+    {
+        using (Play play = OnMap())
+        {
+            PlayCourse(play, 1);
+            float east = 0f, west = 0f;
+            play.host.Drag(540, 960, 540 - Mathf.Sin(60f * Mathf.Deg2Rad) * 600f, 960 - Mathf.Cos(60f * Mathf.Deg2Rad) * 600f, 10);
+            play.WaitFor(() =>
+            {
+                float x = (Quaternion.Euler(0, 30, 0) * BallPos).x;
+                east = Mathf.Max(east, x);
+                west = Mathf.Min(west, x);
+                return GameState.Instance.ball.GetComponent<Ball>().resting;
+            });
+            Assert.True(east > 0.3f && west < -0.3f, east + " " + west);
+            Assert.Equal(0, GameState.Instance.deathsCount);
+            Vector3 rest = Quaternion.Euler(0, 30, 0) * BallPos;
+            Assert.InRange(rest.x, -0.4f, 0.4f);
+            Assert.InRange(rest.z, -0.2f, 0.2f);
+            Assert.Equal(0.1f, rest.y, 2);
+        }
+    }
 }
