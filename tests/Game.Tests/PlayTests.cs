@@ -174,24 +174,27 @@ public class PlayTests
     }
 
     [Fact]
-    public void OpeningTheChestAtTheEndOfThePathBringsTheNextPackOfCourses()
+    public void PlayingThePathThroughAndOpeningItsChestBringsTheNextPackOfCourses()
     {
-        string gameData;
         using (Play play = OnMap())
         {
-            // Pack 1 played through: its five courses open and the chest after them reached, its time up.
-            play.WaitFor(() => play.Screen().Contains("map chest"));
-            TrackManager.Instance.inGameTracks.ForEach(t => t.unlocked = true);
-            GameState.currentPathButton = 5;
-            GameState.Instance.WriteTimestamp("unbiasedmain", DateTime.UtcNow.AddMinutes(-1));
-            GameState.Instance.SaveBase();
-            gameData = play.gameData;
-        }
-        using (Play play = new Play(_gameData: gameData))
-        {
-            play.TapOn("cube Map");
-            Assert.Contains("map course 5 at", play.Screen());
+            // Each course of pack 1 in its shots: (angle, pull) as the course turns (see Shoot).
+            float[][] shots = { new[] { 0f, 400 }, new[] { 0f, 250, 90, 300 }, new[] { 0f, 600 }, new[] { 0f, 400 }, new[] { 0f, 180, -90, 170, 0, 350 } };
+            for (int n = 1; n <= 5; n++)
+            {
+                PlayCourse(play, n);
+                for (int i = 0; i < shots[n - 1].Length; i += 2)
+                {
+                    Shoot(play, shots[n - 1][i], shots[n - 1][i + 1]);
+                }
+                Assert.Contains("3/3 stars", play.Screen());
+                play.Do("press Canvas/UIGameOver MapButton", "wait 120");
+            }
+            Assert.Contains("gemsText: 15", play.Screen());
+            // The chest reached: two hours to wait, or 12 gems to open it now.
             play.TapOn("map chest");
+            Assert.Contains("Open now for 12", play.Screen());
+            play.Do("press Canvas/UIChestInfo OpenButton");
             // The chest fetches the next pack as it opens; a player's taps take longer than the download.
             play.WaitFor(() => TrackManager.Instance.inGameTracks.Count == 7);
             for (int i = 0; i < 10 && !play.Screen().Contains("state: Map"); i++)
@@ -199,10 +202,8 @@ public class PlayTests
                 play.Do("press Canvas/UIOpenChest Open", "wait 60");
             }
             play.WaitFor(() => play.Screen().Contains("map course 6 at"));
-            string map = play.Screen();
-            Assert.Contains("map course 7 (locked)", map);
+            Assert.Contains("map course 7 (locked)", play.Screen());
             Assert.Equal(6, GameState.currentPathButton);
-            Assert.Contains(2, TrackManager.Instance.inGamePacks);
             Assert.True(File.Exists(play.gameData + "/downloaded/107.bytes"));
         }
     }
