@@ -29,6 +29,8 @@ public class NetTests
         _play.WaitFor(() => GameState.Instance.ball.GetComponent<Ball>().resting || GameState.currentGameState != gameState.Game);
     }
 
+    static void InPlay(Play _play) => _play.WaitFor(() => GameState.currentGameState == gameState.Game && GameState.Instance.ball.GetComponent<Ball>().resting);
+
     static string Row(string _field) => "scrollViewContent/LeaderboardLine(Clone)/" + _field;
 
     // Job 8: tournament 1 on course 102 is joined, played (the rank and the leaderboard from the server), raced
@@ -44,7 +46,7 @@ public class NetTests
             play.WaitFor(() => play.Screen().Contains("Can't load leaderboard"));
             Assert.Contains("timerText: Ends in 71h", play.Screen());
             play.Do("press Canvas/UITournament PlayButton");
-            play.WaitFor(() => GameState.currentGameState == gameState.Game && GameState.Instance.ball.GetComponent<Ball>().resting);
+            InPlay(play);
             Shoot(play, 0f, 250f);
             Shoot(play, 90f, 250f);
             Assert.Contains("Best: ", play.Screen());
@@ -66,7 +68,7 @@ public class NetTests
             play.WaitFor(() => File.Exists(play.gameData + "/downloaded/tournament_replay_1_" + alice + ".bytes"));
             Assert.Contains(Row("nameText: Player" + alice), play.Screen());
             play.Do("press Canvas/UITournament PlayButton");
-            play.WaitFor(() => GameState.currentGameState == gameState.Game && GameState.Instance.ball.GetComponent<Ball>().resting);
+            InPlay(play);
             GameObject ghost = GameState.Instance.replayBall[0];
             Assert.False(ghost.activeSelf);
             Vector3 start = ghost.transform.position;
@@ -132,7 +134,7 @@ public class NetTests
             GameObject badge = play.host.Find("Canvas/UIMap/GoodOrBad");
             play.WaitFor(() => badge.activeSelf);
             play.Do("press Canvas/UIMap GoodOrBadButton");
-            play.WaitFor(() => GameState.currentGameState == gameState.Game && GameState.Instance.ball.GetComponent<Ball>().resting);
+            InPlay(play);
             Assert.Contains("parText: Par 3", play.Screen());
             Shoot(play, 0f, 380f);
             play.WaitFor(() => play.Screen().Contains("upvotesText: 0"));
@@ -145,6 +147,135 @@ public class NetTests
             Assert.Contains("state: Map", play.Screen());
             Assert.False(badge.activeSelf);
             Assert.Equal(201, PlayerPrefs.GetInt("tested_0"));
+        }
+    }
+
+    const string Slot = "Canvas/UIEditorMenu/trackSlotsHolder/TrackSlot(Clone)/";
+
+    // A new level (three tiles, a hole, the start) built in the editor, named, test-played into the hole, then Go Live.
+    static void BuildTestAndPublish(Play _play)
+    {
+        _play.TapOn("cube EditorMenu");
+        _play.Do("press " + Slot + "EditButton PointerDown", "press " + Slot + "EditButton PointerClick", "wait 60",
+            "drag 281 70 540 960 20", "drag 281 70 540 1024 20", "drag 281 70 540 1024 20", "drag 841 70 540 1024 20",
+            "press Canvas/UIEditor TabButtonPressed 2", "drag 71 70 540 776 20", "press Canvas/UIEditorPause Show",
+            "type Canvas/UIEditorPause/levelNameField Long Putt", "press Canvas/UIEditorPause LevelNameInputOnEndEdit Long Putt",
+            "press Canvas/UIEditorPause Share", "press Canvas/UIEditorPause Test");
+        InPlay(_play);
+        Shoot(_play, 0f, 380f);
+        _play.Do("press Canvas/UIGameOver PublishButton", "press Canvas/UIPublish GoLiveButton");
+    }
+
+    // Job 15: a level built in the editor, test-played and published (its code shown, its card rated through
+    // /getrating), downloads by that code into another player's fresh game, where a vote on it reaches its card.
+    [Fact]
+    public void ALevelBuiltInTheEditorIsPublishedDownloadedByItsCodeElsewhereAndRatedOnItsCard()
+    {
+        string code, aliceData, serverData;
+        byte[] level;
+        using (Play play = new Play())
+        {
+            BuildTestAndPublish(play);
+            play.WaitFor(() => play.Screen().Contains("shareInfoText: Level code is "));
+            code = GameState.Instance.editorLevels[0].levelCode;
+            Assert.Contains("shareInfoText: Level code is " + code.ToUpper(), play.Screen());
+            level = File.ReadAllBytes(play.gameData + "/editor_track_000000.bytes");
+            Assert.Equal(level, File.ReadAllBytes(play.serverData + "/levels/" + TrackManager.LevelCodeToLevelId(code) + ".bytes"));
+            play.Do("press Canvas/UIPublish DoneButton", "press Canvas/UIEditorMenu SelectFilterShared");
+            play.WaitFor(() => play.Screen().Contains(Slot + "upvotesText: 0"));
+            string shown = play.Screen();
+            Assert.Contains(Slot + "nameText: Long Putt", shown);
+            Assert.Contains(Slot + "codeText: " + code.ToUpper(), shown);
+            aliceData = play.gameData;
+            serverData = play.serverData;
+        }
+        using (Play play = new Play(_serverData: serverData))
+        {
+            play.TapOn("cube EditorMenu");
+            play.Do(DownloadDialog, "type Canvas/UIEditorMenu/levelCodeField " + code.ToUpper(), "press Canvas/UIEditorMenu DownloadLevel");
+            play.WaitFor(() => play.Screen().Contains("downloadInfoText: Downloaded"));
+            Assert.Equal(level, File.ReadAllBytes(play.gameData + "/downloaded/" + TrackManager.LevelCodeToLevelId(code) + ".bytes"));
+            play.Do("press " + Slot + "PlayButton PointerDown", "press " + Slot + "PlayButton PointerClick");
+            InPlay(play);
+            Shoot(play, 0f, 380f);
+            play.Do("press Canvas/UIGameOver RateButton 1");
+            play.WaitFor(() => File.Exists(serverData + "/server/ratings/" + TrackManager.LevelCodeToLevelId(code) + ".txt"));
+        }
+        using (Play play = new Play(_gameData: aliceData, _serverData: serverData))
+        {
+            play.TapOn("cube EditorMenu");
+            play.Do("press Canvas/UIEditorMenu SelectFilterShared");
+            play.WaitFor(() => play.Screen().Contains(Slot + "upvotesText: 1"));
+        }
+    }
+
+    // Job 21: a finished course's replay is saved (the shot's path up to the hole) and uploaded; the server keeps
+    // the same file under the course and the player. (Its playback as a ghost is in the tournament test.)
+    [Fact]
+    public void AFinishedRoundsReplayIsSavedAndTheServerStoresIt()
+    {
+        using (Play play = Named("Alice"))
+        {
+            play.WaitFor(() => File.Exists(play.gameData + "/downloaded/101.jpg"));
+            play.TapOn("map course 1");
+            InPlay(play);
+            Shoot(play, 0f, 380f);
+            Assert.Contains("state: GameOver", play.Screen());
+            string saved = play.gameData + "/replay/replay_000101.bytes";
+            string stored = play.serverData + "/server/replays/101_" + GameState.Instance.playerId + "_0.bytes";
+            play.WaitFor(() => File.Exists(stored));
+            Assert.Equal(File.ReadAllBytes(saved), File.ReadAllBytes(stored));
+            TrackManager.Playthrough replay = new TrackManager.Playthrough();
+            Assert.True(replay.LoadFromFile(saved));
+            Assert.Equal((101, 1, GameState.Instance.playerId), (replay.levelCode, replay.strokes, replay.playerId));
+            Assert.Equal(TrackManager.CalculateMD5(play.gameData + "/downloaded/101.bytes"), replay.levelHash);
+            Assert.True(replay.events.Count > 2);
+            Assert.True(Vector3.Distance(replay.events[replay.events.Count - 1].playerPos, GameState.Instance.ball.transform.position) < 0.3f);
+        }
+    }
+
+    // Rules: a publish that can't reach the server shows the error with its OK button, which leads back to the
+    // results; the level stays unpublished (no code, still in My levels).
+    [Fact]
+    public void APublishWithoutTheServerShowsTheErrorAndKeepsTheLevelUnpublished()
+    {
+        using (Play play = new Play(false))
+        {
+            BuildTestAndPublish(play);
+            play.WaitFor(() => play.Screen().Contains("shareInfoText: Error: "));
+            Assert.True(play.host.Find("Canvas/UIPublish/errorOkButton").activeSelf);
+            Assert.False(play.host.Find("Canvas/UIPublish/successUI").activeSelf);
+            play.Do("press Canvas/UIPublish UploadErrorOKButton");
+            Assert.Contains("state: GameOver", play.Screen());
+            Assert.Equal((levelType.WIP, ""), (GameState.Instance.editorLevels[0].type, GameState.Instance.editorLevels[0].levelCode));
+        }
+    }
+
+    // Rules: the rank request fails both without the server and when the server no longer knows the tournament
+    // (a "fail" reply); either way the screen says so and shows no rank.
+    [Fact]
+    public void TheTournamentRankSaysNoConnectionOfflineAndOnAFailReply()
+    {
+        string gameData, serverData;
+        using (Play play = Named("Alice"))
+        {
+            gameData = play.gameData;
+            serverData = play.serverData;
+        }
+        using (Play play = new Play(false, gameData))
+        {
+            play.TapOn("cube Map");
+            play.Do("press Canvas/UIMap TournamentButton");
+            play.WaitFor(() => play.Screen().Contains("infoText: No internet connection."));
+            Assert.Contains("positionText: N/A", play.Screen());
+        }
+        File.WriteAllText(serverData + "/tournament.txt", "2 102 72 n3wt0r");
+        using (Play play = new Play(_gameData: gameData, _serverData: serverData))
+        {
+            play.TapOn("cube Map");
+            play.Do("press Canvas/UIMap TournamentButton");
+            play.WaitFor(() => play.Screen().Contains("infoText: No internet connection."));
+            Assert.EndsWith("tid=1&secret=k7r2p9\n", File.ReadAllText(serverData + "/server/tpos.log"));
         }
     }
 }
