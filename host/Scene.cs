@@ -130,9 +130,8 @@ public partial class GameHost
         {
             Placeholders.Fill(root);
         }
-        // The aim arrow's colour runs along a gradient; the pause screen's goal stars are small 3D models.
+        // The aim's power text shows on its backing; the pause screen's goal stars are small 3D models.
         UIGame uiGame = named["UIGame"].GetComponent<UIGame>();
-        uiGame.powerGradient = new Gradient();
         Nest(uiGame.powerTextBg, uiGame.powerText);
         foreach (GameObject star in named["UIPause"].GetComponent<UIPause>().stars)
         {
