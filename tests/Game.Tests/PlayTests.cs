@@ -191,7 +191,7 @@ public class PlayTests
                 play.Do("press Canvas/UIGameOver MapButton", "wait 120");
             }
             Assert.Contains("gemsText: 15", play.Screen());
-            // The chest reached: two hours to wait, or 12 gems to open it now.
+            // The chest after the fifth course, reached: two hours to wait, or 12 gems to open it now.
             play.TapOn("map chest");
             Assert.Contains("Open now for 12", play.Screen());
             play.Do("press Canvas/UIChestInfo OpenButton");
@@ -249,40 +249,22 @@ public class PlayTests
         }
     }
 
-    // Only a course finished from the player's own slot opens the next one; after the fifth course comes the
-    // path chest, which starts its timer when reached.
+    // Only a course finished from the player's own slot opens the next one: a replay of a course behind it opens nothing.
     [Fact]
-    public void ThePathUnlocksStepByStepFromThePlayersSlot()
+    public void ThePathUnlocksOnlyFromThePlayersSlot()
     {
-        string gameData;
         using (Play play = OnMap())
         {
-            PlayCourse(play, 1);
-            Shoot(play, 0f, 400f);
-            play.Do("press Canvas/UIGameOver MapButton", "wait 120");
-            PlayCourse(play, 1);
-            Shoot(play, 0f, 400f);
-            play.Do("press Canvas/UIGameOver MapButton", "wait 120");
+            for (int i = 0; i < 2; i++)
+            {
+                PlayCourse(play, 1);
+                Shoot(play, 0f, 400f);
+                play.Do("press Canvas/UIGameOver MapButton", "wait 120");
+            }
             Assert.Contains("map course 2 at", play.Screen());
             Assert.Contains("map course 3 (locked)", play.Screen());
             Assert.Equal(1, GameState.currentPathButton);
             Assert.Equal(3, GameState.gemsCount);
-            // On to the fifth course.
-            TrackManager.Instance.inGameTracks.ForEach(t => t.unlocked = true);
-            GameState.currentPathButton = 4;
-            GameState.Instance.SaveBase();
-            gameData = play.gameData;
-        }
-        using (Play play = new Play(_gameData: gameData))
-        {
-            play.TapOn("cube Map");
-            Assert.Contains("map chest (locked)", play.Screen());
-            PlayCourse(play, 5);
-            play.Do("press Canvas/UIGame PauseButton", "press Canvas/UIPause SkipLevelButton", "wait 120");
-            Assert.Contains("map chest at", play.Screen());
-            Assert.Equal(5, GameState.currentPathButton);
-            Assert.InRange((GameState.Instance.timeOfMainChest - DateTime.UtcNow).TotalMinutes, 119, 120);
-            Assert.False(GameState.pathChestOpened);
         }
     }
 
