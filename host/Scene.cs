@@ -130,6 +130,13 @@ public partial class GameHost
         {
             Placeholders.Fill(root);
         }
+        // The aim's power text shows on its backing; the pause screen's goal stars are small 3D models.
+        UIGame uiGame = named["UIGame"].GetComponent<UIGame>();
+        Nest(uiGame.powerTextBg, uiGame.powerText);
+        foreach (GameObject star in named["UIPause"].GetComponent<UIPause>().stars)
+        {
+            star.AddComponent<MeshRenderer>();
+        }
         SceneButtons();
 
         NestPanels();

@@ -93,14 +93,7 @@ public class PlayTests
             Assert.InRange(cam.eulerAngles.y, 30f, 330f);
             // Two fingers spreading apart zoom in.
             float far = Vector3.Distance(cam.position, BallPos);
-            for (int i = 1; i <= 10; i++)
-            {
-                Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(440 - 20 * i, 1400), deltaPosition = new Vector2(-20, 0), phase = TouchPhase.Moved },
-                    new Touch { fingerId = 1, position = new Vector2(640 + 20 * i, 1400), deltaPosition = new Vector2(20, 0), phase = TouchPhase.Moved });
-                EngineLoop.Frame();
-            }
-            Input.SetTouches();
-            play.Do("tap 540 1700", "wait 60");
+            play.Do("pinch 540 1400 200 600", "wait 60");
             Assert.True(Vector3.Distance(cam.position, BallPos) < far - 2f, "zoom " + far + " -> " + Vector3.Distance(cam.position, BallPos));
 
             // Up one tile, then into the spikes, then onto the spring that throws the ball off the course.
@@ -181,33 +174,36 @@ public class PlayTests
     }
 
     [Fact]
-    public void OpeningTheChestAtTheEndOfThePathBringsTheNextPackOfCourses()
+    public void PlayingThePathThroughAndOpeningItsChestBringsTheNextPackOfCourses()
     {
-        string gameData;
         using (Play play = OnMap())
         {
-            // Pack 1 played through: its five courses open and the chest after them reached, its time up.
-            play.WaitFor(() => play.Screen().Contains("map chest"));
-            TrackManager.Instance.inGameTracks.ForEach(t => t.unlocked = true);
-            GameState.currentPathButton = 5;
-            GameState.Instance.WriteTimestamp("unbiasedmain", DateTime.UtcNow.AddMinutes(-1));
-            GameState.Instance.SaveBase();
-            gameData = play.gameData;
-        }
-        using (Play play = new Play(_gameData: gameData))
-        {
-            play.TapOn("cube Map");
-            Assert.Contains("map course 5 at", play.Screen());
+            // Each course of pack 1 in its shots: (angle, pull) as the course turns (see Shoot).
+            float[][] shots = { new[] { 0f, 400 }, new[] { 0f, 250, 90, 300 }, new[] { 0f, 600 }, new[] { 0f, 400 }, new[] { 0f, 180, -90, 170, 0, 350 } };
+            for (int n = 1; n <= 5; n++)
+            {
+                PlayCourse(play, n);
+                for (int i = 0; i < shots[n - 1].Length; i += 2)
+                {
+                    Shoot(play, shots[n - 1][i], shots[n - 1][i + 1]);
+                }
+                Assert.Contains("3/3 stars", play.Screen());
+                play.Do("press Canvas/UIGameOver MapButton", "wait 120");
+            }
+            Assert.Contains("gemsText: 15", play.Screen());
+            // The chest after the fifth course, reached: two hours to wait, or 12 gems to open it now.
             play.TapOn("map chest");
+            Assert.Contains("Open now for 12", play.Screen());
+            play.Do("press Canvas/UIChestInfo OpenButton");
+            // The chest fetches the next pack as it opens; a player's taps take longer than the download.
+            play.WaitFor(() => TrackManager.Instance.inGameTracks.Count == 7);
             for (int i = 0; i < 10 && !play.Screen().Contains("state: Map"); i++)
             {
                 play.Do("press Canvas/UIOpenChest Open", "wait 60");
             }
             play.WaitFor(() => play.Screen().Contains("map course 6 at"));
-            string map = play.Screen();
-            Assert.Contains("map course 7 (locked)", map);
+            Assert.Contains("map course 7 (locked)", play.Screen());
             Assert.Equal(6, GameState.currentPathButton);
-            Assert.Contains(2, TrackManager.Instance.inGamePacks);
             Assert.True(File.Exists(play.gameData + "/downloaded/107.bytes"));
         }
     }
@@ -253,40 +249,48 @@ public class PlayTests
         }
     }
 
-    // Only a course finished from the player's own slot opens the next one; after the fifth course comes the
-    // path chest, which starts its timer when reached.
+    // Only a course finished from the player's own slot opens the next one: a replay of a course behind it opens nothing.
     [Fact]
-    public void ThePathUnlocksStepByStepFromThePlayersSlot()
+    public void ThePathUnlocksOnlyFromThePlayersSlot()
     {
-        string gameData;
         using (Play play = OnMap())
         {
-            PlayCourse(play, 1);
-            Shoot(play, 0f, 400f);
-            play.Do("press Canvas/UIGameOver MapButton", "wait 120");
-            PlayCourse(play, 1);
-            Shoot(play, 0f, 400f);
-            play.Do("press Canvas/UIGameOver MapButton", "wait 120");
+            for (int i = 0; i < 2; i++)
+            {
+                PlayCourse(play, 1);
+                Shoot(play, 0f, 400f);
+                play.Do("press Canvas/UIGameOver MapButton", "wait 120");
+            }
             Assert.Contains("map course 2 at", play.Screen());
             Assert.Contains("map course 3 (locked)", play.Screen());
             Assert.Equal(1, GameState.currentPathButton);
             Assert.Equal(3, GameState.gemsCount);
-            // On to the fifth course.
-            TrackManager.Instance.inGameTracks.ForEach(t => t.unlocked = true);
-            GameState.currentPathButton = 4;
-            GameState.Instance.SaveBase();
-            gameData = play.gameData;
         }
-        using (Play play = new Play(_gameData: gameData))
+    }
+
+    // The course turned -30 degrees in play: a hard shot across it bounces between its side walls and comes to
+    // rest on the course.
+    [Fact]
+    public void AShotAcrossTheCourseBouncesOffItsWallsAndComesToRest()
+    {
+        using (Play play = OnMap())
         {
-            play.TapOn("cube Map");
-            Assert.Contains("map chest (locked)", play.Screen());
-            PlayCourse(play, 5);
-            play.Do("press Canvas/UIGame PauseButton", "press Canvas/UIPause SkipLevelButton", "wait 120");
-            Assert.Contains("map chest at", play.Screen());
-            Assert.Equal(5, GameState.currentPathButton);
-            Assert.InRange((GameState.Instance.timeOfMainChest - DateTime.UtcNow).TotalMinutes, 119, 120);
-            Assert.False(GameState.pathChestOpened);
+            PlayCourse(play, 1);
+            float east = 0f, west = 0f;
+            play.host.Drag(540, 960, 540 - Mathf.Sin(60f * Mathf.Deg2Rad) * 600f, 960 - Mathf.Cos(60f * Mathf.Deg2Rad) * 600f, 10);
+            play.WaitFor(() =>
+            {
+                float x = (Quaternion.Euler(0, 30, 0) * BallPos).x;
+                east = Mathf.Max(east, x);
+                west = Mathf.Min(west, x);
+                return GameState.Instance.ball.GetComponent<Ball>().resting;
+            });
+            Assert.True(east > 0.3f && west < -0.3f, east + " " + west);
+            Assert.Equal(0, GameState.Instance.deathsCount);
+            Vector3 rest = Quaternion.Euler(0, 30, 0) * BallPos;
+            Assert.InRange(rest.x, -0.4f, 0.4f);
+            Assert.InRange(rest.z, -0.2f, 0.2f);
+            Assert.Equal(0.1f, rest.y, 2);
         }
     }
 }
