@@ -108,7 +108,6 @@ public class GameUI : MonoBehaviour
 		}
 
 		baseState = _state;
-		GameState.currentGameState = _state;
 
 		// Hiding first, so a screen's OnDisable can't undo what the next screen's OnEnable set up
 		// (several share the menu stage). Dialogues and the ad stay up over a change.
@@ -127,8 +126,10 @@ public class GameUI : MonoBehaviour
 			UIInfo.SetActive(true);
 			UIInfo.GetComponent<UIInfo>().Refresh();
 		}
-		// UIMap.OnEnable may open the name overlay from inside this call.
+		// UIMap.OnEnable may open the name overlay from inside this call; the state set after it
+		// stays the map's, under the overlay.
 		main.SetActive(true);
+		GameState.currentGameState = _state;
 
 		if (prev == _state)
 		{
