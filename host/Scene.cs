@@ -163,8 +163,8 @@ public partial class GameHost
         SceneButton(named["UIShop"], "CloseButton", shop.Hide);
         SceneButton(named["UISettings"], "CloseButton", settings.Hide);
         SceneButton(named["UISettings"], "ChangeNameButton", null).gameObject.AddComponent<StateTransition>().selection = global::gameState.ChangePlayerName;
-        SceneButton(named["UISettings"], "TwitterButton", settings.Twitter);
-        SceneButton(named["UISettings"], "BallKingButton", settings.BallKing);
+        SceneButton(named["UISettings"], "SocialLinkButton", settings.Twitter);
+        SceneButton(named["UISettings"], "StoreLinkButton", settings.BallKing);
         SceneButton(named["UISettings"], "CreditsButton", () => settings.CreditsButton(true));
         Label(settings.creditsHolder, "CreditsText", "Credits");
         SceneButton(settings.creditsHolder, "CloseButton", () => settings.CreditsButton(false));

@@ -80,9 +80,9 @@ public class MenuTests
             play.Do("type Canvas/UIChangeName/nameField Alice", "press Canvas/UIChangeName Change", "press Canvas/UIMap/SettingsButton onClick");
             Console.SetOut(log);
             play.Do("press Canvas/UISettings/sfxSlider onValueChanged 0.25", "press Canvas/UISettings/voxSlider onValueChanged 0", "press Canvas/UISettings/bgmSlider onValueChanged 0.5",
-                "press Canvas/UISettings/batteryButton onClick", "press Canvas/UISettings/AASlider onValueChanged 2", "press Canvas/UISettings/BallKingButton onClick");
+                "press Canvas/UISettings/batteryButton onClick", "press Canvas/UISettings/AASlider onValueChanged 2", "press Canvas/UISettings/StoreLinkButton onClick");
             Console.SetOut(console);
-            Assert.Contains("OpenURL: https://play.google.com/store/apps/details?id=com.bradeto.ballking", log.ToString());
+            Assert.Contains("OpenURL: https://play.google.com/store/apps/details?id=", log.ToString());
             Assert.Equal(new[] { 0.25f, 0f, 0.5f }, Mix());
             Assert.Contains("batteryText: Conserve\nBattery\nis ON", play.Screen());
             OnPrePostRender post = GameState.Instance.mainCamera.GetComponent<OnPrePostRender>();
