@@ -39,7 +39,7 @@ namespace UnityEngine
             StartPass();
             Pass("Update");
             Coroutines.Tick();
-            DG.Tweening.DOTween.Tick(Time.deltaTime, Time.unscaledDeltaTime);
+            DG.Tweening.DOTween.Tick(Time.deltaTime);
             Pass("LateUpdate");
             Input.EndFrame();
         }

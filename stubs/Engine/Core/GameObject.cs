@@ -127,8 +127,6 @@ namespace UnityEngine
             foreach (Transform child in m_Transform.m_Children) child.gameObject.Collect(list, includeInactive);
         }
 
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool handled = false;

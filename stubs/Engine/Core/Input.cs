@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Moved }
 
     public struct Touch
     {
@@ -15,10 +15,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Delete = 127,
-        A = 97, D = 100, E = 101, Q = 113, S = 115, W = 119,
-        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
-        LeftShift = 304, LeftControl = 306, Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
+        E = 101, Q = 113
     }
 
     public static class Input
@@ -46,8 +43,6 @@ namespace UnityEngine
             s_Held[button] = held;
         }
         public static void SetTouches(params Touch[] touches) { s_Touches = touches ?? new Touch[0]; }
-        public static void SetKey(KeyCode key, bool held) { if (held) s_Keys.Add(key); else s_Keys.Remove(key); }
-        public static void SetAxis(string axisName, float value) { s_Axes[axisName] = value; }
 
         internal static void EndFrame()
         {

@@ -6,18 +6,9 @@ namespace UnityEngine
 {
     public struct Quaternion : IEquatable<Quaternion>
     {
-        public const float kEpsilon = 0.000001F;
         public float x, y, z, w;
 
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-
-        public float this[int index]
-        {
-            get { switch (index) { case 0: return x; case 1: return y; case 2: return z; case 3: return w; default: throw new IndexOutOfRangeException("Invalid Quaternion index!"); } }
-            set { switch (index) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; case 3: w = value; break; default: throw new IndexOutOfRangeException("Invalid Quaternion index!"); } }
-        }
-
-        public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
 
         public static Quaternion identity => new Quaternion(0F, 0F, 0F, 1F);
 
@@ -38,16 +29,7 @@ namespace UnityEngine
                 (xz - wy) * point.x + (yz + wx) * point.y + (1F - (xx + yy)) * point.z);
         }
 
-        static bool IsEqualUsingDot(float dot) => dot > 1.0f - kEpsilon;
-        public static bool operator ==(Quaternion lhs, Quaternion rhs) => IsEqualUsingDot(Dot(lhs, rhs));
-        public static bool operator !=(Quaternion lhs, Quaternion rhs) => !(lhs == rhs);
-
         public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float dot = Math.Min(Math.Abs(Dot(a, b)), 1.0F);
-            return IsEqualUsingDot(dot) ? 0.0f : (float)Math.Acos(dot) * 2.0F * Mathf.Rad2Deg;
-        }
 
         public static Quaternion Inverse(Quaternion rotation) => new Quaternion(-rotation.x, -rotation.y, -rotation.z, rotation.w);
 
@@ -57,8 +39,6 @@ namespace UnityEngine
             if (mag < Mathf.Epsilon) return identity;
             return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
         }
-        public void Normalize() { this = Normalize(this); }
-        public Quaternion normalized => Normalize(this);
 
         public static Quaternion Euler(float x, float y, float z) => FromEulerRad(new Vector3(x, y, z) * Mathf.Deg2Rad);
         public static Quaternion Euler(Vector3 euler) => FromEulerRad(euler * Mathf.Deg2Rad);
@@ -79,7 +59,6 @@ namespace UnityEngine
             get { return MakePositive(ToEulerRad(this) * Mathf.Rad2Deg); }
             set { this = FromEulerRad(value * Mathf.Deg2Rad); }
         }
-        public void SetEulerAngles(Vector3 euler) { eulerAngles = euler; }
 
         static Vector3 ToEulerRad(Quaternion q)
         {
@@ -116,14 +95,6 @@ namespace UnityEngine
             float s = (float)Math.Sin(half) / mag;
             return new Quaternion(s * axis.x, s * axis.y, s * axis.z, (float)Math.Cos(half));
         }
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            angle = 2.0F * (float)Math.Acos(Math.Min(Math.Max(q.w, -1F), 1F));
-            float div = (float)Math.Sqrt(1F - q.w * q.w);
-            axis = div > 0.000001F ? new Vector3(q.x / div, q.y / div, q.z / div) : new Vector3(1F, 0F, 0F);
-            angle *= Mathf.Rad2Deg;
-        }
 
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
         {
@@ -131,27 +102,6 @@ namespace UnityEngine
             if (fromMag < Vector3.kEpsilon || toMag < Vector3.kEpsilon) return identity;
             return FromMatrix(FromToMatrix(fromDirection / fromMag, toDirection / toMag));
         }
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) { this = FromToRotation(fromDirection, toDirection); }
-
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
-        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
-        {
-            float mag = forward.magnitude;
-            if (mag < Vector3.kEpsilon) { Debug.Log("Look rotation viewing vector is zero"); return identity; }
-            Vector3 zAxis = forward / mag;
-            Vector3 xAxis = Vector3.Cross(upwards, zAxis);
-            float xMag = xAxis.magnitude;
-            if (xMag >= Vector3.kEpsilon)
-            {
-                xAxis /= xMag;
-                Vector3 yAxis = Vector3.Cross(zAxis, xAxis);
-                if (Math.Abs(yAxis.sqrMagnitude - 1F) < 0.00001F)
-                    return FromMatrix(new float[,] { { xAxis.x, yAxis.x, zAxis.x }, { xAxis.y, yAxis.y, zAxis.y }, { xAxis.z, yAxis.z, zAxis.z } });
-            }
-            return FromMatrix(FromToMatrix(Vector3.forward, zAxis));
-        }
-        public void SetLookRotation(Vector3 view) { this = LookRotation(view); }
-        public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
 
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
         public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
@@ -173,12 +123,6 @@ namespace UnityEngine
             float sinaomt = (float)Math.Sin(angle * (1F - t));
             return new Quaternion((a.x * sinaomt + b.x * sinat) * sinadiv, (a.y * sinaomt + b.y * sinat) * sinadiv,
                 (a.z * sinaomt + b.z * sinat) * sinadiv, (a.w * sinaomt + b.w * sinat) * sinadiv);
-        }
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0.0f) return to;
-            return SlerpUnclamped(from, to, Math.Min(1.0f, maxDegreesDelta / angle));
         }
 
         internal static float[,] ToMatrix(Quaternion q)

@@ -38,25 +38,5 @@ namespace UnityEngine
             if (min > max) return min - (int)(Next() % (uint)(min - max));
             return min;
         }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1.0f, 1.0f), a = Range(0.0f, 2.0f * Mathf.PI);
-                float r = (float)Math.Sqrt(1.0f - z * z);
-                return new Vector3(r * (float)Math.Cos(a), r * (float)Math.Sin(a), z);
-            }
-        }
-        public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(Range(0.0f, 1.0f), 1.0f / 3.0f);
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float a = Range(0.0f, 2.0f * Mathf.PI);
-                return new Vector2((float)Math.Cos(a), (float)Math.Sin(a)) * (float)Math.Pow(Range(0.0f, 1.0f), 0.5f);
-            }
-        }
-        public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
     }
 }

@@ -80,7 +80,6 @@ namespace UnityEngine
     {
         Mesh _mesh;
         bool _meshSet;
-        public bool convex { get; set; }
         public Mesh sharedMesh
         {
             get

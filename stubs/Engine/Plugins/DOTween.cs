@@ -6,8 +6,6 @@ using UnityEngine.UI;
 
 namespace DG.Tweening
 {
-    public delegate void TweenCallback();
-
     public enum Ease
     {
         Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic,
@@ -15,22 +13,13 @@ namespace DG.Tweening
         InOutCirc, InElastic, OutElastic, InOutElastic, InBack, OutBack, InOutBack, InBounce, OutBounce, InOutBounce
     }
 
-    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
-    public enum LoopType { Restart, Yoyo, Incremental }
+    public enum RotateMode { Fast }
 
     public static class DOTween
     {
         static readonly List<Tween> tweens = new List<Tween>();
 
         public static Sequence Sequence() { return Add(new Sequence()); }
-
-        public static int Kill(object _target, bool _complete = false)
-        {
-            int n = 0;
-            foreach (var t in tweens.ToArray())
-                if (t.active && Equals(t.target, _target)) { t.Kill(_complete); n++; }
-            return n;
-        }
 
         public static int KillAll(bool _complete = false)
         {
@@ -43,10 +32,10 @@ namespace DG.Tweening
         internal static T Add<T>(T _t) where T : Tween { tweens.Add(_t); return _t; }
         internal static void Remove(Tween _t) { tweens.Remove(_t); }
 
-        internal static void Tick(float deltaTime, float unscaledDeltaTime)
+        internal static void Tick(float deltaTime)
         {
             foreach (var t in tweens.ToArray())
-                if (t.active && t.parent == null) t.Goto(t.position + (t.isIndependentUpdate ? unscaledDeltaTime : deltaTime));
+                if (t.active && t.parent == null) t.Goto(t.position + deltaTime);
             tweens.RemoveAll(t => !t.active);
         }
 
@@ -117,15 +106,12 @@ namespace DG.Tweening
     {
         internal object target;
         internal Sequence parent;
-        internal bool active = true, started, complete, isIndependentUpdate;
+        internal bool active = true, started, complete;
         internal float position, delay, duration;
-        internal int loops = 1;
-        internal LoopType loopType;
         internal Ease ease = Ease.OutQuad;
         internal float overshoot = 1.70158f, period;
-        internal TweenCallback onComplete, onUpdate;
 
-        internal float Span { get { return delay + (loops < 0 ? float.PositiveInfinity : duration * loops); } }
+        internal float Span { get { return delay + duration; } }
 
         protected virtual void Startup() { }
         protected abstract void Apply(float _time);
@@ -139,20 +125,12 @@ namespace DG.Tweening
             if (position < delay) return;
             if (!started) { started = true; Startup(); }
             float t = position - delay;
-            bool done = loops >= 0 && t >= duration * loops;
-            if (done) Apply(loopType == LoopType.Yoyo && loops % 2 == 0 ? 0f : duration);
-            else
-            {
-                int loop = duration > 0f ? (int)(t / duration) : 0;
-                float local = t - loop * duration;
-                Apply(loopType == LoopType.Yoyo && loop % 2 == 1 ? duration - local : local);
-            }
-            if (onUpdate != null) onUpdate();
+            bool done = t >= duration;
+            Apply(done ? duration : t);
             if (done && !complete)
             {
                 complete = true;
                 if (parent == null) { active = false; DOTween.Remove(this); }
-                if (onComplete != null) onComplete();
             }
         }
 
@@ -166,9 +144,7 @@ namespace DG.Tweening
             DOTween.Remove(this);
         }
 
-        public void Complete() { if (active && loops >= 0) Goto(Span); }
-        public bool IsActive() { return active; }
-        public bool IsPlaying() { return active; }
+        public void Complete() { if (active) Goto(Span); }
         internal bool Alive { get { return parent != null ? parent.Alive : active && !complete; } }
 
         public YieldInstruction WaitForCompletion() { return new WaitForCompletionInstruction(this); }
@@ -196,24 +172,13 @@ namespace DG.Tweening
     public sealed class Sequence : Tween
     {
         readonly List<KeyValuePair<float, Tween>> items = new List<KeyValuePair<float, Tween>>();
-        readonly List<KeyValuePair<float, TweenCallback>> callbacks = new List<KeyValuePair<float, TweenCallback>>();
-        float lastTime = -1f;
 
         internal Sequence() { ease = Ease.Linear; }
         internal override bool TargetGone { get { return false; } }
 
         public Sequence Append(Tween t) { return Insert(duration, t); }
-        public Sequence Join(Tween t) { return Insert(items.Count > 0 ? items[items.Count - 1].Key : 0f, t); }
-        public Sequence Prepend(Tween t) { Shift(t.Span); return Insert(0f, t); }
         public Sequence AppendInterval(float interval) { duration += interval; return this; }
         public Sequence PrependInterval(float interval) { Shift(interval); return this; }
-        public Sequence AppendCallback(TweenCallback callback) { return InsertCallback(duration, callback); }
-        public Sequence InsertCallback(float atPosition, TweenCallback callback)
-        {
-            callbacks.Add(new KeyValuePair<float, TweenCallback>(atPosition, callback));
-            duration = Math.Max(duration, atPosition);
-            return this;
-        }
 
         public Sequence Insert(float atPosition, Tween t)
         {
@@ -227,7 +192,6 @@ namespace DG.Tweening
         void Shift(float _d)
         {
             for (int i = 0; i < items.Count; i++) items[i] = new KeyValuePair<float, Tween>(items[i].Key + _d, items[i].Value);
-            for (int i = 0; i < callbacks.Count; i++) callbacks[i] = new KeyValuePair<float, TweenCallback>(callbacks[i].Key + _d, callbacks[i].Value);
             duration += _d;
         }
 
@@ -241,9 +205,6 @@ namespace DG.Tweening
                 if (t.TargetGone || (t.complete && time - it.Key >= t.Span)) continue;
                 t.Goto(Math.Clamp(time - it.Key, 0f, t.Span));
             }
-            foreach (var cb in callbacks.ToArray())
-                if (cb.Key <= time && cb.Key > lastTime) cb.Value();
-            lastTime = time;
         }
     }
 
@@ -252,10 +213,6 @@ namespace DG.Tweening
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
         public static T SetEase<T>(this T t, Ease ease, float amplitude, float period) where T : Tween { t.ease = ease; t.overshoot = amplitude; t.period = period; return t; }
         public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
-        public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween { t.loops = loops == 0 ? 1 : loops; t.loopType = loopType; return t; }
-        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { t.isIndependentUpdate = isIndependentUpdate; return t; }
-        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
     }
 
     public static class ShortcutExtensions
@@ -298,7 +255,6 @@ namespace DG.Tweening
 
         static Vector3 WithX(Vector3 v, float x) { v.x = x; return v; }
         static Vector3 WithY(Vector3 v, float y) { v.y = y; return v; }
-        static Vector3 WithZ(Vector3 v, float z) { v.z = z; return v; }
 
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
         { return To(target, duration, () => target.position, v => target.position = v, endValue); }
@@ -306,32 +262,18 @@ namespace DG.Tweening
         { return To(target, duration, () => target.position.x, x => target.position = WithX(target.position, x), endValue); }
         public static Tweener DOMoveY(this Transform target, float endValue, float duration, bool snapping = false)
         { return To(target, duration, () => target.position.y, y => target.position = WithY(target.position, y), endValue); }
-        public static Tweener DOMoveZ(this Transform target, float endValue, float duration, bool snapping = false)
-        { return To(target, duration, () => target.position.z, z => target.position = WithZ(target.position, z), endValue); }
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
         { return To(target, duration, () => target.localPosition, v => target.localPosition = v, endValue); }
-        public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
-        { return To(target, duration, () => target.localPosition.x, x => target.localPosition = WithX(target.localPosition, x), endValue); }
         public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false)
         { return To(target, duration, () => target.localPosition.y, y => target.localPosition = WithY(target.localPosition, y), endValue); }
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
         { return To(target, duration, () => target.localScale, v => target.localScale = v, endValue); }
         public static Tweener DOScale(this Transform target, float endValue, float duration)
         { return DOScale(target, new Vector3(endValue, endValue, endValue), duration); }
-        public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
-        { return Rotate(target, duration, () => target.rotation, q => target.rotation = q, endValue); }
         public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
         { return Rotate(target, duration, () => target.localRotation, q => target.localRotation = q, endValue); }
 
         public static Tweener DOColor(this Material target, Color endValue, float duration)
         { return To(target, duration, () => target.color, c => target.color = c, endValue); }
-        public static Tweener DOFade(this Material target, float endValue, float duration)
-        { return To(target, duration, () => target.color.a, a => { var c = target.color; c.a = a; target.color = c; }, endValue); }
-        public static Tweener DOColor(this Graphic target, Color endValue, float duration)
-        { return To(target, duration, () => target.color, c => target.color = c, endValue); }
-        public static Tweener DOFade(this Graphic target, float endValue, float duration)
-        { return To(target, duration, () => target.color.a, a => { var c = target.color; c.a = a; target.color = c; }, endValue); }
-        public static Tweener DOFillAmount(this Image target, float endValue, float duration)
-        { return To(target, duration, () => target.fillAmount, f => target.fillAmount = f, endValue); }
     }
 }

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace FMOD
 {
-    public enum RESULT { OK, ERR_INVALID_HANDLE, ERR_EVENT_NOTFOUND }
+    public enum RESULT { OK, ERR_INVALID_HANDLE }
     public struct VECTOR { public float x, y, z; }
     public struct ATTRIBUTES_3D { public VECTOR position, velocity, forward, up; }
 }
@@ -13,15 +13,14 @@ namespace FMOD
 namespace FMOD.Studio
 {
     public enum STOP_MODE { ALLOWFADEOUT, IMMEDIATE }
-    public enum PLAYBACK_STATE { PLAYING, SUSTAINING, STOPPED, STARTING, STOPPING }
+    public enum PLAYBACK_STATE { PLAYING = 0, STOPPED = 2 }
 
     internal class EventState
     {
         public string path;
         public PLAYBACK_STATE state = PLAYBACK_STATE.STOPPED;
         public readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
-        public float volume = 1f;
-        public bool paused, released;
+        public bool released;
         public ATTRIBUTES_3D attributes;
     }
 
@@ -62,13 +61,6 @@ namespace FMOD.Studio
             description = new EventDescription(handle != null ? handle.path : null);
             return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
         }
-        public RESULT setVolume(float volume) { return Do(h => h.volume = volume); }
-        public RESULT getVolume(out float volume, out float finalvolume)
-        {
-            volume = finalvolume = isValid() ? handle.volume : 0f;
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
-        public RESULT setPaused(bool paused) { return Do(h => h.paused = paused); }
     }
 
     public struct EventDescription
@@ -84,26 +76,15 @@ namespace FMOD.Studio
         readonly string name;
         internal ParameterInstance(EventState _handle, string _name) { handle = _handle; name = _name; }
         public RESULT setValue(float value) { if (handle == null) return RESULT.ERR_INVALID_HANDLE; handle.parameters[name] = value; return RESULT.OK; }
-        public RESULT getValue(out float value)
-        {
-            value = 0f;
-            if (handle == null) return RESULT.ERR_INVALID_HANDLE;
-            handle.parameters.TryGetValue(name, out value);
-            return RESULT.OK;
-        }
     }
 
-    internal class BusState { public bool mute; public float volume = 1f; }
+    internal class BusState { public bool mute; }
 
     public struct Bus
     {
         readonly BusState handle;
         internal Bus(BusState _handle) { handle = _handle; }
-        public bool isValid() { return handle != null; }
         public RESULT setMute(bool mute) { handle.mute = mute; return RESULT.OK; }
-        public RESULT getMute(out bool mute) { mute = handle.mute; return RESULT.OK; }
-        public RESULT setVolume(float volume) { handle.volume = volume; return RESULT.OK; }
-        public RESULT getVolume(out float volume, out float finalvolume) { volume = finalvolume = handle.volume; return RESULT.OK; }
     }
 }
 
@@ -120,14 +101,6 @@ namespace FMODUnity
         static readonly Dictionary<string, BusState> buses = new Dictionary<string, BusState>();
 
         public static EventInstance CreateInstance(string path) { return new EventInstance(path); }
-
-        public static void PlayOneShot(string path, Vector3 position = default(Vector3))
-        {
-            var e = CreateInstance(path);
-            e.set3DAttributes(RuntimeUtils.To3DAttributes(position));
-            e.start();
-            e.release();
-        }
 
         public static void AttachInstanceToGameObject(EventInstance instance, Transform transform, Rigidbody rigidBody) { }
 
@@ -152,7 +125,5 @@ namespace FMODUnity
         {
             return new ATTRIBUTES_3D { position = transform.position.ToFMODVector(), forward = transform.forward.ToFMODVector(), up = transform.up.ToFMODVector() };
         }
-
-        public static ATTRIBUTES_3D To3DAttributes(this GameObject go) { return To3DAttributes(go.transform); }
     }
 }

@@ -7,8 +7,6 @@ namespace TMPro
     public abstract class TMP_Text : MaskableGraphic
     {
         public string text = "";
-        public float fontSize = 36f;
-        public float alpha { get { return color.a; } set { var c = color; c.a = value; color = c; } }
         public override Material material
         {
             get { if (m_Material == null) m_Material = new Material("TMP"); return m_Material; }
@@ -24,6 +22,5 @@ namespace TMPro
     {
         public string text = "";
         public Graphic placeholder;
-        public int characterLimit;
     }
 }

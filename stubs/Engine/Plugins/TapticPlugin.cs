@@ -1,7 +1,7 @@
 // Stand-in for the iOS Taptic Engine plug-in (TapticPlugin): no haptics here.
 namespace TapticPlugin
 {
-    public enum ImpactFeedback { Light, Medium, Heavy }
+    public enum ImpactFeedback { Light, Medium }
 
     public static class TapticManager
     {

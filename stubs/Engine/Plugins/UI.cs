@@ -14,7 +14,6 @@ namespace UnityEngine.UI
     {
         protected Material m_Material;
         public Color color = Color.white;
-        public bool raycastTarget = true;
         public virtual Material material { get { return m_Material; } set { m_Material = value; } }
     }
 
@@ -22,24 +21,19 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        Sprite m_OverrideSprite;
         float m_FillAmount = 1f;
         public Sprite sprite;
-        public bool preserveAspect;
-        public Sprite overrideSprite { get { return m_OverrideSprite != null ? m_OverrideSprite : sprite; } set { m_OverrideSprite = value; } }
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = System.Math.Clamp(value, 0f, 1f); } }
     }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture;
-        public Rect uvRect = new Rect(0f, 0f, 1f, 1f);
     }
 
     public class Text : MaskableGraphic
     {
         public string text = "";
-        public int fontSize = 14;
     }
 
     public class Selectable : UIBehaviour
@@ -72,15 +66,14 @@ namespace UnityEngine.UI
     {
         public class SliderEvent : UnityEvent<float> { }
         public SliderEvent onValueChanged = new SliderEvent();
-        float m_Value, m_MinValue, m_MaxValue = 1f;
+        float m_Value, m_MaxValue = 1f;
 
-        public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
         public float value { get { return m_Value; } set { Set(value); } }
 
         void Set(float _input)
         {
-            float v = System.Math.Clamp(_input, System.Math.Min(m_MinValue, m_MaxValue), System.Math.Max(m_MinValue, m_MaxValue));
+            float v = System.Math.Clamp(_input, System.Math.Min(0f, m_MaxValue), System.Math.Max(0f, m_MaxValue));
             if (v == m_Value) return;
             m_Value = v;
             onValueChanged.Invoke(v);

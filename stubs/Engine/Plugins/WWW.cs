@@ -37,7 +37,7 @@ namespace UnityEngine
         }
     }
 
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         volatile bool done;
@@ -89,7 +89,5 @@ namespace UnityEngine
             }
             done = true;
         }
-
-        public void Dispose() { }
     }
 }

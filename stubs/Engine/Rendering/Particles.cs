@@ -3,12 +3,12 @@ using System;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
+    public enum ParticleSystemSimulationSpace { World = 1 }
 
     public class ParticleSystem : Component
     {
         internal ParticleSystemSimulationSpace velocitySpace;
-        internal MinMaxCurve velocityX, velocityY, velocityZ;
+        internal MinMaxCurve velocityX, velocityZ;
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
@@ -16,11 +16,7 @@ namespace UnityEngine
 
         public struct MinMaxCurve
         {
-            public MinMaxCurve(float constant) { constantMin = constantMax = constant; }
-            public float constantMin { get; set; }
             public float constantMax { get; set; }
-            public float constant { get => constantMax; set => constantMin = constantMax = value; }
-            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
         public struct VelocityOverLifetimeModule
@@ -29,7 +25,6 @@ namespace UnityEngine
             internal VelocityOverLifetimeModule(ParticleSystem system) { ps = system; }
             public ParticleSystemSimulationSpace space { get => ps.velocitySpace; set => ps.velocitySpace = value; }
             public MinMaxCurve x { get => ps.velocityX; set => ps.velocityX = value; }
-            public MinMaxCurve y { get => ps.velocityY; set => ps.velocityY = value; }
             public MinMaxCurve z { get => ps.velocityZ; set => ps.velocityZ = value; }
         }
     }
@@ -53,8 +48,6 @@ namespace UnityEngine
     {
         public GradientColorKey[] colorKeys { get; set; } = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         public GradientAlphaKey[] alphaKeys { get; set; } = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
 
         public Color Evaluate(float time)
         {

@@ -32,9 +32,6 @@ namespace UnityEngine
             set => sharedMaterial = value;
         }
 
-        public Material[] sharedMaterials { get => new[] { sharedMaterial }; set => sharedMaterial = value.Length > 0 ? value[0] : null; }
-        public Material[] materials { get => new[] { material }; set => material = value.Length > 0 ? value[0] : null; }
-
         internal virtual Mesh BoundsMesh
         {
             get { MeshFilter mf = GetComponent<MeshFilter>(); return mf != null ? mf.sharedMesh : null; }
@@ -59,9 +56,7 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         Vector3[] _positions = new Vector3[2];
-        public int positionCount { get => _positions.Length; set => Array.Resize(ref _positions, Math.Max(0, value)); }
         public void SetPosition(int index, Vector3 position) { if (index >= 0 && index < _positions.Length) _positions[index] = position; }
-        public Vector3 GetPosition(int index) => _positions[index];
     }
 
     public class MeshFilter : Component
@@ -90,13 +85,10 @@ namespace UnityEngine
     public class Mesh : Object
     {
         Vector3[] _vertices = new Vector3[0], _normals = new Vector3[0];
-        Vector2[] _uv = new Vector2[0];
         int[] _triangles = new int[0];
         public Bounds bounds { get; set; }
-        public int vertexCount => _vertices.Length;
         public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = (Vector3[])value.Clone(); }
         public Vector3[] normals { get => (Vector3[])_normals.Clone(); set => _normals = (Vector3[])value.Clone(); }
-        public Vector2[] uv { get => (Vector2[])_uv.Clone(); set => _uv = (Vector2[])value.Clone(); }
         public int[] triangles { get => (int[])_triangles.Clone(); set { _triangles = (int[])value.Clone(); RecalculateBounds(); } }
 
         public void RecalculateBounds()
@@ -107,22 +99,9 @@ namespace UnityEngine
             bounds = b;
         }
 
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[_vertices.Length];
-            for (int i = 0; i + 2 < _triangles.Length; i += 3)
-            {
-                int a = _triangles[i], b = _triangles[i + 1], c = _triangles[i + 2];
-                Vector3 f = Vector3.Cross(_vertices[b] - _vertices[a], _vertices[c] - _vertices[a]).normalized;
-                n[a] += f; n[b] += f; n[c] += f;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            _normals = n;
-        }
-
         public static Mesh CreateCube()
         {
-            var v = new List<Vector3>(); var n = new List<Vector3>(); var uv = new List<Vector2>(); var t = new List<int>();
+            var v = new List<Vector3>(); var n = new List<Vector3>(); var t = new List<int>();
             for (int f = 0; f < 6; f++)
             {
                 int ax = f / 2;
@@ -133,11 +112,11 @@ namespace UnityEngine
                 for (int k = 0; k < 4; k++)
                 {
                     float x = (k & 1) == 0 ? -0.5f : 0.5f, y = (k & 2) == 0 ? -0.5f : 0.5f;
-                    v.Add(N * 0.5f + U * x + V * y); n.Add(N); uv.Add(new Vector2(x + 0.5f, y + 0.5f));
+                    v.Add(N * 0.5f + U * x + V * y); n.Add(N);
                 }
                 t.AddRange(s > 0f ? new[] { b, b + 1, b + 2, b + 2, b + 1, b + 3 } : new[] { b, b + 2, b + 1, b + 2, b + 3, b + 1 });
             }
-            return new Mesh { name = "Cube", _vertices = v.ToArray(), _normals = n.ToArray(), _uv = uv.ToArray(), _triangles = t.ToArray(), bounds = new Bounds(Vector3.zero, Vector3.one) };
+            return new Mesh { name = "Cube", _vertices = v.ToArray(), _normals = n.ToArray(), _triangles = t.ToArray(), bounds = new Bounds(Vector3.zero, Vector3.one) };
         }
     }
 }

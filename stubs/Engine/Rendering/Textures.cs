@@ -7,9 +7,9 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, DefaultHDR = 9 }
-    public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
+    public enum RenderTextureFormat { Default = 7 }
+    public enum RenderTextureReadWrite { Default = 0 }
 
     public class Shader : Object
     {
@@ -23,7 +23,6 @@ namespace UnityEngine
 
         public static void SetGlobalFloat(string name, float value) { }
         public static void SetGlobalVector(string name, Vector4 value) { }
-        public static void SetGlobalColor(string name, Color value) { }
     }
 
     public class Material : Object
@@ -34,7 +33,6 @@ namespace UnityEngine
 
         Material() { }
         public Material(Shader shader) { _shader = shader; }
-        public Material(Material source) { _shader = source.shader; _props = new Dictionary<string, object>(source.Props); name = source.name; }
         public Material(string name) { this.name = name; }
 
         public Shader shader { get => _shader ??= Shader.Find("Standard"); set => _shader = value; }
@@ -43,11 +41,8 @@ namespace UnityEngine
 
         T Get<T>(string name, T fallback) => Props.TryGetValue(name, out object o) && o is T t ? t : fallback;
         public void SetFloat(string name, float value) { Props[name] = value; }
-        public float GetFloat(string name) => Get(name, 0f);
         public void SetColor(string name, Color value) { Props[name] = value; }
         public Color GetColor(string name) => Get(name, Color.white);
-        public void SetVector(string name, Vector4 value) { Props[name] = value; }
-        public Vector4 GetVector(string name) => Get(name, default(Vector4));
         public void SetTexture(string name, Texture value) { Props[name] = value; }
         public Texture GetTexture(string name) => Get<Texture>(name, null);
 
@@ -80,9 +75,7 @@ namespace UnityEngine
             _pixels = new Color[w * h];
         }
 
-        public Color GetPixel(int x, int y) => Pixels[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)];
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < w && y < h) Pixels[y * w + x] = color; }
-        public Color[] GetPixels() => (Color[])Pixels.Clone();
         public void SetPixels(Color[] colors) { Array.Copy(colors, Pixels, Math.Min(colors.Length, Pixels.Length)); }
         public void Apply() { }
 
@@ -94,7 +87,6 @@ namespace UnityEngine
         }
 
         public byte[] EncodeToPNG() => Png.Encode(w, h, Pixels);
-        public byte[] EncodeToJPG() => EncodeToPNG();
         public byte[] EncodeToJPG(int quality) => EncodeToPNG();
 
         public bool LoadImage(byte[] data)
@@ -107,10 +99,6 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, pivot = pivot };
     }
 
     public class RenderTexture : Texture
@@ -129,7 +117,6 @@ namespace UnityEngine
             => new RenderTexture(width, height, depthBuffer, format) { antiAliasing = antiAliasing };
 
         public static void ReleaseTemporary(RenderTexture temp) { }
-        public void Release() { }
     }
 
     public static class Graphics
