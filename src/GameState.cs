@@ -471,13 +471,6 @@ public class GameState : MonoBehaviour
 			StartCoroutine(tm.UploadReplay(playthrough.levelCode, TrackManager.currentTrackType));
 		}
 
-		if (tm.goodBadTrack)
-		{
-			UIGameOver gameOverScreen = gameUI.UIGameOver.GetComponent<UIGameOver>();
-			gameOverScreen.courseRating.SetActive(false);
-			tm.GetCurrentLevelRating(TrackManager.currentTrackId, TrackManager.currentTrackId, TrackManager.currentTrackType, gameOverScreen.upvotesText, gameOverScreen.downvotesText, gameOverScreen.upvotesImage, gameOverScreen.courseRating, true);
-		}
-
 		SaveBase();
 		gameUI.ChangeState(gameState.GameOver);
 	}
