@@ -156,6 +156,7 @@ public partial class GameHost
         {
             SceneButton(named[screenName], "BackButton", null, -440, 860).gameObject.AddComponent<StateTransition>().selection = global::gameState.MainMenu;
         }
+        SceneButton(named["UITournament"], "BackButton", null, -440, 860).gameObject.AddComponent<StateTransition>().selection = global::gameState.Map;
         UISettings settings = named["UISettings"].GetComponent<UISettings>();
         UIShop shop = named["UIShop"].GetComponent<UIShop>();
         SceneButton(named["UIMap"], "ShopButton", shop.Show, 440, 860);

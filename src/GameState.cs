@@ -566,8 +566,9 @@ public class GameState : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Keeps a valid new name and tells the rename dialog and the map. The first name also
-	/// gives the player the id and secret the server calls send.
+	/// Tells the server a valid new name, then keeps it whatever the reply and tells the rename
+	/// dialog and the map. The first name also gives the player the id and secret the server
+	/// calls send.
 	/// </summary>
 	public IEnumerator ChangePlayerNameCoroutine(string _newName, bool _notify)
 	{
@@ -577,12 +578,22 @@ public class GameState : MonoBehaviour
 			gameUI.ShowDialogue("Invalid name", "Type a name to continue.");
 			yield break;
 		}
-		playerName = newName;
 		if (playerId == 0)
 		{
 			playerId = new System.Random().Next(1, int.MaxValue);
 			playerSecret = Guid.NewGuid().ToString("N");
 		}
+		WWWForm form = new WWWForm();
+		form.AddField("player", playerId);
+		form.AddField("players", playerSecret);
+		form.AddField("name", newName);
+		WWW www = new WWW("https://api.example/pname", form);
+		yield return www;
+		if (www.error != null)
+			Debug.Log("ChangePlayerName error: " + www.error);
+		else if (www.text.StartsWith("fail"))
+			Debug.Log("ChangePlayerName errorMessage: " + www.text.Substring(5));
+		playerName = newName;
 		SaveBase();
 		gameUI.UIMap.GetComponent<UIMap>().NameChanged();
 		// NameChanged hides the dialog that runs this coroutine, so it comes last.

@@ -116,10 +116,10 @@ class Backend
         if (mine == null || time < mine.time || (time == mine.time && shots < mine.shots))
         {
             board.Remove(mine);
-            board.Add(new Entry { time = time, shots = shots, player = player, name = mine != null ? mine.name : "Player" + player });
+            string[] named;
+            board.Add(new Entry { time = time, shots = shots, player = player, name = Players().TryGetValue(player, out named) ? named[1] : "Player" + player });
             board = board.OrderBy(e => e.time).ThenBy(e => e.shots).ToList();
-            File.WriteAllLines(Path.Combine(dataDir, "tournament", tid.ToString(), "leaderboard.txt"),
-                board.Select((e, i) => (i + 1) + " " + e.time.ToString("F3", Inv) + " " + e.shots + " " + e.player + " " + e.name));
+            WriteLeaderboard(tid, board);
             Save(replay, Path.Combine(dataDir, "tournament", tid.ToString(), "replay_" + tid + "_" + player + ".bytes"));
         }
         return "success " + Position(board, player);
@@ -132,6 +132,35 @@ class Backend
         if (tid != tournamentId || tournamentId == 0 || _form["secret"] != tournamentSecret)
             return "fail unknown tournament";
         return "success " + Position(Leaderboard(tid), Int(_form, "player"));
+    }
+
+    // Keeps the player's latest name (the first secret it came with guards it) and puts it in that player's
+    // leaderboard rows.
+    public string RenamePlayer(IFormCollection _form)
+    {
+        Log("pname", _form);
+        int player = Int(_form, "player");
+        string secret = _form["players"].ToString();
+        string name = string.Join(" ", _form["name"].ToString().Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
+        if (name.Length == 0 || secret.Length == 0)
+            return "fail missing name";
+        Dictionary<int, string[]> players = Players();
+        string[] known;
+        if (players.TryGetValue(player, out known) && known[0] != secret)
+            return "fail wrong secret";
+        players[player] = new[] { secret, name };
+        File.WriteAllLines(Path.Combine(dataDir, "server", "players.txt"), players.Select(kv => kv.Key + " " + kv.Value[0] + " " + kv.Value[1]));
+        foreach (string dir in Directory.GetDirectories(Path.Combine(dataDir, "tournament")))
+        {
+            int tid;
+            List<Entry> board = int.TryParse(Path.GetFileName(dir), out tid) ? Leaderboard(tid) : new List<Entry>();
+            Entry mine = board.FirstOrDefault(e => e.player == player);
+            if (mine == null)
+                continue;
+            mine.name = name;
+            WriteLeaderboard(tid, board);
+        }
+        return "success";
     }
 
     public string RateLevel(IFormCollection _form)
@@ -167,6 +196,21 @@ class Backend
         {
             time = float.Parse(p[1], Inv), shots = int.Parse(p[2]), player = int.Parse(p[3]), name = string.Join(" ", p.Skip(4))
         }).ToList();
+    }
+
+    void WriteLeaderboard(int _tid, List<Entry> _board)
+    {
+        File.WriteAllLines(Path.Combine(dataDir, "tournament", _tid.ToString(), "leaderboard.txt"),
+            _board.Select((e, i) => (i + 1) + " " + e.time.ToString("F3", Inv) + " " + e.shots + " " + e.player + " " + e.name));
+    }
+
+    // Each line "id secret name...".
+    Dictionary<int, string[]> Players()
+    {
+        string path = Path.Combine(dataDir, "server", "players.txt");
+        if (!File.Exists(path))
+            return new Dictionary<int, string[]>();
+        return File.ReadAllLines(path).Where(l => l.Length > 0).Select(l => l.Split(' ', 3)).ToDictionary(p => int.Parse(p[0]), p => new[] { p[1], p[2] });
     }
 
     static int Position(List<Entry> _board, int _player)

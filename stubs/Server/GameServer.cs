@@ -28,6 +28,7 @@ public static class GameServer
         Post(app, backend, "/lrate", backend.RateLevel);
         Post(app, backend, "/getrating", backend.GetRating);
         Post(app, backend, "/tpos", backend.TournamentPosition);
+        Post(app, backend, "/pname", backend.RenamePlayer);
         app.MapGet("/example-bucket/{**key}", (RequestDelegate)(ctx => GetBucketFile(ctx, backend, (string)ctx.Request.RouteValues["key"])));
 
         app.Start();

@@ -185,7 +185,7 @@ public class EditorTests
         {
             first.TapOn("cube Map");
             first.WaitFor(() => first.Screen().Contains("[UIChangeName]"));
-            first.Do("type Canvas/UIChangeName/nameField Eve", "press Canvas/UIChangeName Change");
+            first.Rename("Eve");
             gameData = first.gameData;
         }
         using (Play play = new Play(_gameData: gameData))

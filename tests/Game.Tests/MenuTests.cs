@@ -9,12 +9,13 @@ public class MenuTests
     public void FirstLaunchAsksForANameOnTheMapAndKeepsIt()
     {
         string gameData;
-        using (Play play = new Play())
+        // Offline: the server isn't told, and the name is kept all the same.
+        using (Play play = new Play(false))
         {
             Assert.Contains("state: MainMenu", play.Screen());
             play.TapOn("cube Map");
-            play.WaitFor(() => play.Screen().Contains("map course 1") && play.Screen().Contains("[UIChangeName]"));
-            play.Do("type Canvas/UIChangeName/nameField Alice", "press Canvas/UIChangeName Change");
+            play.WaitFor(() => play.Screen().Contains("[UIChangeName]"));
+            play.Rename("Alice");
             string shown = play.Screen();
             Assert.True(shown.Contains("Your new name is Alice"), shown);
             Assert.Contains("playerNameText: Alice", play.Screen());
@@ -35,10 +36,10 @@ public class MenuTests
         {
             play.TapOn("cube Map");
             play.WaitFor(() => play.Screen().Contains("map course 1") && play.Screen().Contains("[UIChangeName]"));
-            play.Do("type Canvas/UIChangeName/nameField Alice", "press Canvas/UIChangeName Change");
+            play.Rename("Alice");
             play.Do("press Canvas/UIMap/SettingsButton onClick", "press Canvas/UISettings/ChangeNameButton onClick");
             Assert.Contains("currentNameText: Current name: Alice", play.Screen());
-            play.Do("type Canvas/UIChangeName/nameField Bob", "press Canvas/UIChangeName Change");
+            play.Rename("Bob");
             string shown = play.Screen();
             Assert.True(shown.Contains("Your new name is Bob") && shown.Contains("playerNameText: Bob"), shown);
             Assert.DoesNotContain("[UIChangeName]", shown);
@@ -77,7 +78,8 @@ public class MenuTests
         using (Play play = new Play(_server: false))
         {
             play.TapOn("cube Map");
-            play.Do("type Canvas/UIChangeName/nameField Alice", "press Canvas/UIChangeName Change", "press Canvas/UIMap/SettingsButton onClick");
+            play.Rename("Alice");
+            play.Do("press Canvas/UIMap/SettingsButton onClick");
             Console.SetOut(log);
             play.Do("press Canvas/UISettings/sfxSlider onValueChanged 0.25", "press Canvas/UISettings/voxSlider onValueChanged 0", "press Canvas/UISettings/bgmSlider onValueChanged 0.5",
                 "press Canvas/UISettings/batteryButton onClick", "press Canvas/UISettings/AASlider onValueChanged 2", "press Canvas/UISettings/StoreLinkButton onClick");
@@ -119,7 +121,7 @@ public class MenuTests
         using (Play play = new Play(_server: false))
         {
             play.TapOn("cube Map");
-            play.Do("type Canvas/UIChangeName/nameField Alice", "press Canvas/UIChangeName Change");
+            play.Rename("Alice");
             Assert.DoesNotContain("What's New", play.Screen());
             gameData = play.gameData;
         }
@@ -192,7 +194,8 @@ public class MenuTests
         {
             play.TapOn("cube Map");
             play.WaitFor(() => play.Screen().Contains("map course 1") && play.Screen().Contains("[UIChangeName]"));
-            play.Do("type Canvas/UIChangeName/nameField Alice", "press Canvas/UIChangeName Change", "press Canvas/UIDialogue okClick");
+            play.Rename("Alice");
+            play.Do("press Canvas/UIDialogue okClick");
             play.WaitFor(() => File.Exists(Path.Combine(play.gameData, "downloaded", "101.jpg")));
             play.TapOn("map course 1");
             play.WaitFor(() => play.Screen().Contains("state: Game"));

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -15,7 +16,8 @@ public class NetTests
         if (_gameData == null)
         {
             play.WaitFor(() => play.Screen().Contains("[UIChangeName]"));
-            play.Do("type Canvas/UIChangeName/nameField " + _name, "press Canvas/UIChangeName Change", "press Canvas/UIDialogue okClick");
+            play.Rename(_name);
+            play.Do("press Canvas/UIDialogue okClick");
         }
         play.WaitFor(() => GameState.currentTournamentId > 0 && File.Exists(play.gameData + "/downloaded/102.jpg"));
         return play;
@@ -33,6 +35,9 @@ public class NetTests
 
     static string Row(string _field) => "scrollViewContent/LeaderboardLine(Clone)/" + _field;
 
+    // A leaderboard row, first or not, under the name.
+    static bool HasRow(Play _play, string _name) => _play.Screen().Split('\n').Any(l => l.TrimEnd('\r').EndsWith("/nameText: " + _name));
+
     // Job 8: tournament 1 on course 102 is joined, played (the rank and the leaderboard from the server), raced
     // against the leader's ghost by a second player, and once over, its prize is a chest given once.
     [Fact]
@@ -40,7 +45,7 @@ public class NetTests
     {
         string aliceData, serverData;
         int alice;
-        using (Play play = Named("Alice"))
+        using (Play play = Named("Ann Lee"))
         {
             play.Do("press Canvas/UIMap TournamentButton");
             play.WaitFor(() => play.Screen().Contains("Can't load leaderboard"));
@@ -55,7 +60,7 @@ public class NetTests
             alice = GameState.Instance.playerId;
             string shown = play.Screen();
             Assert.Contains("positionText: #1", shown);
-            Assert.Contains(shown.Split('\n'), l => l.TrimEnd('\r').EndsWith(Row("nameText: Player" + alice)));
+            Assert.Contains(Row("nameText: Ann Lee"), shown);
             Assert.Contains(Row("shotsText: 2"), shown);
             Assert.Equal(TrackManager.Instance.currentPlaythrough.totalTime, GameState.currentTournamentTime);
             serverData = play.serverData;
@@ -66,7 +71,7 @@ public class NetTests
         {
             play.Do("press Canvas/UIMap TournamentButton");
             play.WaitFor(() => File.Exists(play.gameData + "/downloaded/tournament_replay_1_" + alice + ".bytes"));
-            Assert.Contains(Row("nameText: Player" + alice), play.Screen());
+            Assert.True(HasRow(play, "Ann Lee"));
             play.Do("press Canvas/UITournament PlayButton");
             InPlay(play);
             GameObject ghost = GameState.Instance.replayBall[0];
@@ -74,6 +79,14 @@ public class NetTests
             Vector3 start = ghost.transform.position;
             Shoot(play, 0f, 250f);
             Assert.True(ghost.activeSelf && Vector3.Distance(ghost.transform.position, start) > 0.5f, "ghost at " + ghost.transform.position);
+            // Both rows under the names typed; a rename from the settings shows on the next visit.
+            Shoot(play, 90f, 250f);
+            play.Do("press Canvas/UIGameOver MapButton");
+            play.WaitFor(() => HasRow(play, "Bob") && HasRow(play, "Ann Lee"));
+            play.Do("press Canvas/UITournament/BackButton onClick", "press Canvas/UIMap/SettingsButton onClick", "press Canvas/UISettings/ChangeNameButton onClick");
+            play.Rename("Bobby Tables");
+            play.Do("press Canvas/UIDialogue okClick", "press Canvas/UISettings/CloseButton onClick", "press Canvas/UIMap TournamentButton");
+            play.WaitFor(() => HasRow(play, "Bobby Tables") && HasRow(play, "Ann Lee"));
         }
         // Three days on (the save's end date moved back): the final rank gives a chest, once.
         Environment.SetEnvironmentVariable("GAME_DATA", aliceData);

@@ -76,6 +76,13 @@ public sealed class Play : IDisposable
         Assert.True(_condition(), "condition not reached; screen:\n" + Screen());
     }
 
+    // A name typed in the rename dialog and sent: the dialog answers once the server has replied.
+    public void Rename(string _name)
+    {
+        Do("type Canvas/UIChangeName/nameField " + _name, "press Canvas/UIChangeName Change");
+        WaitFor(() => GameState.Instance.playerName == _name);
+    }
+
     // Where the screen says a 3D button is: "cube Map at X Y" or "map course 1 at X Y".
     public string TapOn(string _label)
     {

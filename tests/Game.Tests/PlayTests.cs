@@ -31,7 +31,8 @@ public class PlayTests
         _server?.Invoke(play);
         play.TapOn("cube Map");
         play.WaitFor(() => play.Screen().Contains("map course 1") && play.Screen().Contains("[UIChangeName]"));
-        play.Do("type Canvas/UIChangeName/nameField Alice", "press Canvas/UIChangeName Change", "press Canvas/UIDialogue okClick");
+        play.Rename("Alice");
+        play.Do("press Canvas/UIDialogue okClick");
         return play;
     }
 
