@@ -184,6 +184,16 @@ public partial class GameHost
         return ball;
     }
 
+    // An empty child at _z along the root's forward, turned _yaw about the vertical: a point that a script reads.
+    static GameObject Marker(GameObject _parent, string _name, float _z, float _yaw)
+    {
+        GameObject go = new GameObject(_name);
+        go.transform.SetParent(_parent.transform, false);
+        go.transform.localPosition = new Vector3(0, 0.1f, _z);
+        go.transform.localRotation = Quaternion.Euler(0, _yaw, 0);
+        return go;
+    }
+
     static GameObject Piece(BuildingPieces.BuildingPiece _piece)
     {
         switch (_piece.name)
@@ -197,7 +207,14 @@ public partial class GameHost
             case "Ramp":
                 return Tile("Ramp", -10f);
             case "Pipe":
-                return Obstacle("Pipe", "Untagged", typeof(Pipe));
+                // A tile whose tube (a trigger across its middle) sends the ball out of the far opening.
+                GameObject pipe = Tile("Pipe");
+                BoxCollider tube = pipe.AddComponent<BoxCollider>();
+                tube.isTrigger = true;
+                tube.center = new Vector3(0, 0.15f, 0);
+                tube.size = new Vector3(1, 0.3f, 0.6f);
+                pipe.AddComponent<Pipe>().ends = new[] { Marker(pipe, "EndN", 0.5f, 0f), Marker(pipe, "EndS", -0.5f, 180f) };
+                return pipe;
             case "MovingPlatform":
                 GameObject platform = Tile("MovingPlatform");
                 platform.AddComponent<MoveScript>();
@@ -213,18 +230,27 @@ public partial class GameHost
                 teleport.AddComponent<Teleport>().line = teleport.GetComponent<LineRenderer>();
                 return teleport;
             case "Fan":
-                return Obstacle("Fan", "Fan", typeof(WindForce), true, 1f);
+                GameObject fan = Obstacle("Fan", "Fan", typeof(WindForce), true, 1f);
+                fan.GetComponent<WindForce>().force = 60f;
+                fan.GetComponent<WindForce>().forceBase = Marker(fan, "Base", -0.5f, 0f);
+                return fan;
             case "Magnet":
-                return Obstacle("Magnet", "Magnet", typeof(MagnetForce), true, 1f);
+                GameObject magnet = Obstacle("Magnet", "Magnet", typeof(MagnetForce), true, 1f);
+                magnet.GetComponent<MagnetForce>().force = 60f;
+                magnet.GetComponent<MagnetForce>().forceBase = Marker(magnet, "Base", -0.5f, 0f);
+                return magnet;
             case "Spring":
                 return Obstacle("Spring", "Spring", typeof(Spring));
             case "Spinner":
                 GameObject spinner = Root("Spinner", "Spin");
                 spinner.AddComponent<RotateScript>().rotateY = true;
+                spinner.GetComponent<RotateScript>().rotationSpeed = 0.5f;
                 Part(spinner, "Arm", new Vector3(0, 0.1f, 0), new Vector3(0.8f, 0.1f, 0.1f), "Default", "Spin");
                 return spinner;
             case "SpeedPad":
-                return Obstacle("SpeedPad", "Untagged", typeof(VelocityOverride));
+                GameObject pad = Obstacle("SpeedPad", "Untagged", typeof(VelocityOverride));
+                pad.GetComponent<VelocityOverride>().power = 5f;
+                return pad;
             case "Bomb":
                 return Obstacle("Bomb", "Bomb", typeof(Bomb));
             case "BoostPickup":
@@ -234,13 +260,24 @@ public partial class GameHost
                 box.AddComponent<Rigidbody>();
                 return box;
             case "WoodenBox":
-                GameObject crate = Obstacle("WoodenBox", "Crate", typeof(WoodenBox));
-                crate.GetComponent<WoodenBox>().solid = Part(crate, "Solid", new Vector3(0, 0.15f, 0), Vector3.one * 0.3f);
+                // The trigger reaches past the solid crate, so the ball breaks it before it meets it; the solid
+                // sits at the root's origin, where Reset puts it back.
+                GameObject crate = Obstacle("WoodenBox", "Crate", typeof(WoodenBox), true, 0.7f);
+                GameObject solid = Part(crate, "Solid", Vector3.zero, Vector3.one * 0.3f);
+                solid.GetComponent<BoxCollider>().center = new Vector3(0, 0.5f, 0);
+                crate.GetComponent<WoodenBox>().solid = solid;
                 return crate;
             case "Ice":
             case "IceSquare":
+                // A light block floating clear of the floor, with no gravity and thick drag: the ball shoves it
+                // as it shatters it and carries on, and it stays put.
                 GameObject ice = Obstacle(_piece.name, "Ice", typeof(Ice), false);
+                ice.GetComponent<BoxCollider>().center += new Vector3(0, 0.01f, 0);
                 ice.GetComponent<Ice>().iceCollider = ice;
+                ice.GetComponent<Ice>().iceBlocks = new[] { Part(ice, "Block", new Vector3(0, 0.15f, 0), Vector3.one * 0.3f, _collider: false) };
+                Rigidbody iceBody = ice.AddComponent<Rigidbody>();
+                iceBody.useGravity = false;
+                iceBody.drag = 1000f;
                 return ice;
             case "Spikes":
                 return Obstacle("Spikes", "Spike", null);

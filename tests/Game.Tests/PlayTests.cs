@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -16,7 +17,7 @@ public class PlayTests
             w.Write(_pieces.Length);
             for (int i = 0; i < _pieces.Length; i++)
             {
-                bool track = _pieces[i].name.StartsWith("Tile") || _pieces[i].name == "Hole";
+                bool track = _pieces[i].name.StartsWith("Tile") || _pieces[i].name == "Hole" || _pieces[i].name == "Pipe";
                 w.Write(i); w.Write(track ? 0 : 2); w.Write(_pieces[i].name);
                 foreach (float f in new float[] { _pieces[i].x, 0, _pieces[i].z, 0, 0, 0, 1, 1, 1, 1 }) w.Write(f);
                 w.Write(false);
@@ -293,5 +294,61 @@ public class PlayTests
             Assert.InRange(rest.z, -0.2f, 0.2f);
             Assert.Equal(0.1f, rest.y, 2);
         }
+    }
+
+    // One shot up a course of the tests' own, then what the course holds is looked at.
+    static void Played((string name, int x, int z)[] _pieces, float _angle, float _pull, Action<Play> _check)
+    {
+        using (Play play = OnMap(p => Course(p, 101, 0, _pieces)))
+        {
+            PlayCourse(play, 1);
+            Shoot(play, _angle, _pull);
+            _check(play);
+        }
+    }
+
+    static T Piece<T>(string _name) where T : Component => TrackManager.Instance.currentTrackData.trackPieces.Values.First(p => p.name == _name).instance.GetComponent<T>();
+
+    static Vector3 OnCourse(Vector3 _position) => Quaternion.Euler(0, 30, 0) * _position;
+
+    // What each obstacle does to the ball: a gentle shot that stops short on the plain course reaches the hole over a
+    // speed pad or past a fan, and goes on out of a pipe's far opening; a hard shot goes through ice, a pipe and a
+    // crate; a magnet pulls the ball off its line; a cardboard box is knocked along; a spinner turns. No script throws.
+    [Fact]
+    public void ObstaclePiecesActOnTheBall()
+    {
+        StringWriter errors = new StringWriter();
+        TextWriter console = Console.Error;
+        Console.SetError(errors);
+        try
+        {
+            (string, int, int)[] line = { ("Tile03", 0, 0), ("Tile01", 0, 1), ("Tile01", 0, 2), ("Hole", 0, 3), ("Tile01", 1, 2) };
+            Played(line.Append(("Spinner", 1, 2)).ToArray(), 0f, 200f, play =>
+            {
+                Assert.Equal(gameState.Game, GameState.currentGameState);
+                Assert.InRange(OnCourse(BallPos).z, 0.9f, 1.5f);
+                float turned = Piece<RotateScript>("Spinner").transform.eulerAngles.y;
+                play.Do("wait 10");
+                Assert.True(Mathf.Abs(Mathf.DeltaAngle(turned, Piece<RotateScript>("Spinner").transform.eulerAngles.y)) > 5f);
+            });
+            foreach (string piece in new[] { "SpeedPad", "Fan" })
+            {
+                Played(line.Append((piece, 0, 1)).ToArray(), 0f, 200f, play => Assert.Equal(gameState.GameOver, GameState.currentGameState));
+            }
+            Played(new[] { ("Tile03", 0, 0), ("Pipe", 0, 1), ("Tile01", 0, 2), ("Hole", 0, 3) }, 0f, 200f, play => Assert.InRange(OnCourse(BallPos).z, 1.8f, 2.7f));
+            Played(new[] { ("Tile03", 0, 0), ("Tile01", 0, 1), ("Ice", 0, 1), ("Pipe", 0, 2), ("Tile01", 0, 3), ("WoodenBox", 0, 3), ("Hole", 0, 4) }, 0f, 650f, play =>
+            {
+                Assert.Equal(gameState.GameOver, GameState.currentGameState);
+                Assert.True(Piece<Ice>("Ice").broken && Piece<WoodenBox>("WoodenBox").broken);
+            });
+            // Along the columns past a magnet that pulls towards the rows behind it.
+            Played(new[] { ("Tile03", 0, 0), ("Tile01", 1, 0), ("Magnet", 1, 0), ("Tile01", 2, 0) }, 90f, 200f, play => Assert.True(OnCourse(BallPos).z < -0.2f, "ball at " + OnCourse(BallPos)));
+            Played(line.Append(("CardboardBox", 0, 1)).ToArray(), 0f, 200f, play => Assert.True(OnCourse(Piece<CardboardBox>("CardboardBox").transform.position).z > 1.2f));
+        }
+        finally
+        {
+            Console.SetError(console);
+        }
+        Assert.DoesNotContain("Exception", errors.ToString());
     }
 }

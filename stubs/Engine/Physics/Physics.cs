@@ -1,4 +1,4 @@
-// Stand-in for Unity's Physics: queries against collider AABBs/spheres, a plain rigidbody step with push-out contacts, and trigger/collision messages.
+// Stand-in for Unity's Physics: queries against collider AABBs/spheres, a plain rigidbody step with push-out contacts (loose bodies pushed along by mass), and trigger/collision messages.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -344,10 +344,14 @@ namespace UnityEngine
                         }
                         if (d <= 0f) continue;
                         tr.position += Mask(n * d, k);
-                        float vn = Vector3.Dot(v, n);
+                        // A loose rigidbody is pushed along: the two share the impulse by their masses.
+                        Rigidbody ob = owner[b] != null && !owner[b].isKinematic ? owner[b] : null;
+                        float vn = Vector3.Dot(v - (ob != null ? ob.velocity : Vector3.zero), n);
                         if (vn >= 0f) continue;
                         float e = -vn < bounceThreshold ? 0f : (Bounce(a.sharedMaterial) + Bounce(b.sharedMaterial)) * 0.5f;
-                        v -= (1f + e) * vn * n;
+                        float share = ob != null ? ob.mass / (rb.mass + ob.mass) : 1f;
+                        v -= (1f + e) * vn * share * n;
+                        if (ob != null) ob.velocity = Mask(ob.velocity + (1f + e) * vn * (1f - share) * n, ob.constraints);
                         if (n.y > 0.5f)
                         {
                             Vector3 vt = v - Vector3.Dot(v, n) * n;
