@@ -149,11 +149,13 @@ class Backend
         if (players.TryGetValue(player, out known) && known[0] != secret)
             return "fail wrong secret";
         players[player] = new[] { secret, name };
-        File.WriteAllLines(Path.Combine(dataDir, "server", "players.txt"), players.Select(kv => kv.Key + " " + kv.Value[0] + " " + kv.Value[1]));
+        File.WriteAllLines(PlayersPath, players.Select(kv => kv.Key + " " + kv.Value[0] + " " + kv.Value[1]));
         foreach (string dir in Directory.GetDirectories(Path.Combine(dataDir, "tournament")))
         {
             int tid;
-            List<Entry> board = int.TryParse(Path.GetFileName(dir), out tid) ? Leaderboard(tid) : new List<Entry>();
+            if (!int.TryParse(Path.GetFileName(dir), out tid))
+                continue;
+            List<Entry> board = Leaderboard(tid);
             Entry mine = board.FirstOrDefault(e => e.player == player);
             if (mine == null)
                 continue;
@@ -205,12 +207,13 @@ class Backend
     }
 
     // Each line "id secret name...".
+    string PlayersPath => Path.Combine(dataDir, "server", "players.txt");
+
     Dictionary<int, string[]> Players()
     {
-        string path = Path.Combine(dataDir, "server", "players.txt");
-        if (!File.Exists(path))
+        if (!File.Exists(PlayersPath))
             return new Dictionary<int, string[]>();
-        return File.ReadAllLines(path).Where(l => l.Length > 0).Select(l => l.Split(' ', 3)).ToDictionary(p => int.Parse(p[0]), p => new[] { p[1], p[2] });
+        return File.ReadAllLines(PlayersPath).Where(l => l.Length > 0).Select(l => l.Split(' ', 3)).ToDictionary(p => int.Parse(p[0]), p => new[] { p[1], p[2] });
     }
 
     static int Position(List<Entry> _board, int _player)
