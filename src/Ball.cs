@@ -1499,6 +1499,11 @@ public class Ball : MonoBehaviour
         {
             aimingSfx.release();
         }
+
+        if (holeSfx.hasHandle())
+        {
+            holeSfx.release();
+        }
     }
 
     /// <summary>
@@ -1525,18 +1530,18 @@ public class Ball : MonoBehaviour
 
     public void SetTransparent(bool _transparent)
     {
-        // This changes the shader of each part's own material instance. The shared asset is not
-        // touched.
+        // This changes the shader of each part's own material instance, to the see-through one or
+        // back to the normal one. The shared asset is not touched.
         foreach (GameObject obj in bodyParts)
         {
             if (obj.GetComponent<MeshRenderer>() != null)
             {
-                obj.GetComponent<MeshRenderer>().material.shader = transparentShader;
+                obj.GetComponent<MeshRenderer>().material.shader = _transparent ? transparentShader : normalShader;
             }
 
             if (obj.GetComponent<SkinnedMeshRenderer>() != null)
             {
-                obj.GetComponent<SkinnedMeshRenderer>().material.shader = transparentShader;
+                obj.GetComponent<SkinnedMeshRenderer>().material.shader = _transparent ? transparentShader : normalShader;
             }
         }
 
@@ -1545,8 +1550,8 @@ public class Ball : MonoBehaviour
             if (obj.GetComponent<MeshRenderer>() != null)
             {
                 Color originalCol = obj.GetComponent<MeshRenderer>().material.color;
-                // Alpha parts keep their colour with alpha set to 0.5.
-                obj.GetComponent<MeshRenderer>().material.color = new Color(originalCol.r, originalCol.g, originalCol.b, 0.5f);
+                // Alpha parts keep their colour with alpha set to 0.5, or back to 1 when opaque.
+                obj.GetComponent<MeshRenderer>().material.color = new Color(originalCol.r, originalCol.g, originalCol.b, _transparent ? 0.5f : 1f);
             }
         }
     }

@@ -77,11 +77,11 @@ public class BuildingPieces
 		return _index >= 0 && _index < list.Count ? list[_index] : null;
 	}
 
-	// The index comes from the sidebar's drag maths, so it is clamped to the tab's pieces.
+	// The index comes from the sidebar's drag maths; a slot past the tab's pieces holds none.
 	public BuildingPiece GetEnabledBuildingPiece(pieceTab _tab, int _index)
 	{
 		List<BuildingPiece> list = pieces.FindAll(p => p.tab == _tab && p.enabled);
-		return list.Count == 0 ? null : list[Mathf.Clamp(_index, 0, list.Count - 1)];
+		return _index >= 0 && _index < list.Count ? list[_index] : null;
 	}
 
 	public int GetEnabledBuildingPiecesCount(pieceTab _tab)

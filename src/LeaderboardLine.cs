@@ -37,7 +37,8 @@ public class LeaderboardLine : MonoBehaviour
         // A negative reward hides the icon; otherwise it must index chestIcons.
         if(_reward >= 0)
         {
-            // The icon is never re-enabled here, so a reused row hidden earlier stays hidden.
+            // The icon is enabled again, so a reused row hidden earlier shows it.
+            icon.enabled = true;
             icon.sprite = chestIcons[_reward];
         }
         else

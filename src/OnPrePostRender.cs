@@ -81,4 +81,12 @@ public class OnPrePostRender : MonoBehaviour {
         }
     }
 
+    void OnDestroy()
+    {
+        if (mainRT != null)
+        {
+            RenderTexture.ReleaseTemporary(mainRT);
+        }
+    }
+
 }

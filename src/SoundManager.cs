@@ -271,7 +271,7 @@ public class SoundManager : MonoBehaviour {
                 PLAYBACK_STATE prevPlayState;
                 lastSfx[(int)_category].getPlaybackState(out prevPlayState);
 
-                if (prevPlayState == PLAYBACK_STATE.PLAYING) {
+                if (prevPlayState == PLAYBACK_STATE.PLAYING || prevPlayState == PLAYBACK_STATE.STARTING) {
                     lastSfx[(int)_category].getDescription(out temp);
                     temp.getPath(out string name);
                     if (_priority > lastPriority[(int)_category])

@@ -44,9 +44,9 @@ public class Teleport : MonoBehaviour {
 				line.SetPosition(0, transform.position + Vector3.up * 0.1f);
 				line.SetPosition(1, TrackManager.Instance.GetTrackPieceWithId(linkedTeleportId).pos + Vector3.up * 0.1f);
 			}
-			else {
-				// When this line is hidden, the partner redraws its own, assuming it carries a
-				// Teleport component.
+			else if (TrackManager.Instance.GetTrackPieceWithId(linkedTeleportId).instance.GetComponent<Teleport>().line.enabled) {
+				// When this line is hidden, the partner redraws its own if it shows one, assuming it
+				// carries a Teleport component.
 				TrackManager.Instance.GetTrackPieceWithId(linkedTeleportId).instance.GetComponent<Teleport>().UpdateLine();
 			}
 		}

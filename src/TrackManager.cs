@@ -1968,13 +1968,12 @@ public class TrackManager : MonoBehaviour
         if (_levelType == levelType.Downloaded)
             replaypath = GameState.persistentDataPath + "/downloaded/downloaded_replay_" + _trackId.ToString("D6") + ".bytes";
 
-        // The file is opened before the existence check, so a missing file throws here.
-        BinaryReader breaderreplay = new BinaryReader(File.OpenRead(replaypath));
         if (!File.Exists(replaypath))
         {
             Debug.Log("file does not exist: " + replaypath);
-            yield return false;
+            yield break;
         }
+        BinaryReader breaderreplay = new BinaryReader(File.OpenRead(replaypath));
 
         WWWForm form = new WWWForm();
         Debug.Log("UploadReplay level:" + currentPlaythrough.levelCode + " levels:" + currentPlaythrough.levelHash);
@@ -2022,12 +2021,12 @@ public class TrackManager : MonoBehaviour
 
         string replaypath = GameState.persistentDataPath + "/downloaded/downloaded_replay_" + _trackId.ToString("D6") + ".bytes";
 
-        BinaryReader breaderreplay = new BinaryReader(File.OpenRead(replaypath));
         if (!File.Exists(replaypath))
         {
             Debug.Log("file does not exist: " + replaypath);
-            yield return false;
+            yield break;
         }
+        BinaryReader breaderreplay = new BinaryReader(File.OpenRead(replaypath));
 
         WWWForm form = new WWWForm();
         form.AddField("player", GameState.Instance.playerId);
@@ -2214,7 +2213,7 @@ public class TrackManager : MonoBehaviour
         if (!File.Exists(path))
         {
             Debug.Log("file does not exist: " + path);
-            yield return false;
+            yield break;
         }
         Debug.Log("Uploading track from " + path);
         GameState.LevelInfo currentTrackInfo = GetEditorTrackInfo(currentTrackId);
@@ -2222,8 +2221,8 @@ public class TrackManager : MonoBehaviour
             _parent.SendMessage("UploadFinished", -1, SendMessageOptions.RequireReceiver);
         else
         {
-            BinaryReader breader = new BinaryReader(File.OpenRead(path));
             BinaryReader breaderimage = new BinaryReader(File.OpenRead(imagepath));
+            BinaryReader breader = new BinaryReader(File.OpenRead(path));
             string fileName = "user_level";
             WWWForm form = new WWWForm();
             form.AddField("player", GameState.Instance.playerId);
@@ -2822,7 +2821,7 @@ public class TrackManager : MonoBehaviour
             // character outside the alphabet gives IndexOf -1 and subtracts from the result
             // instead of failing.
             int digit = dict.IndexOf(_levelCode.Substring(length - i - 1, 1));
-            returnVal += digit * Mathf.RoundToInt(Mathf.Pow(dict.Length, i));
+            returnVal += digit * (int)Math.Pow(dict.Length, i);
         }
 
         return returnVal;

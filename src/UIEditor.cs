@@ -356,9 +356,10 @@ public class UIEditor : MonoBehaviour {
 						Debug.Log("offsetY:" + offsetY + " currentPos.y/screenScale:" + currentPos.y / GameState.screenScale + " pieceId:" + pieceId);
 						BuildingPieces.BuildingPiece newTrackPiece = GameState.buildingPieces.GetEnabledBuildingPiece(activeTabType, pieceId);
 
-						// A piece is created only while it is under its limit. Leaving the drawer
-						// always ends the sidebar drag, so one drag can take at most one piece.
-						if (newTrackPiece.currentCount < newTrackPiece.maxCount) {
+						// A piece is created only from a slot that holds one, while it is under its
+						// limit. Leaving the drawer always ends the sidebar drag, so one drag can
+						// take at most one piece.
+						if (newTrackPiece != null && newTrackPiece.currentCount < newTrackPiece.maxCount) {
 							NewTrackPiece(newTrackPiece, Input.mousePosition);
 							GameState.buildingPieces.RefreshCurrentCounts();
 
@@ -573,10 +574,10 @@ public class UIEditor : MonoBehaviour {
 			else {
 				bool hitFloor = Physics.Raycast(ray, out hit, Mathf.Infinity, 1 << LayerMask.NameToLayer("Floor"));
 
-				// A Fan retries the floor ray shifted half a unit along each horizontal axis. Only
-				// the first ray that hits replaces hit, so a near miss through a gap can still
-				// snap.
-				if (TrackManager.Instance.currentTrackData.trackPieces[selectedId].name.Equals("Fan")) {
+				// When the centre ray misses, a Fan retries the floor ray shifted half a unit along
+				// each horizontal axis. Only the first ray that hits replaces hit, so a near miss
+				// through a gap can still snap.
+				if (!hitFloor && TrackManager.Instance.currentTrackData.trackPieces[selectedId].name.Equals("Fan")) {
 
 					float delta = 0.5f;
 
@@ -1045,7 +1046,7 @@ public class UIEditor : MonoBehaviour {
 	// Adding buttons to the sidebar for track pieces
 	private void InitSidebarTab(int _tabId, pieceTab _tab, GameObject _tabHolder, string _path) {
 
-		_tabHolder.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 70);
+		_tabHolder.GetComponent<RectTransform>().anchoredPosition = GameState.landscape ? new Vector2(70, 0) : new Vector2(0, 70);
 
 		// The button index matches the enabled-piece index, which the drag code uses to map a slot
 		// back to a piece.

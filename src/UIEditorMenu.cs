@@ -137,10 +137,10 @@ public class UIEditorMenu : MonoBehaviour {
                 rectt.localPosition = Vector3.Lerp(rectt.localPosition, new Vector3(rectt.localPosition.x, Screen.height/GameState.screenScale/2-rowHeight/2 - topPadding/GameState.screenScale
                     , rectt.localPosition.z), 0.2f);
             }
-            // Bottom bound grows with the number of filled rows. It adds paddingTop, which the
-            // hard clamp in FillTrackSlots does not, so the spring limit sits one paddingTop
-            // further down.
-            float activeHeight = -Screen.height/GameState.screenScale/2-rowHeight/2 + bottomPadding + rowHeight*activeRowCount + paddingTop;
+            // Bottom bound grows with the number of filled rows, and never sits below the top
+            // bound. It adds paddingTop, which the hard clamp in FillTrackSlots does not, so the
+            // spring limit sits one paddingTop further down.
+            float activeHeight = Mathf.Max(Screen.height/GameState.screenScale/2-rowHeight/2 - topPadding/GameState.screenScale, -Screen.height/GameState.screenScale/2-rowHeight/2 + bottomPadding + rowHeight*activeRowCount + paddingTop);
             if (rectt.localPosition.y > activeHeight) {
                 rectt.localPosition = Vector3.Lerp(rectt.localPosition, new Vector3(rectt.localPosition.x, activeHeight, rectt.localPosition.z), 0.2f);
             }
@@ -366,7 +366,7 @@ public class UIEditorMenu : MonoBehaviour {
             rectt.localPosition = new Vector3(rectt.localPosition.x, Screen.height/GameState.screenScale/2-rowHeight/2 - topPadding/GameState.screenScale
                 , rectt.localPosition.z);
         }
-        float activeHeight = -Screen.height/GameState.screenScale/2-rowHeight/2 + bottomPadding + rowHeight*activeRowCount;
+        float activeHeight = Mathf.Max(Screen.height/GameState.screenScale/2-rowHeight/2 - topPadding/GameState.screenScale, -Screen.height/GameState.screenScale/2-rowHeight/2 + bottomPadding + rowHeight*activeRowCount);
         if (rectt.localPosition.y > activeHeight) {
             rectt.localPosition = new Vector3(rectt.localPosition.x, activeHeight, rectt.localPosition.z);
         }

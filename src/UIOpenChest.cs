@@ -70,7 +70,12 @@ public class UIOpenChest : MonoBehaviour
 			chestOpening = false;
 			chestOpened = false;
             // The prefab name is one-based, so chestType 0 loads "Chest01" and chestType 2 loads
-            // "Chest03".
+            // "Chest03". A chest left from an earlier Show (the activation below reruns Show) goes
+            // first, so it is not orphaned.
+            if (chestModel != null)
+            {
+                DestroyImmediate(chestModel);
+            }
             chestModel = Instantiate(Resources.Load(GameState.prefabsPath + "Chest0" + (chestType + 1).ToString()), Vector3.zero, Quaternion.Euler(0.0f, 0, 0)) as GameObject;
             // The lid is the Chest component's hinge, so every chest prefab needs that component
             // with its hinge assigned.

@@ -64,6 +64,8 @@ public class UITournament : MonoBehaviour
 		{
 			DateTime timeNow = DateTime.UtcNow;
 			TimeSpan span = GameState.currentTournamentEnd - timeNow;
+			// Seeded here, so a screen opened after the end is not rebuilt by Update on its first frame.
+			prevSec = (int)span.TotalMilliseconds;
 			Debug.Log("span: " + span + " GameState.currentTournamentEnd:" + GameState.currentTournamentEnd);
 			// The position label says whether the shown rank can still change.
 			if (span.TotalSeconds > 0)

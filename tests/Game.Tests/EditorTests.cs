@@ -130,6 +130,14 @@ public class EditorTests
             Assert.True(int.Parse(At(play, "piece 0 ").Split(' ')[1]) < int.Parse(before.Split(' ')[1]) - 150, before + " -> " + At(play, "piece 0 "));
             Leave(play);
             Assert.Equal(5, ReadPieces(0));
+
+            // Opened again in landscape, the piece column is laid along the drawer at the left edge, not cut off by it.
+            UnityEngine.Screen.SetResolution(1920, 1080, false);
+            play.Do("wait 2");
+            Press(play, Slot(play, "Level 0") + "/EditButton");
+            play.WaitFor(() => play.Screen().Contains("state: Editor"));
+            UIEditor editor = GameState.Instance.gameUI.UIEditor.GetComponent<UIEditor>();
+            Assert.Equal(editor.buttonDrawer.sizeDelta.x / 2, editor.tabHolders[0].GetComponent<UnityEngine.RectTransform>().anchoredPosition.x);
         }
     }
 

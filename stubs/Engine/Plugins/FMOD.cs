@@ -13,7 +13,7 @@ namespace FMOD
 namespace FMOD.Studio
 {
     public enum STOP_MODE { ALLOWFADEOUT, IMMEDIATE }
-    public enum PLAYBACK_STATE { PLAYING = 0, STOPPED = 2 }
+    public enum PLAYBACK_STATE { PLAYING = 0, STOPPED = 2, STARTING = 3 }
 
     internal class EventState
     {
