@@ -160,7 +160,9 @@ public class GameState : MonoBehaviour
 		{
 			UpdateScreen();
 			gameUI.UIEditor.GetComponent<UIEditor>().ArrangeTabs();
-			gameUI.UIEditorMenu.GetComponent<UIEditorMenu>().OrientationChanged();
+			// The editor menu's rebuild is its own OnEnable (it hides the ball), so it runs only while that menu is open.
+			if (gameUI.UIEditorMenu.activeSelf)
+				gameUI.UIEditorMenu.GetComponent<UIEditorMenu>().OrientationChanged();
 			mainCamera.GetComponent<OnPrePostRender>().OrientationChanged();
 		}
 		UpdateGhosts();

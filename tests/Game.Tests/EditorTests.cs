@@ -222,6 +222,14 @@ public class EditorTests
             Assert.Equal(6, ReadPieces(0));
             Assert.Equal(course, File.ReadAllBytes(gameData + "/downloaded/101.bytes"));
         }
+        // A course whose two linked teleports both hide their lines in play: one of them is moved in the editor.
+        using (Play play = PlayTests.OnMap(p => PlayTests.Course(p, 101, 0, ("Tile03", 0, 0), ("Tile01", 0, 1), ("Teleport", 0, 1), ("Tile01", 0, 2), ("Teleport", 0, 2), ("Hole", 0, 3))))
+        {
+            PlayTests.PlayCourse(play, 1);
+            play.Do("press Canvas/UIGame EditButton");
+            play.Do("tap " + At(play, "piece 2 Teleport"), "drag 540 960 680 960 20");
+            Assert.DoesNotContain("piece 2 Teleport (0 0 1)", play.Screen());
+        }
     }
 
     // The placed pieces as the screen lists them, without where they are on screen.

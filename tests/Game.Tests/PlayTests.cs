@@ -7,7 +7,7 @@ using Xunit;
 public class PlayTests
 {
     // A course file as the editor saves it (version 8), on the server; pieces one tile apart, by tile column and row.
-    static void Course(Play _play, int _id, int _mode, params (string name, int x, int z)[] _pieces)
+    internal static void Course(Play _play, int _id, int _mode, params (string name, int x, int z)[] _pieces)
     {
         string dir = Path.Combine(_play.serverData, "levels");
         File.WriteAllBytes(Path.Combine(dir, _id + ".jpg"), new byte[] { 1 });
@@ -21,12 +21,13 @@ public class PlayTests
                 w.Write(i); w.Write(track ? 0 : 2); w.Write(_pieces[i].name);
                 foreach (float f in new float[] { _pieces[i].x, 0, _pieces[i].z, 0, 0, 0, 1, 1, 1, 1 }) w.Write(f);
                 w.Write(false);
+                if (_pieces[i].name == "Teleport") w.Write(Enumerable.Range(0, _pieces.Length).First(j => j != i && _pieces[j].name == "Teleport"));
             }
         }
     }
 
     // A new player on the map, named; _server changes the server's data before the pack comes.
-    static Play OnMap(Action<Play> _server = null)
+    internal static Play OnMap(Action<Play> _server = null)
     {
         Play play = new Play();
         _server?.Invoke(play);
@@ -38,7 +39,7 @@ public class PlayTests
     }
 
     // Taps a course until it is in play (the first tap downloads a missing one).
-    static void PlayCourse(Play _play, int _number)
+    internal static void PlayCourse(Play _play, int _number)
     {
         _play.TapOn("map course " + _number);
         if (!_play.Screen().Contains("state: Game"))
@@ -80,6 +81,11 @@ public class PlayTests
             Assert.Contains("parText: Par 2", shown);
             Assert.Contains("timerText: 12.5s", shown);
             Assert.Equal(0f, Vector3.Distance(BallPos, new Vector3(0, 0.1f, 0)), 2);
+
+            // Turning the phone in play keeps the ball on the course.
+            Screen.SetResolution(1920, 1080, false);
+            play.Do("wait 2");
+            Assert.True(GameState.Instance.ball.activeSelf);
         }
     }
 
