@@ -86,7 +86,7 @@ public class UIEditor : MonoBehaviour {
 
 		// Nothing runs while the pause overlay is open, so edit time does not build up and no
 		// input is handled.
-		if (GameState.Instance.gameUI.GetComponent<GameUI>().UIEditorPause.activeSelf) {
+		if (GameState.Instance.gameUI.UIEditorPause.activeSelf) {
 			return;
 		}
 
@@ -438,7 +438,7 @@ public class UIEditor : MonoBehaviour {
 					// frame and stopping under 2 units. Because it is per frame, the glide length
 					// depends on frame rate.
 					lastDiff *= 0.9f;
-					RectTransform trans = activeTabHolder.GetComponent<RectTransform>().GetComponent<RectTransform>();
+					RectTransform trans = activeTabHolder.GetComponent<RectTransform>();
 					trans.localPosition += new Vector3(GameState.landscape ? 0 : lastDiff, GameState.landscape ? lastDiff : 0, 0);
 					if (Mathf.Abs(lastDiff) < 2f) {
 						lastDiff = 0f;
@@ -450,18 +450,18 @@ public class UIEditor : MonoBehaviour {
 					if (activeTabHolder.GetComponent<RectTransform>().localPosition.y < Screen.height / GameState.screenScale / 2 - buttonHeight / 2) {
 						activeTabHolder.GetComponent<RectTransform>().localPosition = Vector3.Lerp(activeTabHolder.GetComponent<RectTransform>().localPosition, new Vector3(activeTabHolder.GetComponent<RectTransform>().localPosition.x, Screen.height / GameState.screenScale / 2 - buttonHeight / 2, activeTabHolder.GetComponent<RectTransform>().localPosition.z), 0.2f);
 					}
-					float foo = -Screen.height / GameState.screenScale / 2 - buttonHeight / 2 + buttonHeight * activeTabPiecesCount;
-					if (activeTabHolder.GetComponent<RectTransform>().localPosition.y > foo) {
-						activeTabHolder.GetComponent<RectTransform>().localPosition = Vector3.Lerp(activeTabHolder.GetComponent<RectTransform>().localPosition, new Vector3(activeTabHolder.GetComponent<RectTransform>().localPosition.x, foo, activeTabHolder.GetComponent<RectTransform>().localPosition.z), 0.2f);
+					float scrollLimit = -Screen.height / GameState.screenScale / 2 - buttonHeight / 2 + buttonHeight * activeTabPiecesCount;
+					if (activeTabHolder.GetComponent<RectTransform>().localPosition.y > scrollLimit) {
+						activeTabHolder.GetComponent<RectTransform>().localPosition = Vector3.Lerp(activeTabHolder.GetComponent<RectTransform>().localPosition, new Vector3(activeTabHolder.GetComponent<RectTransform>().localPosition.x, scrollLimit, activeTabHolder.GetComponent<RectTransform>().localPosition.z), 0.2f);
 					}
 				} else {
-					float foo = -Screen.width / GameState.screenScale / 2 + buttonHeight / 2;
-					if (activeTabHolder.GetComponent<RectTransform>().localPosition.x > foo) {
-						activeTabHolder.GetComponent<RectTransform>().localPosition = Vector3.Lerp(activeTabHolder.GetComponent<RectTransform>().localPosition, new Vector3(foo, activeTabHolder.GetComponent<RectTransform>().localPosition.y, activeTabHolder.GetComponent<RectTransform>().localPosition.z), 0.2f);
+					float scrollLimit = -Screen.width / GameState.screenScale / 2 + buttonHeight / 2;
+					if (activeTabHolder.GetComponent<RectTransform>().localPosition.x > scrollLimit) {
+						activeTabHolder.GetComponent<RectTransform>().localPosition = Vector3.Lerp(activeTabHolder.GetComponent<RectTransform>().localPosition, new Vector3(scrollLimit, activeTabHolder.GetComponent<RectTransform>().localPosition.y, activeTabHolder.GetComponent<RectTransform>().localPosition.z), 0.2f);
 					}
-					foo = Screen.width / GameState.screenScale / 2 + buttonHeight / 2 - buttonHeight * activeTabPiecesCount;
-					if (activeTabHolder.GetComponent<RectTransform>().localPosition.x < foo) {
-						activeTabHolder.GetComponent<RectTransform>().localPosition = Vector3.Lerp(activeTabHolder.GetComponent<RectTransform>().localPosition, new Vector3(foo, activeTabHolder.GetComponent<RectTransform>().localPosition.y, activeTabHolder.GetComponent<RectTransform>().localPosition.z), 0.2f);
+					scrollLimit = Screen.width / GameState.screenScale / 2 + buttonHeight / 2 - buttonHeight * activeTabPiecesCount;
+					if (activeTabHolder.GetComponent<RectTransform>().localPosition.x < scrollLimit) {
+						activeTabHolder.GetComponent<RectTransform>().localPosition = Vector3.Lerp(activeTabHolder.GetComponent<RectTransform>().localPosition, new Vector3(scrollLimit, activeTabHolder.GetComponent<RectTransform>().localPosition.y, activeTabHolder.GetComponent<RectTransform>().localPosition.z), 0.2f);
 					}
 				}
 
@@ -494,7 +494,6 @@ public class UIEditor : MonoBehaviour {
 
 			// Activate the selected support pillar 
 			if (TrackManager.Instance.currentTrackData.trackPieces[selectedId].type == pieceType.Track) {
-				TrackManager.TrackPiece trackPiece = TrackManager.Instance.currentTrackData.trackPieces[selectedId];
 				TrackManager.Instance.currentTrackData.trackPieces[selectedId].instance.SetActive(true);
 			}
 		} else {
@@ -510,10 +509,10 @@ public class UIEditor : MonoBehaviour {
 		Vector2 dragButtonDif = -(dragStart - currentMousePos) / GameState.screenScale;
 		RectTransform trans = editObjectUI.GetComponent<RectTransform>();
 		trans.localPosition += new Vector3(dragButtonDif.x, dragButtonDif.y, 0);
-		Vector3 pos1 = editObjectUI.GetComponent<RectTransform>().transform.position;
-		pos1 = GameState.Instance.gameUI.UICamera.GetComponent<Camera>().WorldToViewportPoint(pos1);
-		pos1 = GameState.Instance.mainCamera.GetComponent<Camera>().ViewportToWorldPoint(pos1);
-		MoveSelectedObject(_new, pos1);
+		Vector3 ringPos = editObjectUI.GetComponent<RectTransform>().transform.position;
+		ringPos = GameState.Instance.gameUI.UICamera.GetComponent<Camera>().WorldToViewportPoint(ringPos);
+		ringPos = GameState.Instance.mainCamera.GetComponent<Camera>().ViewportToWorldPoint(ringPos);
+		MoveSelectedObject(_new, ringPos);
 		// Both anchors move to the current mouse, so the next call adds only the new movement and
 		// not the total since the press.
 		dragStart = currentMousePos;
@@ -680,11 +679,11 @@ public class UIEditor : MonoBehaviour {
 						}
 					} else {
 						ray = new Ray(GameState.Instance.mainCamera.GetComponent<Camera>().transform.position, cameraDir);
-						Vector3 camForwardPos = TrackManager.Instance.currentTrackData.trackPieces[selectedId].instance.transform.position;
+						Vector3 piecePos = TrackManager.Instance.currentTrackData.trackPieces[selectedId].instance.transform.position;
 						// With nothing under the cursor, an obstacle slides on a horizontal plane
 						// through its own position, with the height rounded to the nearest half
 						// unit. For example, y 1.3 gives 1.5.
-						Plane plane = new Plane(Vector3.up, new Vector3(camForwardPos.x, Mathf.Round(2 * camForwardPos.y) / 2f, camForwardPos.z));
+						Plane plane = new Plane(Vector3.up, new Vector3(piecePos.x, Mathf.Round(2 * piecePos.y) / 2f, piecePos.z));
 						float distance = 0;
 						if (plane.Raycast(ray, out distance)) {
 							_piecePos = ray.GetPoint(distance);
@@ -747,10 +746,9 @@ public class UIEditor : MonoBehaviour {
 			pos = ray.GetPoint(distance);
 		}
 
-		string path = _piece.name;
 		// The prefab path comes from the piece's tab index plus its name, so prefabsPiecesPath
 		// must follow pieceTab order.
-		GameObject go = (GameObject)Instantiate(Resources.Load(GameState.prefabsPiecesPath[(int)_piece.tab] + path), Vector3.zero, Quaternion.identity);
+		GameObject go = (GameObject)Instantiate(Resources.Load(GameState.prefabsPiecesPath[(int)_piece.tab] + _piece.name), Vector3.zero, Quaternion.identity);
 		go.transform.position = pos;
 		if (_piece.type == pieceType.Track) {
 			// A new track piece takes the height of the last selected or changed track piece, so
@@ -954,9 +952,9 @@ public class UIEditor : MonoBehaviour {
 			// Check if another copy of the selected piece can be added
 			TrackManager.TrackPiece piece = TrackManager.Instance.GetTrackPieceWithId(_id);
 			if (piece != null) {
-				BuildingPieces.BuildingPiece newPiece = GameState.buildingPieces.GetBuildingPiece(piece.name, piece.type);
+				BuildingPieces.BuildingPiece buildingPiece = GameState.buildingPieces.GetBuildingPiece(piece.name, piece.type);
 				// Clone is shown only while the piece is under its limit.
-				editUICloneButton.SetActive(newPiece.currentCount < newPiece.maxCount);
+				editUICloneButton.SetActive(buildingPiece.currentCount < buildingPiece.maxCount);
 			}
 
 			// Activate the game object
@@ -1061,7 +1059,7 @@ public class UIEditor : MonoBehaviour {
 			BuildingPieces.BuildingPiece piece = GameState.buildingPieces.GetEnabledBuildingPiece(_tab, i);
 
 			// Limit the maximum number of permited blocks
-			if (piece.maxCount < 1000) {
+			if (piece.maxCount < BuildingPieces.Unlimited) {
 				button.GetComponent<TrackPieceButton>().countText.enabled = true;
 				button.GetComponent<TrackPieceButton>().countText.text = "x" + (piece.maxCount - piece.currentCount);
 				button.GetComponent<TrackPieceButton>().disabledOverlayImage.enabled = piece.currentCount >= piece.maxCount;
@@ -1074,12 +1072,11 @@ public class UIEditor : MonoBehaviour {
 			piece.button = button.GetComponent<TrackPieceButton>();
 
 			// Instantiate the piece that belongs in the button
-			string name = piece.name;
 			GameObject buttonPiece = new GameObject("TrackPiece");
 			buttonPiece.transform.localPosition = new Vector3(0, 0, -100f);
 			buttonPiece.transform.localRotation = _tab == pieceTab.Decoration ? Quaternion.Euler(-20f, -20f, 10f) : Quaternion.Euler(-75f, -20f, 0f);
 			buttonPiece.transform.SetParent(button.transform, false);
-			GameObject go = (GameObject)Instantiate(Resources.Load(_path + name), Vector3.zero, Quaternion.identity);
+			GameObject go = (GameObject)Instantiate(Resources.Load(_path + piece.name), Vector3.zero, Quaternion.identity);
 			go.SetActive(true);
 			// Preview meshes are moved to the UI layer so only the UI camera draws them.
 			go.layer = LayerMask.NameToLayer("UI");

@@ -40,7 +40,7 @@ public class UIEditorMenu : MonoBehaviour {
 
     public Transform trackSlotsHolder;
     public RectTransform buttonDrawer;
-    private RectTransform rectt;
+    private RectTransform slotsHolderRect;
     private Vector2 dragStart;
     private float lastDiff = 0;
     private bool dragging = false;
@@ -70,7 +70,7 @@ public class UIEditorMenu : MonoBehaviour {
     public TextMeshProUGUI headerText;
 
     private void Awake () {
-        rectt = trackSlotsHolder.GetComponent<RectTransform>();
+        slotsHolderRect = trackSlotsHolder.GetComponent<RectTransform>();
         downloadDialogueBgColor = downloadDialoguePanel.GetComponent<Image>().color;
         downloadDialogueScale = downloadDialogue.transform.localScale;
         DownloadDialogue(false);
@@ -118,7 +118,7 @@ public class UIEditorMenu : MonoBehaviour {
 			// Screen pixels are divided by screenScale so the holder moves in canvas units and
 			// follows the finger.
 			float diff = -(dragStart-dragPos).y/GameState.screenScale;
-			rectt.localPosition += new Vector3(0, diff, 0);
+			slotsHolderRect.localPosition += new Vector3(0, diff, 0);
 			lastDiff = diff;
 			dragStart = dragPos;
 		} else {
@@ -126,23 +126,23 @@ public class UIEditorMenu : MonoBehaviour {
 			// units. Being per frame, the glide length depends on frame rate.
 			if (lastDiff != 0) {
 				lastDiff *= 0.9f;
-                rectt.localPosition += new Vector3(0, lastDiff, 0);
+                slotsHolderRect.localPosition += new Vector3(0, lastDiff, 0);
                 if (Mathf.Abs(lastDiff)<2) {
                     lastDiff = 0;
                 }
 			}
             // Top bound. Lerping 20% per frame toward the limit gives a soft spring-back instead
             // of a hard clamp.
-            if (rectt.localPosition.y < Screen.height/GameState.screenScale/2-rowHeight/2 - topPadding/GameState.screenScale) {
-                rectt.localPosition = Vector3.Lerp(rectt.localPosition, new Vector3(rectt.localPosition.x, Screen.height/GameState.screenScale/2-rowHeight/2 - topPadding/GameState.screenScale
-                    , rectt.localPosition.z), 0.2f);
+            if (slotsHolderRect.localPosition.y < Screen.height/GameState.screenScale/2-rowHeight/2 - topPadding/GameState.screenScale) {
+                slotsHolderRect.localPosition = Vector3.Lerp(slotsHolderRect.localPosition, new Vector3(slotsHolderRect.localPosition.x, Screen.height/GameState.screenScale/2-rowHeight/2 - topPadding/GameState.screenScale
+                    , slotsHolderRect.localPosition.z), 0.2f);
             }
             // Bottom bound grows with the number of filled rows, and never sits below the top
             // bound. It adds paddingTop, which the hard clamp in FillTrackSlots does not, so the
             // spring limit sits one paddingTop further down.
             float activeHeight = Mathf.Max(Screen.height/GameState.screenScale/2-rowHeight/2 - topPadding/GameState.screenScale, -Screen.height/GameState.screenScale/2-rowHeight/2 + bottomPadding + rowHeight*activeRowCount + paddingTop);
-            if (rectt.localPosition.y > activeHeight) {
-                rectt.localPosition = Vector3.Lerp(rectt.localPosition, new Vector3(rectt.localPosition.x, activeHeight, rectt.localPosition.z), 0.2f);
+            if (slotsHolderRect.localPosition.y > activeHeight) {
+                slotsHolderRect.localPosition = Vector3.Lerp(slotsHolderRect.localPosition, new Vector3(slotsHolderRect.localPosition.x, activeHeight, slotsHolderRect.localPosition.z), 0.2f);
             }
 		}
         if (Input.GetMouseButtonUp(0)) {
@@ -163,22 +163,22 @@ public class UIEditorMenu : MonoBehaviour {
     public void TrackSlotSelected(int _trackId, levelType _levelType, int _action, int _levelMode) {
         if (_levelType == levelType.WIP) {     //are we testing an local Edited from the main menu? System somehow expects a return to UIEditor
             if (_trackId < 0) { //negative id for test track slots, that means we are making a new WIP level
-                GameState.LevelInfo tempInfo = new GameState.LevelInfo();
+                GameState.LevelInfo newLevelInfo = new GameState.LevelInfo();
                 //hack to get the nextEmptyFile Id
-                tempInfo.type = levelType.WIP;
-                tempInfo.levelCode = string.Empty;
+                newLevelInfo.type = levelType.WIP;
+                newLevelInfo.levelCode = string.Empty;
                 // The new entry is added and saved before the editor opens, so the file id is
                 // reserved even if editing is abandoned.
-                tempInfo.fileId = GameState.Instance.GetEmptyFileId();
-                tempInfo.levelName = ( "Level " + tempInfo.fileId );
-                tempInfo.levelMode = _levelMode;
-                GameState.Instance.editorLevels.Add(tempInfo);
+                newLevelInfo.fileId = GameState.Instance.GetEmptyFileId();
+                newLevelInfo.levelName = ( "Level " + newLevelInfo.fileId );
+                newLevelInfo.levelMode = _levelMode;
+                GameState.Instance.editorLevels.Add(newLevelInfo);
                 GameState.Instance.SaveBase();
 
-                TrackManager.currentTrackId = tempInfo.fileId;
-                TrackManager.currentTrackType = tempInfo.type;
+                TrackManager.currentTrackId = newLevelInfo.fileId;
+                TrackManager.currentTrackType = newLevelInfo.type;
                 GameState.Instance.gameUI.UIEditor.GetComponent<UIEditor>().levelType = _levelType;
-                GameState.Instance.gameUI.UIEditor.GetComponent<UIEditor>().fileId = tempInfo.fileId;
+                GameState.Instance.gameUI.UIEditor.GetComponent<UIEditor>().fileId = newLevelInfo.fileId;
                 GameState.Instance.gameUI.UIEditor.GetComponent<UIEditor>().levelMode = _levelMode;
                 StartCoroutine(FadeInEditor());
 
@@ -291,7 +291,7 @@ public class UIEditorMenu : MonoBehaviour {
     }
 
     private void FillTrackSlots (levelType _filter) {
-        List<GameState.LevelInfo>  levelsFiltered = new List<GameState.LevelInfo>();
+        List<GameState.LevelInfo> levels;
         for (int i = 0; i < trackSlots.Count; i++) {
             // DestroyImmediate removes the old slots at once, so they are not still counted under
             // the holder while the new ones are built.
@@ -299,41 +299,41 @@ public class UIEditorMenu : MonoBehaviour {
         }
         trackSlots.Clear();
 
-        levelsFiltered = GameState.Instance.editorLevels;
+        levels = GameState.Instance.editorLevels;
 
         // Shifts the grid so it is centred. With 2 columns of 275 the offset is 137.5, so slot x
         // values are -137.5 and 137.5.
         float moveHorizontal = slotsPerRow*slotWidth/2-slotWidth/2;
-        int g = 0;
-        for (int i = 0; i < levelsFiltered.Count; i++) {
+        int slotIndex = 0;
+        for (int i = 0; i < levels.Count; i++) {
 
             // The filter is a flag mask. A level is shown when every bit of its type is contained
             // in the filter, so the combined filter matches several types.
-            if ((levelsFiltered[i].type & _filter) == levelsFiltered[i].type) {
+            if ((levels[i].type & _filter) == levels[i].type) {
                 GameObject go = Instantiate(Resources.Load(GameState.prefabsPath + "TrackSlot")) as GameObject;
                 go.SetActive(true);
-                // Slot index g counts only shown levels. Example: g=3 with 2 columns gives column
+                // slotIndex counts only shown levels. Example: slotIndex 3 with 2 columns gives column
                 // 1, row 1, y = -250-80.
-                go.GetComponent<RectTransform>().anchoredPosition = new Vector2 ((g%slotsPerRow)*slotWidth-moveHorizontal,
-                    -Mathf.FloorToInt((float)g/(float)slotsPerRow)*rowHeight - paddingTop); 
-                go.GetComponent<TrackSlotScript>().levelType = levelsFiltered[i].type;
+                go.GetComponent<RectTransform>().anchoredPosition = new Vector2 ((slotIndex%slotsPerRow)*slotWidth-moveHorizontal,
+                    -Mathf.FloorToInt((float)slotIndex/(float)slotsPerRow)*rowHeight - paddingTop); 
+                go.GetComponent<TrackSlotScript>().levelType = levels[i].type;
 
-                go.GetComponent<TrackSlotScript>().levelMode = levelsFiltered[i].levelMode;
+                go.GetComponent<TrackSlotScript>().levelMode = levels[i].levelMode;
 
                 // slotId keeps the index in the full, unfiltered list, which DeleteTrackSlot
                 // relies on.
                 go.GetComponent<TrackSlotScript>().slotId = i;
-                go.GetComponent<TrackSlotScript>().code = levelsFiltered[i].levelCode;
+                go.GetComponent<TrackSlotScript>().code = levels[i].levelCode;
 
-                go.GetComponent<TrackSlotScript>().trackId = levelsFiltered[i].fileId;
-                go.GetComponent<TrackSlotScript>().levelName = levelsFiltered[i].levelName;
+                go.GetComponent<TrackSlotScript>().trackId = levels[i].fileId;
+                go.GetComponent<TrackSlotScript>().levelName = levels[i].levelName;
                 go.GetComponent<TrackSlotScript>().courseRating.SetActive(_filter == levelType.Shared);
                 go.transform.SetParent(trackSlotsHolder, false);
 
                 go.GetComponent<TrackSlotScript>().Init();
 
                 trackSlots.Add(go);
-                g++;
+                slotIndex++;
             }
         }
 
@@ -342,8 +342,8 @@ public class UIEditorMenu : MonoBehaviour {
         if (_filter == levelType.WIP) {
             GameObject go = Instantiate(Resources.Load(GameState.prefabsPath + "TrackSlot")) as GameObject;
             go.SetActive(true);
-            go.GetComponent<RectTransform>().anchoredPosition = new Vector2 ((g%slotsPerRow)*slotWidth-moveHorizontal,
-                -Mathf.FloorToInt((float)g/(float)slotsPerRow)*rowHeight - paddingTop); 
+            go.GetComponent<RectTransform>().anchoredPosition = new Vector2 ((slotIndex%slotsPerRow)*slotWidth-moveHorizontal,
+                -Mathf.FloorToInt((float)slotIndex/(float)slotsPerRow)*rowHeight - paddingTop); 
             go.GetComponent<TrackSlotScript>().levelType = levelType.WIP;
             go.GetComponent<TrackSlotScript>().levelMode = -1;
             go.GetComponent<TrackSlotScript>().slotId = -1;
@@ -362,13 +362,13 @@ public class UIEditorMenu : MonoBehaviour {
 
         // Hard clamp at rebuild time, because the list may now be shorter than the current scroll
         // offset.
-        if (rectt.localPosition.y < Screen.height/GameState.screenScale/2-rowHeight/2 - topPadding/GameState.screenScale) {
-            rectt.localPosition = new Vector3(rectt.localPosition.x, Screen.height/GameState.screenScale/2-rowHeight/2 - topPadding/GameState.screenScale
-                , rectt.localPosition.z);
+        if (slotsHolderRect.localPosition.y < Screen.height/GameState.screenScale/2-rowHeight/2 - topPadding/GameState.screenScale) {
+            slotsHolderRect.localPosition = new Vector3(slotsHolderRect.localPosition.x, Screen.height/GameState.screenScale/2-rowHeight/2 - topPadding/GameState.screenScale
+                , slotsHolderRect.localPosition.z);
         }
         float activeHeight = Mathf.Max(Screen.height/GameState.screenScale/2-rowHeight/2 - topPadding/GameState.screenScale, -Screen.height/GameState.screenScale/2-rowHeight/2 + bottomPadding + rowHeight*activeRowCount);
-        if (rectt.localPosition.y > activeHeight) {
-            rectt.localPosition = new Vector3(rectt.localPosition.x, activeHeight, rectt.localPosition.z);
+        if (slotsHolderRect.localPosition.y > activeHeight) {
+            slotsHolderRect.localPosition = new Vector3(slotsHolderRect.localPosition.x, activeHeight, slotsHolderRect.localPosition.z);
         }
     }
 
