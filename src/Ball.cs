@@ -294,7 +294,7 @@ public class Ball : MonoBehaviour
 
         float zoomPinch = 0.05f;
         float zoomMinDistance = 0f;
-        float dragMinDistance = 0.5f;
+        float dragMinAngle = 0.5f;
         float dragPinchSpeed = Mathf.PI / 2f;
 
         // Two fingers on screen cancel any aim or one-finger camera drag every frame. Pinch then
@@ -344,7 +344,7 @@ public class Ball : MonoBehaviour
 
                 // Twists of 0.5° or less are ignored. Larger ones are multiplied by π/2 before
                 // turning the camera.
-                if (Mathf.Abs(diffAngle) > dragMinDistance)
+                if (Mathf.Abs(diffAngle) > dragMinAngle)
                 {
                     diffAngle *= dragPinchSpeed;
 
@@ -723,11 +723,10 @@ public class Ball : MonoBehaviour
                 // Steeper faces do not tilt it.
                 if (hit.collider.gameObject.layer == LayerMask.NameToLayer("Floor") || Mathf.Abs(Vector3.Angle(hit.normal, Vector3.up)) < 60f)
                 {
-                    Rigidbody rigidbody = rb;
                     Quaternion v1 = rb.rotation;
                     Quaternion v2 = Quaternion.FromToRotation(rb.transform.up, hit.normal) * rb.rotation;
                     rb.rotation = v2;
-                    rigidbody.rotation = Quaternion.Lerp(v1, v2, Time.fixedDeltaTime * 20f);
+                    rb.rotation = Quaternion.Lerp(v1, v2, Time.fixedDeltaTime * 20f);
                 }
             }
             else
@@ -945,11 +944,11 @@ public class Ball : MonoBehaviour
         }
         transparentObjects.Clear();
 
-        float mask = 1.5f;
+        float capsuleRadius = 1.5f;
         // This is a thin capsule from 0.3 units in front of the ball toward the camera, out to 20
         // units, with radius 0.075 (1.5 / 20). It looks for track pieces between the ball and the
         // camera. Any hits beyond the 100-slot buffer are dropped.
-        int numHits = Physics.OverlapCapsuleNonAlloc(rb.transform.position - cam.transform.forward * ((mask) / 5f), rb.transform.position - cam.transform.forward * 20f, (mask) / 20f, hitsCoverTrack, ~0, QueryTriggerInteraction.Ignore);
+        int numHits = Physics.OverlapCapsuleNonAlloc(rb.transform.position - cam.transform.forward * ((capsuleRadius) / 5f), rb.transform.position - cam.transform.forward * 20f, (capsuleRadius) / 20f, hitsCoverTrack, ~0, QueryTriggerInteraction.Ignore);
         for (int i = 0; i < numHits; i++)
         {
             // For track colliders, the mesh is taken from the first child of the collider's
@@ -995,7 +994,7 @@ public class Ball : MonoBehaviour
         // This second capsule is wider (radius 1.5) and starts 1.5 units toward the camera. It
         // catches obstacles by tag, which can hide the ball even when they are not right on the
         // line of sight.
-        numHits = Physics.OverlapCapsuleNonAlloc(rb.transform.position - cam.transform.forward * (mask), rb.transform.position - cam.transform.forward * 20f, mask, hitsCoverTrack, ~0, QueryTriggerInteraction.Ignore);
+        numHits = Physics.OverlapCapsuleNonAlloc(rb.transform.position - cam.transform.forward * (capsuleRadius), rb.transform.position - cam.transform.forward * 20f, capsuleRadius, hitsCoverTrack, ~0, QueryTriggerInteraction.Ignore);
         for (int i = 0; i < numHits; i++)
         {
             GameObject theGameObject = null;
@@ -1075,15 +1074,15 @@ public class Ball : MonoBehaviour
     {
         ignoreTeleport = false;
 
-        float maxY = 0f;
+        float maxHorizontalNormal = 0f;
         foreach (ContactPoint contact in collision.contacts)
         {
             // This is the horizontal part of each contact normal. Above 0.5 means the surface is
             // tilted more than 30° from flat, so it counts as wall-like.
-            float contactY = new Vector2(contact.normal.x, contact.normal.z).magnitude;
-            if (contactY > maxY)
+            float horizontalNormal = new Vector2(contact.normal.x, contact.normal.z).magnitude;
+            if (horizontalNormal > maxHorizontalNormal)
             {
-                maxY = contactY;
+                maxHorizontalNormal = horizontalNormal;
             }
         }
 
@@ -1103,7 +1102,7 @@ public class Ball : MonoBehaviour
             // A near-flat contact also counts as a hit when the vertical impact speed is over 1,
             // as in a landing. Any contact with one of the listed tags cancels the wall sound
             // path.
-            if (maxY > 0.5f || (maxY <= 0.5f && Mathf.Abs(collision.relativeVelocity.y) > 1.0f))
+            if (maxHorizontalNormal > 0.5f || (maxHorizontalNormal <= 0.5f && Mathf.Abs(collision.relativeVelocity.y) > 1.0f))
             {
                 hitWall = true;                
                 foreach (ContactPoint contact in collision.contacts)

@@ -95,8 +95,8 @@ public partial class FloorAO : MonoBehaviour {
         Random.InitState(TrackManager.Instance.currentTrackData.seed);
 
         // About one chalk mark per ten tiles, rounded up.
-        int numPieces2 = Mathf.CeilToInt(numPieces / 10f); 
-        for(int i = 0; i < numPieces2; i++) {
+        int numChalkMarks = Mathf.CeilToInt(numPieces / 10f); 
+        for(int i = 0; i < numChalkMarks; i++) {
             Vector3 randomPos;
             bool shouldSpawn = GetRandomChalkPos(bounds, out randomPos);
             if (shouldSpawn) {
@@ -141,10 +141,10 @@ public partial class FloorAO : MonoBehaviour {
                 Color c = go.GetComponent<MeshRenderer>().sharedMaterial.color;
                 // Alpha fades the first and last four prints of a trail; middle prints get 0 and
                 // keep full opacity.
-                float alpha = 1 - Mathf.Clamp(Mathf.Min(j, numPaws - j)/4f, 0, 1);
+                float fade = 1 - Mathf.Clamp(Mathf.Min(j, numPaws - j)/4f, 0, 1);
                 // This writes to sharedMaterial, so it changes every object using that material,
                 // not just this print.
-                go.GetComponent<MeshRenderer>().sharedMaterial.color = new Color(c.r, c.g, c.b, c.a - alpha);
+                go.GetComponent<MeshRenderer>().sharedMaterial.color = new Color(c.r, c.g, c.b, c.a - fade);
                 floorDecorations.Add(go);
             }
         }

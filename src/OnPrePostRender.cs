@@ -15,7 +15,7 @@ public class OnPrePostRender : MonoBehaviour {
     {
         // With scale 2 on a 1920x1080 screen the target is 960x540; the last argument is the MSAA
         // sample count.
-        mainRT = RenderTexture.GetTemporary((int)Mathf.FloorToInt(Screen.width / scale), (int)Mathf.FloorToInt(Screen.height / scale), 24, RenderTextureFormat.Default, RenderTextureReadWrite.Default, (int)_MSAA);
+        mainRT = RenderTexture.GetTemporary(Mathf.FloorToInt(Screen.width / scale), Mathf.FloorToInt(Screen.height / scale), 24, RenderTextureFormat.Default, RenderTextureReadWrite.Default, (int)_MSAA);
     }
 
     // Use this for initialization
@@ -26,7 +26,7 @@ public class OnPrePostRender : MonoBehaviour {
     public void SwicthAA(float _msaa)
     {
         // The argument is an exponent: 0 gives 1 sample, 2 gives 4, 3 gives 8.
-        int _MSAANew = (int)Mathf.Pow(2, (float)_msaa);
+        int _MSAANew = (int)Mathf.Pow(2, _msaa);
         QualitySettings.antiAliasing = _MSAANew;
         _MSAA = (MSAA)_MSAANew;
         // The old target is released before a new one is taken, so only one temporary texture is

@@ -205,7 +205,7 @@ public class SoundManager : MonoBehaviour {
     {
         get
         {
-            return instance ?? (instance = null);
+            return instance;
         }
     }
 
@@ -263,7 +263,7 @@ public class SoundManager : MonoBehaviour {
     /// </summary>
     public EventInstance PlayClipAtPoint(string _sfx, Vector3 _position, Transform _transform,Rigidbody _rb, sfxCategory _category, sfxPriority _priority, string[] _params, float[] _values,bool _attached)
     {
-        EventDescription temp;
+        EventDescription prevDescription;
         if (priorityEnabled[(int)_category])
         {
             if (lastSfx[(int)_category].hasHandle())
@@ -272,8 +272,8 @@ public class SoundManager : MonoBehaviour {
                 lastSfx[(int)_category].getPlaybackState(out prevPlayState);
 
                 if (prevPlayState == PLAYBACK_STATE.PLAYING || prevPlayState == PLAYBACK_STATE.STARTING) {
-                    lastSfx[(int)_category].getDescription(out temp);
-                    temp.getPath(out string name);
+                    lastSfx[(int)_category].getDescription(out prevDescription);
+                    prevDescription.getPath(out string prevPath);
                     if (_priority > lastPriority[(int)_category])
                     {
                         if (_category==sfxCategory.Music)

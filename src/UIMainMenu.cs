@@ -89,7 +89,7 @@ public class UIMainMenu : MonoBehaviour
         float duration = 0.2f;
         // Fades only alpha over the same 0.2 seconds as the drift, so both finish together.
         outfitsText.material.DOColor(new Color(1f, 1f, 1f,0f), duration);
-        Tween fadeTween =  outfitsText.transform.DOLocalMoveY(outfitsText.transform.localPosition.y + 0.5f, duration);
-        yield return fadeTween.WaitForCompletion();
+        Tween moveTween =  outfitsText.transform.DOLocalMoveY(outfitsText.transform.localPosition.y + 0.5f, duration);
+        yield return moveTween.WaitForCompletion();
     }
 }

@@ -96,10 +96,10 @@ public class UIPause : MonoBehaviour
     /// </summary>
     public void SetStars(bool _s1, bool _s2, bool _s3)
     {
-        bool[] stars = { _s1, _s2, _s3 };
+        bool[] earned = { _s1, _s2, _s3 };
         for (int i = 0; i < 3; i++)
         {
-            this.stars[i].GetComponent<MeshRenderer>().material = stars[i] ? starMaterial[1] : starMaterial[0];
+            stars[i].GetComponent<MeshRenderer>().material = earned[i] ? starMaterial[1] : starMaterial[0];
         }
     }
 

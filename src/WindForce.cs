@@ -97,14 +97,14 @@ public class WindForce : MonoBehaviour
 
 			if (apply)
 			{
-				var zoom = 1.6f;
+				var forceDist = 1.6f;
 				// Strength falls with distance d as sqrt(1.6 - d): 1.26 at the base, 0.77 at 1m,
 				// zero from 1.6m on.
-				var mul = Mathf.Sqrt(zoom - Mathf.Clamp(Vector3.Distance(forceBase.transform.position, other.attachedRigidbody.transform.position), 0, zoom));
+				var mul = Mathf.Sqrt(forceDist - Mathf.Clamp(Vector3.Distance(forceBase.transform.position, other.attachedRigidbody.transform.position), 0, forceDist));
 				other.attachedRigidbody.AddForce(transform.forward * force * mul);
 
 				// The blow parameter stays between 0.5 and about 1.29, clamped to 1.
-				sfx.setParameterValue("blow", Mathf.Clamp01(mul / zoom + 0.5f));
+				sfx.setParameterValue("blow", Mathf.Clamp01(mul / forceDist + 0.5f));
 			}
 		}
 	}
