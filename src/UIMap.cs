@@ -216,10 +216,10 @@ public class UIMap : MonoBehaviour
 		for (int i = 1; i < dotsCount; i++)
 		{
 			float remap = ExtensionMethods.Remap (i / (float)(dotsCount), 0, 1, 0.15f, 0.85f);
-			GameObject currentButton = Instantiate (Resources.Load (GameState.prefabsPath + "MapDot"), new Vector3(Mathf.Sin((counter - 1 + remap) * GameState.Instance.mapTrackPadding) * pathWidth, 0, (counter - 1 + remap) * GameState.Instance.mapTrackPadding), Quaternion.identity) as GameObject;
-			currentButton.SetActive (true);
-			currentButton.transform.SetParent (map.transform, false);
-			_object.GetComponent<MapLevel> ().dots [i - 1] = currentButton;
+			GameObject dot = Instantiate (Resources.Load (GameState.prefabsPath + "MapDot"), new Vector3(Mathf.Sin((counter - 1 + remap) * GameState.Instance.mapTrackPadding) * pathWidth, 0, (counter - 1 + remap) * GameState.Instance.mapTrackPadding), Quaternion.identity) as GameObject;
+			dot.SetActive (true);
+			dot.transform.SetParent (map.transform, false);
+			_object.GetComponent<MapLevel> ().dots [i - 1] = dot;
 		}
 	}
 
@@ -321,8 +321,8 @@ public class UIMap : MonoBehaviour
 				// Converts viewport (0..1) to canvas units centred at 0, then lifts the bubble 120
 				// units above the chest. Example: viewport (0.5, 0.5) on a 1080x1920 canvas gives
 				// (0, 120).
-				Vector2 testPos = new Vector2(viewportPosition.x * canvasRectTransform.sizeDelta.x - canvasRectTransform.sizeDelta.x * 0.5f, viewportPosition.y * canvasRectTransform.sizeDelta.y - canvasRectTransform.sizeDelta.y * 0.5f + 120);
-				chestInfoUI.GetComponent<RectTransform>().anchoredPosition = testPos;
+				Vector2 bubblePos = new Vector2(viewportPosition.x * canvasRectTransform.sizeDelta.x - canvasRectTransform.sizeDelta.x * 0.5f, viewportPosition.y * canvasRectTransform.sizeDelta.y - canvasRectTransform.sizeDelta.y * 0.5f + 120);
+				chestInfoUI.GetComponent<RectTransform>().anchoredPosition = bubblePos;
 				// z is forced to 200 after setting anchoredPosition, which leaves x and y as they
 				// are.
 				chestInfoUI.GetComponent<RectTransform> ().localPosition = new Vector3(chestInfoUI.GetComponent<RectTransform> ().localPosition.x,chestInfoUI.GetComponent<RectTransform> ().localPosition.y, 200);
@@ -337,24 +337,24 @@ public class UIMap : MonoBehaviour
 		// not replace the fly-in animation before it finishes.
 		if (GameState.starsCount == 12 && !starCoroutineRunning)
 		{
-			TimeSpan dif2 = GameState.Instance.timeOfStarsChest - DateTime.UtcNow;
-			if (dif2.TotalSeconds > 0)
+			TimeSpan starChestDif = GameState.Instance.timeOfStarsChest - DateTime.UtcNow;
+			if (starChestDif.TotalSeconds > 0)
 			{
-				string timerText2 = string.Empty;
+				string starTimerText = string.Empty;
 				// Under an hour shows minutes and seconds; otherwise hours and minutes.
 				// TimeSpan.Hours drops whole days, so the text only fits waits under 24 hours.
-				if (dif2.Hours < 1)
+				if (starChestDif.Hours < 1)
 				{
-					timerText2 = string.Format ("{0}m {1:D2}s", dif2.Minutes, dif2.Seconds);
+					starTimerText = string.Format ("{0}m {1:D2}s", starChestDif.Minutes, starChestDif.Seconds);
 				}
 				else
 				{
-					timerText2 = string.Format ("{0}h {1:D2}m", dif2.Hours, dif2.Minutes);
+					starTimerText = string.Format ("{0}h {1:D2}m", starChestDif.Hours, starChestDif.Minutes);
 				}
-				chestStarsTimerText.text = timerText2;
+				chestStarsTimerText.text = starTimerText;
 				// Gem price to skip the wait is one per started 10 minutes. Example: 25 minutes
 				// left gives ceil(2.5) = 3.
-				chestStarsGemCountText.text = "Open " + Mathf.CeilToInt ((float)dif2.TotalMinutes/10);
+				chestStarsGemCountText.text = "Open " + Mathf.CeilToInt ((float)starChestDif.TotalMinutes/10);
 				chestStarsProgressHolder.SetActive (false);
 				chestStarsTimerHolder.SetActive (true);
 				chestStarsReadyHolder.SetActive (false);
@@ -381,19 +381,19 @@ public class UIMap : MonoBehaviour
 			}
 		}
 
-		TimeSpan dif3 = GameState.Instance.timeOfAdsChest - DateTime.UtcNow;
-		if (dif3.TotalSeconds > 0)
+		TimeSpan freeChestDif = GameState.Instance.timeOfAdsChest - DateTime.UtcNow;
+		if (freeChestDif.TotalSeconds > 0)
 		{
-			string timerText3 = string.Empty;
-			if (dif3.Hours < 1)
+			string freeTimerText = string.Empty;
+			if (freeChestDif.Hours < 1)
 			{
-				timerText3 = string.Format ("{0}m {1:D2}s", dif3.Minutes, dif3.Seconds);
+				freeTimerText = string.Format ("{0}m {1:D2}s", freeChestDif.Minutes, freeChestDif.Seconds);
 			}
 			else
 			{
-				timerText3 = string.Format ("{0}h {1:D2}m", dif3.Hours, dif3.Minutes);
+				freeTimerText = string.Format ("{0}h {1:D2}m", freeChestDif.Hours, freeChestDif.Minutes);
 			}
-			chestFreeTimerText.text = timerText3;
+			chestFreeTimerText.text = freeTimerText;
 			chestFreeTimerHolder.SetActive (true);
 			chestFreeReadyHolder.SetActive (false);
 		} else
@@ -483,19 +483,19 @@ public class UIMap : MonoBehaviour
 			{
 				Vector3 cur = Vector3.zero;
 				Vector3 prev = Vector3.zero;
-				Ray ray2 = GameState.Instance.mainCamera.ScreenPointToRay(Input.mousePosition);
+				Ray ray = GameState.Instance.mainCamera.ScreenPointToRay(Input.mousePosition);
 				Plane plane = new Plane(Vector3.up, Vector3.zero);
-				float distance2; 
-				if (plane.Raycast(ray2, out distance2))
+				float distance; 
+				if (plane.Raycast(ray, out distance))
 				{
-					cur = ray2.GetPoint(distance2);
+					cur = ray.GetPoint(distance);
 				}
 				// If either ray misses the plane that point stays at zero and the step for that
 				// frame is inflated.
-				ray2 = GameState.Instance.mainCamera.GetComponent<Camera>().ScreenPointToRay(prevMousePos);
-				if (plane.Raycast(ray2, out distance2))
+				ray = GameState.Instance.mainCamera.GetComponent<Camera>().ScreenPointToRay(prevMousePos);
+				if (plane.Raycast(ray, out distance))
 				{
-					prev = ray2.GetPoint(distance2);
+					prev = ray.GetPoint(distance);
 				}
 				cursorPos = -(cur - prev);
 				dragAmount += Mathf.Abs (cursorPos.magnitude);
@@ -520,20 +520,20 @@ public class UIMap : MonoBehaviour
 	public void OpenChest(int _type, int _chestMode)
 	{
 		GameState.Instance.gameUI.UIOpenChest.GetComponent<UIOpenChest> ().chestType = _type;
-		int chestCount = 0;
+		int itemsCount = 0;
 		if (_type == 0)
 		{
-			chestCount = 3;
+			itemsCount = 3;
 		}
 		if (_type == 1)
 		{
-			chestCount = 5;
+			itemsCount = 5;
 		}
 		if (_type == 2)
 		{
-			chestCount = 7;
+			itemsCount = 7;
 		}
-		GameState.Instance.gameUI.UIOpenChest.GetComponent<UIOpenChest> ().itemsCount = chestCount;
+		GameState.Instance.gameUI.UIOpenChest.GetComponent<UIOpenChest> ().itemsCount = itemsCount;
 		GameState.Instance.gameUI.UIOpenChest.GetComponent<UIOpenChest> ().chestMode = _chestMode;
 		GameState.Instance.gameUI.ChangeState (gameState.OpenChest);	
 	}
@@ -1045,7 +1045,7 @@ public class UIMap : MonoBehaviour
 			float t = Mathf.Clamp01((Time.unscaledTime - startTime) / _duration);
 			// Dots light in equal time slices. Example: with 4 dots at t = 0.3, ceil(0.3 / 0.25) =
 			// 2 dots are lit.
-			int dotsUnlocked = Mathf.CeilToInt(t / (1f / (float)(dotsCount)));
+			int dotsUnlocked = Mathf.CeilToInt(t / (1f / dotsCount));
 			for (int i = 0; i < dotsCount; i++)
 			{
 				nextTrackButton.SetDotUnlocked (i, i < dotsUnlocked);
@@ -1056,8 +1056,8 @@ public class UIMap : MonoBehaviour
 		{
 			RectTransform canvasRectTransform = GameState.Instance.gameUI.GetComponent<Canvas> ().GetComponent<RectTransform> ();
 			Vector2 viewportPosition = GameState.Instance.mainCamera.GetComponent<Camera> ().WorldToViewportPoint (path[GameState.currentPathButton].transform.position);
-			Vector2 testPos = new Vector2(viewportPosition.x * canvasRectTransform.sizeDelta.x - canvasRectTransform.sizeDelta.x * 0.5f, viewportPosition.y * canvasRectTransform.sizeDelta.y - canvasRectTransform.sizeDelta.y * 0.5f + 120);
-			chestInfoUI.GetComponent<RectTransform>().anchoredPosition = testPos;
+			Vector2 bubblePos = new Vector2(viewportPosition.x * canvasRectTransform.sizeDelta.x - canvasRectTransform.sizeDelta.x * 0.5f, viewportPosition.y * canvasRectTransform.sizeDelta.y - canvasRectTransform.sizeDelta.y * 0.5f + 120);
+			chestInfoUI.GetComponent<RectTransform>().anchoredPosition = bubblePos;
 			chestInfoUI.GetComponent<RectTransform> ().localPosition = new Vector3(chestInfoUI.GetComponent<RectTransform> ().localPosition.x, chestInfoUI.GetComponent<RectTransform> ().localPosition.y, 200);
 
 			chestInfoUI.SetActive (true);
@@ -1131,7 +1131,7 @@ public class UIMap : MonoBehaviour
 		{
 			if (item != null)
 			{
-				item.SendMessage ("EnableSfx", (bool)false, SendMessageOptions.DontRequireReceiver);
+				item.SendMessage ("EnableSfx", false, SendMessageOptions.DontRequireReceiver);
 			}
 		}
 		if (map != null)

@@ -288,7 +288,7 @@ public class UIOpenChest : MonoBehaviour
             pieceParent.transform.localRotation = Quaternion.Euler(-20, -20, 10);
             pieceParent.transform.SetParent(decorationHolder.transform, false);
             // Index 3 of prefabsPiecesPath is the folder used for decoration prefabs.
-            GameObject piece = Instantiate (Resources.Load (GameState.prefabsPiecesPath [3] + buildingPiece.name), Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject piece = Instantiate (Resources.Load (GameState.prefabsPiecesPath [(int)pieceTab.Decoration] + buildingPiece.name), Vector3.zero, Quaternion.identity) as GameObject;
             piece.SetActive(true);
             // Every child is moved to the UI layer, so the preview camera draws the whole piece
             // and not only its root.

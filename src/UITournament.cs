@@ -25,7 +25,7 @@ public class UITournament : MonoBehaviour
 
 	private int levelId;
 	private int[] playerIds = new int[3];
-	private int prevSec;
+	private int prevMilliseconds;
 	private int previousPosition;
 
 	private void OnEnable()
@@ -65,7 +65,7 @@ public class UITournament : MonoBehaviour
 			DateTime timeNow = DateTime.UtcNow;
 			TimeSpan span = GameState.currentTournamentEnd - timeNow;
 			// Seeded here, so a screen opened after the end is not rebuilt by Update on its first frame.
-			prevSec = (int)span.TotalMilliseconds;
+			prevMilliseconds = (int)span.TotalMilliseconds;
 			Debug.Log("span: " + span + " GameState.currentTournamentEnd:" + GameState.currentTournamentEnd);
 			// The position label says whether the shown rank can still change.
 			if (span.TotalSeconds > 0)
@@ -116,14 +116,14 @@ public class UITournament : MonoBehaviour
 			timerText.text = "Tournament is over.";
 		}
 
-		// prevSec keeps last frame's remaining milliseconds; when it crosses from non-negative to
+		// prevMilliseconds keeps last frame's remaining milliseconds; when it crosses from non-negative to
 		// negative the screen rebuilds once in its ended state. The int cast overflows past about
 		// 24 days remaining.
-		if (prevSec >= 0 && span.TotalMilliseconds < 0)
+		if (prevMilliseconds >= 0 && span.TotalMilliseconds < 0)
 		{
 			OnEnable();
 		}
-		prevSec = (int)span.TotalMilliseconds;
+		prevMilliseconds = (int)span.TotalMilliseconds;
 	}
 
 
@@ -193,19 +193,19 @@ public class UITournament : MonoBehaviour
 
 	public void ClaimPrize()
 	{
-		int id = 0;
+		int chestType = 0;
 		// Top 10 gets chest 2, 11 to 50 chest 1, the rest chest 0; the same bands colour
 		// leaderboard rows.
 		if (GameState.currentTournamentPosition <= 10)
 		{
-			id = 2;
+			chestType = 2;
 		}
 		else if (GameState.currentTournamentPosition <= 50)
 		{
-			id = 1;
+			chestType = 1;
 		}
 
-		GameState.Instance.gameUI.UIMap.GetComponent<UIMap>().OpenChest(id, 3);
+		GameState.Instance.gameUI.UIMap.GetComponent<UIMap>().OpenChest(chestType, 3);
 		GameState.Instance.SaveBase();
 	}
 
@@ -333,9 +333,9 @@ public class UITournament : MonoBehaviour
 		StreamReader reader = new StreamReader(File.OpenRead(localLeaderboardPath));
 		while (!reader.EndOfStream)
 		{
-			string string_in = reader.ReadLine();
-			string[] splitInputs = string_in.Split(new string[] { " " }, StringSplitOptions.None);
-			Debug.Log(string_in);
+			string line = reader.ReadLine();
+			string[] splitInputs = line.Split(new string[] { " " }, StringSplitOptions.None);
+			Debug.Log(line);
 			string name = string.Empty;
 			for (int i = 4; i < splitInputs.Length; ++i)
 			{
@@ -345,10 +345,10 @@ public class UITournament : MonoBehaviour
 			// Rows are stacked 40 units apart downward from y=1970, e.g. the third row sits at
 			// 1890.
 			GameObject leaderboardLine = Instantiate(Resources.Load(GameState.prefabsPath + "LeaderboardLine"), new Vector3(0, -position * leaderboardLineHeight + 1970f, 0), Quaternion.identity) as GameObject;
-			int position_in = int.Parse(splitInputs[0]);
-			int type = ((position_in <= 10) ? 2 : ((position_in <= 50) ? 1 : 0));
+			int rank = int.Parse(splitInputs[0]);
+			int type = ((rank <= 10) ? 2 : ((rank <= 50) ? 1 : 0));
 			// The row is highlighted when its id matches the local player.
-			leaderboardLine.GetComponent<LeaderboardLine>().SetInfo("#" + position_in, name, splitInputs[2], splitInputs[1], int.Parse(splitInputs[3]) == GameState.Instance.playerId, type);
+			leaderboardLine.GetComponent<LeaderboardLine>().SetInfo("#" + rank, name, splitInputs[2], splitInputs[1], int.Parse(splitInputs[3]) == GameState.Instance.playerId, type);
 			leaderboardLine.SetActive(true);
 			leaderboardLine.transform.SetParent(scrollViewContent.transform, false);
 			if (position == 0)
