@@ -118,7 +118,7 @@ public class GameState : MonoBehaviour
 	{
 		Instance = this;
 		persistentDataPath = Application.persistentDataPath;
-		currentGameState = default(gameState);
+		currentGameState = gameState.MainMenu;
 		debugOn = false;
 		coinsBuffer = 0;
 		UpdateScreen();

@@ -782,11 +782,11 @@ public class TrackManager : MonoBehaviour
         // Works out the camera distance needed to fit the track's half-extents in the vertical and
         // horizontal field of view. It takes the larger one, adds 20% margin and clamps it to
         // 15–40.
-        float intialDistH = Mathf.Tan(GameState.Instance.mainCamera.fieldOfView * 0.5f * Mathf.Deg2Rad);
-        float calcDistH = trackBounds.extents.x / (float)GameState.Instance.mainCamera.aspect / intialDistH;
+        float tanHalfFovH = Mathf.Tan(GameState.Instance.mainCamera.fieldOfView * 0.5f * Mathf.Deg2Rad);
+        float calcDistH = trackBounds.extents.x / GameState.Instance.mainCamera.aspect / tanHalfFovH;
 
-        float intialDistW = Mathf.Tan(GameState.Instance.mainCamera.fieldOfView * 0.5f * Mathf.Deg2Rad);
-        float calcDistW = trackBounds.extents.z / (Screen.width / (float)Screen.height) / intialDistW;
+        float tanHalfFovW = Mathf.Tan(GameState.Instance.mainCamera.fieldOfView * 0.5f * Mathf.Deg2Rad);
+        float calcDistW = trackBounds.extents.z / (Screen.width / (float)Screen.height) / tanHalfFovW;
 
         GameState.Instance.mainCamera.GetComponent<MainCamera>().SetPosDist(trackBounds.center, Mathf.Clamp(Mathf.Max(calcDistH, calcDistW) * 1.2f, 15f, 40f));
         // The coroutine renders before its first yield, so the shot uses the framed camera before
@@ -1528,7 +1528,7 @@ public class TrackManager : MonoBehaviour
             {
                 // Each mesh is copied first so that mirroring does not change the shared asset for
                 // every piece.
-                mf.sharedMesh = Instantiate(mf.sharedMesh) as Mesh;
+                mf.sharedMesh = Instantiate(mf.sharedMesh);
 
                 Mesh sharedMesh = mf.sharedMesh;
 
@@ -2554,10 +2554,10 @@ public class TrackManager : MonoBehaviour
     public void GetNewTournament()
     {
         DateTime currentTimeUTC = DateTime.UtcNow;
-        TimeSpan timeToStart = GameState.currentTournamentEnd - currentTimeUTC;
+        TimeSpan timeLeft = GameState.currentTournamentEnd - currentTimeUTC;
         // Fetches a new tournament when the current one has ended and its prize was claimed, when
         // there is none, or when it ended with no time set.
-        if (timeToStart.TotalSeconds <= 0 && GameState.tournamentPrizeClaimed || GameState.currentTournamentId == 0 || (timeToStart.TotalSeconds <= 0 && GameState.currentTournamentTime == float.MaxValue))
+        if (timeLeft.TotalSeconds <= 0 && GameState.tournamentPrizeClaimed || GameState.currentTournamentId == 0 || (timeLeft.TotalSeconds <= 0 && GameState.currentTournamentTime == float.MaxValue))
         {
             DownloadTournamentInfo(null);
         }
@@ -2583,7 +2583,7 @@ public class TrackManager : MonoBehaviour
                 GameState.currentTournamentTime = float.MaxValue;
                 // Start time is parsed as UTC in this exact format, and the end is the start plus
                 // the duration in hours.
-                GameState.currentTournamentEnd = DateTime.ParseExact(start, "yyyy-MM-dd HH:mm:ss+00:00", null).AddHours((double)duration);
+                GameState.currentTournamentEnd = DateTime.ParseExact(start, "yyyy-MM-dd HH:mm:ss+00:00", null).AddHours(duration);
                 GameState.Instance.SaveBase();
             }
             else if (GameState.currentTournamentId > 0 && GameState.currentTournamentId != id)
@@ -2595,7 +2595,7 @@ public class TrackManager : MonoBehaviour
                     GameState.tournamentPrizeClaimed = false;
                     GameState.currentTournamentPosition = 0;
                     GameState.currentTournamentTime = float.MaxValue;
-                    GameState.currentTournamentEnd = DateTime.ParseExact(start, "yyyy-MM-dd HH:mm:ss+00:00", null).AddHours((double)duration);
+                    GameState.currentTournamentEnd = DateTime.ParseExact(start, "yyyy-MM-dd HH:mm:ss+00:00", null).AddHours(duration);
                     GameState.Instance.SaveBase();
                 }
             }
@@ -2758,12 +2758,12 @@ public class TrackManager : MonoBehaviour
         callback.Invoke(position, error);
     }
 
-    private IEnumerator DownloadFileAsync(string _path, string _targetPath, TextMeshProUGUI _downloadInfoText, System.Action<bool> callback)
+    private IEnumerator DownloadFileAsync(string _url, string _targetPath, TextMeshProUGUI _downloadInfoText, System.Action<bool> callback)
     {
         bool error = false;
         if (!Directory.Exists(GameState.persistentDataPath + "/downloaded/"))
             Directory.CreateDirectory(GameState.persistentDataPath + "/downloaded/");
-        WWW www = new WWW(_path);
+        WWW www = new WWW(_url);
 
         while (!www.isDone)
         {
@@ -2831,14 +2831,14 @@ public class TrackManager : MonoBehaviour
     {
         string result = string.Empty;
         string dict = "abcdefghijkmnopqrstuvwxyz23456789";
-        int target = dict.Length;
+        int radix = dict.Length;
 
         // do/while makes id 0 still produce one digit ("a"), so the result is never empty.
         do
         {
             // A negative id gives a negative remainder and a negative index, which throws here.
-            result = dict[_levelId % target] + result;
-            _levelId /= target;
+            result = dict[_levelId % radix] + result;
+            _levelId /= radix;
         }
         while (_levelId > 0);
 
