@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The rules the jobs rest on: level and replay files, level codes, and what a restart keeps.
+// The rules the game rests on: level and replay files, level codes, and what a restart keeps.
 public class FormatTests
 {
     static TrackManager Tm { get { return TrackManager.Instance; } }
@@ -63,7 +63,7 @@ public class FormatTests
         }
     }
 
-    // A level file as an older editor wrote it (gap-types.md §3.4): fields after its version are absent.
+    // A level file as an older editor wrote it: fields after its version are absent.
     static int WriteOldLevel(int _version)
     {
         int id = GameState.Instance.GetEmptyFileId();

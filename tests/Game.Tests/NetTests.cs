@@ -38,13 +38,13 @@ public class NetTests
     // A leaderboard row, first or not, under the name.
     static bool HasRow(Play _play, string _name) => _play.Screen().Split('\n').Any(l => l.TrimEnd('\r').EndsWith("/nameText: " + _name));
 
-    // Job 8: tournament 1 on course 102 is joined, played (the rank and the leaderboard from the server), raced
+    // Tournament 1 on course 102 is joined, played (the rank and the leaderboard from the server), raced
     // against the leader's ghost by a second player, and once over, its prize is a chest given once.
     [Fact]
     public void ATournamentIsPlayedRankedRacedAgainstTheLeadersGhostAndItsPrizeClaimedOnce()
     {
-        string aliceData, serverData;
-        int alice;
+        string annData, serverData;
+        int annId;
         using (Play play = Named("Ann Lee"))
         {
             play.Do("press Canvas/UIMap TournamentButton");
@@ -57,20 +57,20 @@ public class NetTests
             Assert.Contains("Best: ", play.Screen());
             play.Do("press Canvas/UIGameOver MapButton");
             play.WaitFor(() => play.Screen().Contains(Row("positionText: #1")));
-            alice = GameState.Instance.playerId;
+            annId = GameState.Instance.playerId;
             string shown = play.Screen();
             Assert.Contains("positionText: #1", shown);
             Assert.Contains(Row("nameText: Ann Lee"), shown);
             Assert.Contains(Row("shotsText: 2"), shown);
             Assert.Equal(TrackManager.Instance.currentPlaythrough.totalTime, GameState.currentTournamentTime);
             serverData = play.serverData;
-            aliceData = play.gameData;
-            Assert.Equal(File.ReadAllBytes(aliceData + "/downloaded/downloaded_replay_000102.bytes"), File.ReadAllBytes(serverData + "/tournament/1/replay_1_" + alice + ".bytes"));
+            annData = play.gameData;
+            Assert.Equal(File.ReadAllBytes(annData + "/downloaded/downloaded_replay_000102.bytes"), File.ReadAllBytes(serverData + "/tournament/1/replay_1_" + annId + ".bytes"));
         }
         using (Play play = Named("Bob", _serverData: serverData))
         {
             play.Do("press Canvas/UIMap TournamentButton");
-            play.WaitFor(() => File.Exists(play.gameData + "/downloaded/tournament_replay_1_" + alice + ".bytes"));
+            play.WaitFor(() => File.Exists(play.gameData + "/downloaded/tournament_replay_1_" + annId + ".bytes"));
             Assert.True(HasRow(play, "Ann Lee"));
             play.Do("press Canvas/UITournament PlayButton");
             InPlay(play);
@@ -89,10 +89,10 @@ public class NetTests
             play.WaitFor(() => HasRow(play, "Bobby Tables") && HasRow(play, "Ann Lee"));
         }
         // Three days on (the save's end date moved back): the final rank gives a chest, once.
-        Environment.SetEnvironmentVariable("GAME_DATA", aliceData);
+        Environment.SetEnvironmentVariable("GAME_DATA", annData);
         EngineLoop.Reset();
         PlayerPrefs.SetString("tournament_end", DateTime.UtcNow.AddMinutes(-1).ToBinary().ToString());
-        using (Play play = Named("Alice", aliceData, serverData))
+        using (Play play = Named("Ann Lee", annData, serverData))
         {
             play.Do("press Canvas/UIMap TournamentButton");
             play.WaitFor(() => play.host.Find("Canvas/UITournament/prizeButton").activeSelf);
@@ -109,7 +109,7 @@ public class NetTests
         }
     }
 
-    // Job 12: a course's code (101 is "aaadc") gives its level in the Downloaded tab; an unused code says so.
+    // A course's code (101 is "aaadc") gives its level in the Downloaded tab; an unused code says so.
     [Fact]
     public void ALevelDownloadsByItsCodeAndAnUnusedCodeSaysSo()
     {
@@ -130,7 +130,7 @@ public class NetTests
         }
     }
 
-    // Job 9: past the fourth slot the map offers test level 201 (the test pack); played, it is rated up on the
+    // Past the fourth slot the map offers test level 201 (the test pack); played, it is rated up on the
     // results, the server counts the vote, and the level is marked tested so the map offers it no more.
     [Fact]
     public void ATestLevelIsPlayedRatedCountedByTheServerAndThenMarkedTested()
@@ -179,7 +179,7 @@ public class NetTests
         _play.Do("press Canvas/UIGameOver PublishButton", "press Canvas/UIPublish GoLiveButton");
     }
 
-    // Job 15: a level built in the editor, test-played and published (its code shown, its card rated through
+    // A level built in the editor, test-played and published (its code shown, its card rated through
     // /getrating), downloads by that code into another player's fresh game, where a vote on it reaches its card.
     [Fact]
     public void ALevelBuiltInTheEditorIsPublishedDownloadedByItsCodeElsewhereAndRatedOnItsCard()
@@ -222,7 +222,7 @@ public class NetTests
         }
     }
 
-    // Job 21: a finished course's replay is saved (the shot's path up to the hole) and uploaded; the server keeps
+    // A finished course's replay is saved (the shot's path up to the hole) and uploaded; the server keeps
     // the same file under the course and the player. (Its playback as a ghost is in the tournament test.)
     [Fact]
     public void AFinishedRoundsReplayIsSavedAndTheServerStoresIt()
@@ -247,7 +247,7 @@ public class NetTests
         }
     }
 
-    // Rules: a publish that can't reach the server shows the error with its OK button, which leads back to the
+    // A publish that can't reach the server shows the error with its OK button, which leads back to the
     // results; the level stays unpublished (no code, still in My levels).
     [Fact]
     public void APublishWithoutTheServerShowsTheErrorAndKeepsTheLevelUnpublished()
@@ -264,7 +264,7 @@ public class NetTests
         }
     }
 
-    // Rules: the rank request fails both without the server and when the server no longer knows the tournament
+    // The rank request fails both without the server and when the server no longer knows the tournament
     // (a "fail" reply); either way the screen says so and shows no rank.
     [Fact]
     public void TheTournamentRankSaysNoConnectionOfflineAndOnAFailReply()

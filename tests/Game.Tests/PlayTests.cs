@@ -18,7 +18,7 @@ public class PlayTests
             for (int i = 0; i < _pieces.Length; i++)
             {
                 bool track = _pieces[i].name.StartsWith("Tile") || _pieces[i].name == "Hole" || _pieces[i].name == "Pipe";
-                w.Write(i); w.Write(track ? 0 : 2); w.Write(_pieces[i].name);
+                w.Write(i); w.Write((int)(track ? pieceType.Track : pieceType.Obstacle)); w.Write(_pieces[i].name);
                 foreach (float f in new float[] { _pieces[i].x, 0, _pieces[i].z, 0, 0, 0, 1, 1, 1, 1 }) w.Write(f);
                 w.Write(false);
                 if (_pieces[i].name == "Teleport") w.Write(Enumerable.Range(0, _pieces.Length).First(j => j != i && _pieces[j].name == "Teleport"));
