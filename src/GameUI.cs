@@ -112,16 +112,16 @@ public class GameUI : MonoBehaviour
 		// Hiding first, so a screen's OnDisable can't undo what the next screen's OnEnable set up
 		// (several share the menu stage). Dialogues and the ad stay up over a change.
 		GameObject main = ScreenOf(_state);
-		bool info = _state == gameState.MainMenu || _state == gameState.Map || _state == gameState.OpenChest || _state == gameState.Tournament || _state == gameState.Costumes;
+		bool showInfo = _state == gameState.MainMenu || _state == gameState.Map || _state == gameState.OpenChest || _state == gameState.Tournament || _state == gameState.Costumes;
 		GameObject[] screens = { UIMainMenu, UIMap, UIGame, UIPause, UIGameOver, UIEditorMenu, UIEditor, UIEditorPause, UIPublish, UIOpenChest, UIChestInfo, UIInfo, UICostumes, UIShop, UISettings, UITournament, UIChangeName };
 		foreach (GameObject screen in screens)
 		{
-			if (screen != null && screen != main && !(info && screen == UIInfo))
+			if (screen != null && screen != main && !(showInfo && screen == UIInfo))
 			{
 				screen.SetActive(false);
 			}
 		}
-		if (info)
+		if (showInfo)
 		{
 			UIInfo.SetActive(true);
 			UIInfo.GetComponent<UIInfo>().Refresh();

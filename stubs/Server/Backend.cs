@@ -42,10 +42,10 @@ class Backend
         foreach (string dir in new[] { "levels", "packs", "tournament", "server/replays", "server/ratings" })
             Directory.CreateDirectory(Path.Combine(dataDir, dir));
 
-        string basePath = Path.Combine(dataDir, "tournament.txt");
-        if (!File.Exists(basePath))
+        string tournamentFile = Path.Combine(dataDir, "tournament.txt");
+        if (!File.Exists(tournamentFile))
             return;
-        string[] parts = File.ReadAllText(basePath).Trim().Split(' ');
+        string[] parts = File.ReadAllText(tournamentFile).Trim().Split(' ');
         tournamentId = int.Parse(parts[0]);
         tournamentLevelId = int.Parse(parts[1]);
         tournamentHours = int.Parse(parts[2]);
