@@ -782,11 +782,10 @@ public class TrackManager : MonoBehaviour
         // Works out the camera distance needed to fit the track's half-extents in the vertical and
         // horizontal field of view. It takes the larger one, adds 20% margin and clamps it to
         // 15–40.
-        float tanHalfFovH = Mathf.Tan(GameState.Instance.mainCamera.fieldOfView * 0.5f * Mathf.Deg2Rad);
-        float calcDistH = trackBounds.extents.x / GameState.Instance.mainCamera.aspect / tanHalfFovH;
+        float tanHalfFov = Mathf.Tan(GameState.Instance.mainCamera.fieldOfView * 0.5f * Mathf.Deg2Rad);
+        float calcDistH = trackBounds.extents.x / GameState.Instance.mainCamera.aspect / tanHalfFov;
 
-        float tanHalfFovW = Mathf.Tan(GameState.Instance.mainCamera.fieldOfView * 0.5f * Mathf.Deg2Rad);
-        float calcDistW = trackBounds.extents.z / (Screen.width / (float)Screen.height) / tanHalfFovW;
+        float calcDistW = trackBounds.extents.z / (Screen.width / (float)Screen.height) / tanHalfFov;
 
         GameState.Instance.mainCamera.GetComponent<MainCamera>().SetPosDist(trackBounds.center, Mathf.Clamp(Mathf.Max(calcDistH, calcDistW) * 1.2f, 15f, 40f));
         // The coroutine renders before its first yield, so the shot uses the framed camera before
